@@ -1,0 +1,86 @@
+// The start program: does the Unity player's part. It sets up the stand-in engine, creates the opening scene's first
+// object, runs frames and follows an input script (a file named on the command line, or stdin), printing the screen.
+//   frames N | wait SECONDS | click TEXT-OR-NAME | type NAME TEXT | key KEY | hold KEY | release KEY
+//   axis NAME VALUE | button NAME 0|1 | print | quit        (lines starting with # are comments)
+// Options: --width W --height H --url "?name=value&..." (the page address the game reads its query string from).
+using System;
+using System.Globalization;
+using System.IO;
+using System.Linq;
+using UnityEngine;
+
+static class Program
+{
+    const string OpeningScene = "dalvevikMainMenu";
+
+    static int Main(string[] args)
+    {
+        string scriptFile = null;
+        for (int i = 0; i < args.Length; i++)
+        {
+            if (args[i] == "--width") Screen.width = int.Parse(args[++i]);
+            else if (args[i] == "--height") Screen.height = int.Parse(args[++i]);
+            else if (args[i] == "--url") Application.srcValue = Application.absoluteURL = args[++i];
+            else scriptFile = args[i];
+        }
+        Engine.Reset();
+        Type opening = Engine.FindType(OpeningScene);
+        if (opening != null) new GameObject("MainMenu").AddComponent(opening);
+        else Console.WriteLine("(the build does not hold " + OpeningScene + " yet: the scene starts empty)");
+        Engine.Step();
+
+        TextReader script = scriptFile == null ? Console.In : new StreamReader(scriptFile);
+        string line, last = "";
+        while (!Engine.quitRequested && (line = script.ReadLine()) != null)
+        {
+            line = line.Trim();
+            if (line.Length == 0 || line.StartsWith("#")) continue;
+            Console.WriteLine("> " + line);
+            last = line;
+            try { Run(line); }
+            catch (Exception e) { Console.WriteLine("  (" + e.Message + ")"); }
+        }
+        if (!Engine.quitRequested && last != "print") Print();
+        Console.WriteLine(Engine.quitRequested ? "(the game quit)" : "(end of script)");
+        return 0;
+    }
+
+    static void Run(string line)
+    {
+        string[] w = line.Split(new[] { ' ' }, 2);
+        string rest = w.Length > 1 ? w[1].Trim() : "";
+        string[] two = rest.Split(new[] { ' ' }, 2);
+        switch (w[0].ToLowerInvariant())
+        {
+            case "frames": Engine.Run(int.Parse(rest)); break;
+            case "wait": Engine.Run(Mathf.CeilToInt(float.Parse(rest, CultureInfo.InvariantCulture) / Engine.frameTime)); break;
+            case "click":
+                GUI.Click(rest);
+                Engine.Step();
+                if (!GUI.lastInputDelivered) Console.WriteLine("  (nothing on the screen answers to '" + rest + "')");
+                break;
+            case "type":
+                GUI.Type(two[0], two.Length > 1 ? two[1] : "");
+                Engine.Step();
+                if (!GUI.lastInputDelivered) Console.WriteLine("  (no field named '" + two[0] + "')");
+                break;
+            case "key": InputFeed.Tap(Key(rest)); Engine.Step(); break;
+            case "hold": InputFeed.Key(Key(rest), true); break;
+            case "release": InputFeed.Key(Key(rest), false); break;
+            case "axis": InputFeed.Axis(two[0], float.Parse(two[1], CultureInfo.InvariantCulture)); break;
+            case "button": InputFeed.Button(two[0], two[1] == "1"); break;
+            case "print": Print(); break;
+            case "quit": Engine.quitRequested = true; break;
+            default: Console.WriteLine("  (unknown command)"); break;
+        }
+    }
+
+    static KeyCode Key(string name) { return (KeyCode)Enum.Parse(typeof(KeyCode), name, true); }
+
+    static void Print()
+    {
+        Console.WriteLine(string.Format(CultureInfo.InvariantCulture, "--- screen at frame {0}, {1:0.00} s ---", Time.frameCount, Time.time));
+        foreach (ScreenItem item in GUI.screen) Console.WriteLine(item);
+        Console.WriteLine("---");
+    }
+}

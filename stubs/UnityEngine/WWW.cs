@@ -1,0 +1,5 @@
+// Temporary: replaced by the web request stand-in.
+namespace UnityEngine
+{
+    public class WWW { public bool isDone; }
+}

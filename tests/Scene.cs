@@ -1,0 +1,38 @@
+// Test support: each test starts a fresh stand-in engine with its own data folder.
+using System;
+using System.IO;
+using UnityEngine;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+public abstract class Scene : IDisposable
+{
+    protected readonly string dataFolder = Path.Combine(Path.GetTempPath(), "dalvevik-tests", Guid.NewGuid().ToString("N"));
+
+    protected Scene()
+    {
+        Engine.Reset(dataFolder);
+        Debug.errors.Clear();
+    }
+
+    public virtual void Dispose()
+    {
+        Engine.Reset(dataFolder);
+        try { Directory.Delete(dataFolder, true); } catch (IOException) { }
+    }
+
+    /// <summary>A GameObject with a child path such as "Model/Antennae".</summary>
+    protected static GameObject WithChildren(string name, string path)
+    {
+        var root = new GameObject(name);
+        Transform t = root.transform;
+        foreach (string part in path.Split('/'))
+        {
+            var child = new GameObject(part);
+            child.transform.parent = t;
+            t = child.transform;
+        }
+        return root;
+    }
+}
