@@ -1,7 +1,7 @@
 // The start program: does the Unity player's part. It sets up the stand-in engine, creates the opening scene's first
 // object, runs frames and follows an input script (a file named on the command line, or stdin), printing the screen.
 //   frames N | wait SECONDS | click TEXT-OR-NAME | type NAME TEXT | key KEY | hold KEY | release KEY
-//   axis NAME VALUE | button NAME 0|1 | print | quit        (lines starting with # are comments)
+//   axis NAME VALUE | button NAME 0|1 | mouse X Y [0|1] | print | quit        (lines starting with # are comments)
 // Options: --width W --height H --url "?name=value&..." (the page address the game reads its query string from).
 using System;
 using System.Globalization;
@@ -69,6 +69,10 @@ static class Program
             case "release": InputFeed.Key(Key(rest), false); break;
             case "axis": InputFeed.Axis(two[0], float.Parse(two[1], CultureInfo.InvariantCulture)); break;
             case "button": InputFeed.Button(two[0], two[1] == "1"); break;
+            case "mouse":
+                string[] m = rest.Split(' ');
+                InputFeed.Mouse(float.Parse(m[0], CultureInfo.InvariantCulture), float.Parse(m[1], CultureInfo.InvariantCulture), m.Length > 2 && m[2] == "1");
+                break;
             case "print": Print(); break;
             case "quit": Engine.quitRequested = true; break;
             default: Console.WriteLine("  (unknown command)"); break;

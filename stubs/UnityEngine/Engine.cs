@@ -38,6 +38,8 @@ namespace UnityEngine
             GUI.ResetAll();
             Physics.ResetAll();
             PlayerPrefs.Open(dataFolder);
+            Debug.errors.Clear();
+            PowerUI.UI.Reset();
             ResetHooks?.Invoke();
         }
 

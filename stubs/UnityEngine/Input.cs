@@ -168,5 +168,12 @@ namespace UnityEngine
         }
 
         public static void Text(string typed) { Input.inputString += typed; }
+
+        /// <summary>Moves the mouse (screen pixels, origin bottom left) and holds or lets go of its left button.</summary>
+        public static void Mouse(float x, float y, bool pressed)
+        {
+            Input.mousePosition = new Vector3(x, y, 0f);
+            Key(KeyCode.Mouse0, pressed);
+        }
     }
 }

@@ -4,7 +4,7 @@
 // "components": [{"component": "TypeName", field or property: value, ...}], "children": [...]}.
 // Field values: numbers, strings, bools, enums by name, vectors/colours as arrays, arrays as arrays, nested objects;
 // a string for an asset-typed field is an asset path (a missing art asset is a blank placeholder), and "#a/b" points at
-// an object inside the same prefab.
+// an object inside the same prefab ("#a/b:TypeName" at one of its components).
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -171,6 +171,12 @@ namespace UnityEngine
 
         static object Resolve(GameObject root, string path, Type type)
         {
+            int colon = path.IndexOf(':');
+            if (colon >= 0)
+            {
+                type = Engine.FindType(path.Substring(colon + 1));
+                path = path.Substring(0, colon);
+            }
             Transform t = path.Length == 0 ? root.transform : root.transform.Find(path);
             if (type == typeof(GameObject)) return t.gameObject;
             return type == typeof(Transform) ? t : t.GetComponent(type);
