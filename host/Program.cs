@@ -1,6 +1,6 @@
 // The start program: does the Unity player's part. It sets up the stand-in engine, creates the opening scene's first
 // object, runs frames and follows an input script (a file named on the command line, or stdin), printing the screen.
-//   frames N | wait SECONDS | click TEXT-OR-NAME | type NAME TEXT | key KEY | hold KEY | release KEY
+//   frames N | wait SECONDS | click TEXT-OR-NAME (an IMGUI control, else a HUD element by id, value or text) | type NAME TEXT | key KEY | hold KEY | release KEY
 //   axis NAME VALUE | button NAME 0|1 | mouse X Y [0|1] | print | quit        (lines starting with # are comments)
 // Options: --width W --height H --url "?name=value&..." (the page address the game reads its query string from).
 using System;
@@ -57,7 +57,7 @@ static class Program
             case "click":
                 GUI.Click(rest);
                 Engine.Step();
-                if (!GUI.lastInputDelivered) Console.WriteLine("  (nothing on the screen answers to '" + rest + "')");
+                if (!GUI.lastInputDelivered && !PowerUI.UI.Click(rest)) Console.WriteLine("  (nothing on the screen answers to '" + rest + "')");
                 break;
             case "type":
                 GUI.Type(two[0], two.Length > 1 ? two[1] : "");
@@ -85,6 +85,11 @@ static class Program
     {
         Console.WriteLine(string.Format(CultureInfo.InvariantCulture, "--- screen at frame {0}, {1:0.00} s ---", Time.frameCount, Time.time));
         foreach (ScreenItem item in GUI.screen) Console.WriteLine(item);
+        if (PowerUI.UI.document != null)
+        {
+            Console.WriteLine("--- HUD ---");
+            foreach (string text in PowerUI.UI.ScreenText()) Console.WriteLine(text);
+        }
         Console.WriteLine("---");
     }
 }

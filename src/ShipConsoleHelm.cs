@@ -69,13 +69,13 @@ public class ShipConsoleHelm : MonoBehaviour
   }
 
   /// <summary>
-  /// Clears pending speed and turn input. Setting both tap timestamps to now stops a tap just after
-  /// a reset from being read as a double tap.
+  /// Clears pending speed and turn input. Setting both tap timestamps past the double-tap window stops
+  /// a tap just after a reset from being read as a double tap.
   /// </summary>
   public void Reset()
   {
     speedChange = 0;
-    lastUpDateTime = System.DateTime.Now;
+    lastUpDateTime = System.DateTime.Now.AddMilliseconds(-2 * doubleTapMax);
     lastDownDateTime = lastUpDateTime;
     useSpeedSet = false;
     speedSet = 0;
@@ -507,7 +507,7 @@ public class ShipConsoleHelm : MonoBehaviour
         useSpeedSet = true;
         speedSet = selecteSpeed * .01f;
         // Clears the other segments' pending presses so only the clicked one applies.
-        uiBuilder.ClearByPrefix("helm_setspeed_","helm_" + holderValue);
+        uiBuilder.ClearByPrefix("setspeed_",holderValue);
       }
     }
 
@@ -602,6 +602,7 @@ public class ShipConsoleHelm : MonoBehaviour
       {
         enginesDisabled = true;
         uiBuilder.SetElement(uiBuilder.helmControlSpeedPercent,dalvevikUIHelper.LanguageFilter("Disabled"));
+        dalvevikGlobal.RemoveCache("helmControlSpeedPercent");
       }
       else
         enginesDisabled = false;

@@ -21,6 +21,7 @@ public class dalvevikAction: MonoBehaviour {
 
     // Any initialization made after the scene is loaded: call this function to start
     void Initialize() {
+        initialized = true;
 
         // Get controller and global data objects
         dalvevikNet = dalvevikNetworkController.GetSceneNetworkController();
@@ -78,6 +79,8 @@ public class dalvevikAction: MonoBehaviour {
     }
 
     public void ParseAction(string actionid, dalvevikGameType currentGameType, dalvevikLocation currentLocation) {
+        if (!initialized) Initialize();
+
         // first we check to see if we're still in the room, if not we exit out
         if (!dalvevikNet.InRoom()) return;
 
@@ -89,7 +92,6 @@ public class dalvevikAction: MonoBehaviour {
 
         // Make sure there's an actionList
         if (currentGameType.actionList == null) return;
-        if (currentGameType.actionList.Count <= 0) return;
 
         string currentActionString = string.Empty;
 
@@ -383,7 +385,7 @@ public class dalvevikAction: MonoBehaviour {
             if (type != string.Empty && !shipType.ToLower().EndsWith(type)) execute = false;
 
             if (!execute) {
-                string alt = dalvevikGameType.GetString(currentCommand, "else").ToLower() as string;
+                string alt = dalvevikGameType.GetString(currentCommand, "else") as string;
                 if (alt != string.Empty) ParseAction(alt, currentGameType, currentLocation);
 
             } else {
@@ -594,9 +596,8 @@ public class dalvevikAction: MonoBehaviour {
         if (dalvevikGlobalVariables.IsUnityEditor()) Debug.Log(currentLine);
 
         if (values[0] == "spawn") {
-            // A spawn line needs at least seven fields, but ParseSpawn also reads values[7], so
-            // only lines of eight or more fields get through fully.
-            if (values.Length < 7) {
+            // A spawn line needs eight fields: ParseSpawn reads values[1] to values[7].
+            if (values.Length < 8) {
                 chat.AddErrorMessage("Not enough parameters to spawn.");
                 
             } else {
@@ -625,9 +626,8 @@ public class dalvevikAction: MonoBehaviour {
 
             }
 
-            // The null check is on es, yet the lookup uses callingScript, which is es unless the
-            // name matched a known script.
-            if (es == null) {
+            // callingScript is es unless the name matched a known script.
+            if (callingScript == null) {
                 chat.AddErrorMessage("Event Script Null");
 
             } else if (!callingScript.eventList.ContainsKey(eventname)) {

@@ -139,6 +139,7 @@ public class dalvevikGameService : MonoBehaviour
 		
 		if (bits.Length > 1)
 		{
+			serverAddress = bits[0];
 			serverPort = dalvevikGlobalVariables.CheckInt(bits[1]);
 		}
 		
@@ -267,7 +268,7 @@ public class dalvevikGameService : MonoBehaviour
 		if (isUpdated)
 			return true;
 		
-		if (dalvevikNet.networkSystem == dalvevikNetworkController.NetworkSystem.OFF)
+		if (dalvevikNet.networkSystem == dalvevikNetworkController.NetworkSystem.Offline)
 			return true;
 
 		if (dalvevikNet.networkSystem == dalvevikNetworkController.NetworkSystem.LAN)
@@ -282,7 +283,7 @@ public class dalvevikGameService : MonoBehaviour
 		if (hasTrioInEditor && dalvevikGlobalVariables.IsUnityEditor())
 			return true;
 		
-		if (dalvevikNet.networkSystem == dalvevikNetworkController.NetworkSystem.OFF)
+		if (dalvevikNet.networkSystem == dalvevikNetworkController.NetworkSystem.Offline)
 			return true;
 
 		if (dalvevikNet.networkSystem == dalvevikNetworkController.NetworkSystem.LAN)
@@ -310,7 +311,7 @@ public class dalvevikGameService : MonoBehaviour
 		if (dalvevikNet.networkSystem == dalvevikNetworkController.NetworkSystem.LAN)
 			return "LAN";
 
-		if (dalvevikNet.networkSystem == dalvevikNetworkController.NetworkSystem.OFF)
+		if (dalvevikNet.networkSystem == dalvevikNetworkController.NetworkSystem.Offline)
 			return "OFF";
 
 		int index = dalvevikNet.currentServer;
@@ -339,6 +340,7 @@ public class dalvevikGameService : MonoBehaviour
 		if (rememberMe)
 		{
 			wf.AddField("rememberme", "1");
+			PlayerPrefs.SetString("txtLogin", username.Trim());
 		}
 		else
 		{
@@ -367,6 +369,7 @@ public class dalvevikGameService : MonoBehaviour
 		if (rememberMe)
 		{
 			wf.AddField("rememberme", "1");
+			PlayerPrefs.SetString("txtLogin", username.Trim());
 		}
 		else
 		{
@@ -459,7 +462,7 @@ public class dalvevikGameService : MonoBehaviour
 	// Requests a chat list, using the session_id when one is set and the no-session variant otherwise.
 	public void RequestChatList()
 	{
-		if (dalvevikNet.networkSystem == dalvevikNetworkController.NetworkSystem.OFF)
+		if (dalvevikNet.networkSystem == dalvevikNetworkController.NetworkSystem.Offline)
 			return;
 		
 		WWWForm wf = new WWWForm();
@@ -641,7 +644,7 @@ public class dalvevikGameService : MonoBehaviour
 	// The Web Request coroutine. Posts the form to the web service and hands the response to ParseData.
 	private IEnumerator WebRequest(WWWForm wf)
 	{
-		if (dalvevikNet.networkSystem == dalvevikNetworkController.NetworkSystem.OFF)
+		if (dalvevikNet.networkSystem == dalvevikNetworkController.NetworkSystem.Offline)
 		{
 			yield break;
 		}
@@ -1665,6 +1668,7 @@ public class dalvevikGameService : MonoBehaviour
 			else if (key == "udpserver" || key == "eventserver" || key == "actionserver")
 			{
 				EventServerAddress = data2;
+				UDPSetup = false;
 			}						
 			else if (key == "webapi")
 			{

@@ -70,9 +70,10 @@ public class dalvevikGlobalVariables : MonoBehaviour
 		if (sceneGlobalVariables == null)
 		{
 			sceneGlobalVariables = (GameObject)Instantiate( Resources.Load( resourceGlobalVariables ) );
-		    sceneGlobalVariables.GetComponent<dalvevikGlobalVariables>().Initialize();
 		}
-        return sceneGlobalVariables.GetComponent<dalvevikGlobalVariables>();
+		dalvevikGlobalVariables gv = sceneGlobalVariables.GetComponent<dalvevikGlobalVariables>();
+		if (!gv.initialized) gv.Initialize();
+        return gv;
     }
 	
 	public void Initialize()

@@ -455,6 +455,7 @@ public class dalvevikJoystick : MonoBehaviour, IMenuButtonUpListener, IMenuAppea
 		if(holdAStateTimeLeft==0){
 			aHold = false;
 		}
+		CheckJoystick();
 	}
 	
 	public bool MenuButtonPressed()

@@ -627,7 +627,7 @@ public partial class dalvevikMainMenu : dalvevikScene
 		dalvevikUIHelper.GUILayoutLabel(versionLabel, dalvevikUIHelper.smallText);
 		
 		GUILayout.FlexibleSpace();
-		if (dalvevikNet.networkSystem == dalvevikNetworkController.NetworkSystem.None)
+		if (dalvevikNet.networkSystem == dalvevikNetworkController.NetworkSystem.Offline)
 		{
 			dalvevikUIHelper.GUILayoutLabel("<color=#666666>Network Status:</color> <color=#ff0000>Offline Mode!</color>", dalvevikUIHelper.smallText);
 		}

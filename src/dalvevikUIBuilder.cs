@@ -1282,7 +1282,7 @@ public class dalvevikUIBuilder : MonoBehaviour {
 
 	// Return if we are down, but only if we are down just once
 	// Otherwise we get multiple on fires
-	public bool InputDown(string key, bool flushIfTrue) {
+	public bool InputDown(string key, bool flushIfTrue = false) {
 
 		if (this.inputState == null)
 			return false;
@@ -1800,7 +1800,7 @@ public class dalvevikUIBuilder : MonoBehaviour {
 	// Handle Object Labels
 	public void RemoveObejctLabel(dalvevikStats stats) {
 
-		if (stats == null)
+		if (stats == null || this.statsList == null)
 			return;
 
 		System.Guid g = stats.localGUID;
@@ -1811,6 +1811,7 @@ public class dalvevikUIBuilder : MonoBehaviour {
 		this.labelList.Remove(g);
 
 		string labelKey = "objectLabel_" + g.ToString();
+		this.dalvevikGlobal.RemoveCache(labelKey);
 		
 		// See if our label is already there.
 		Element currentLabel = UI.document.getElementById(labelKey);

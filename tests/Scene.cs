@@ -16,8 +16,21 @@ public abstract class Scene : IDisposable
         Debug.errors.Clear();
     }
 
+    StandInServer server;
+
+    /// <summary>Starts the stand-in game server on a free loopback port and points the game's hosts at it.</summary>
+    protected StandInServer StartServer()
+    {
+        server = StandInServer.Start(0, 0);
+        WWW.hosts["www.gameservice.example"] = server.BaseUrl;
+        WWW.hosts["www.eventapi.example"] = server.BaseUrl;
+        return server;
+    }
+
     public virtual void Dispose()
     {
+        server?.Stop();
+        WWW.hosts.Clear();
         Engine.Reset(dataFolder);
         try { Directory.Delete(dataFolder, true); } catch (IOException) { }
     }

@@ -10,6 +10,9 @@ namespace PowerUI
     public static class UI
     {
         static Renderman renderer;
+        static readonly List<Element> pendingMouseUps = new List<Element>();
+
+        static UI() { Engine.FrameHooks += ReleaseMouse; }
 
         /// <summary>The document; null until Start.</summary>
         public static Document document { get; private set; }
@@ -50,6 +53,7 @@ namespace PowerUI
             Rate = 30;
             Redraws = 0;
             Element.focusedElement = null;
+            pendingMouseUps.Clear();
             PowerUI.Css.RoundCorner.Resolution = 4;
         }
 
@@ -66,8 +70,9 @@ namespace PowerUI
         /// (ignoring case), else whose own text equals it (ignoring case; the innermost such element). Among these,
         /// one that handles the click itself (a mouse handler, a form, a submit button in a form) goes first. An
         /// element with no handler passes the click to its nearest ancestor with a mouse handler; a text input,
-        /// textarea or select takes the focus instead. Fires onmousedown, onmouseup and onclick, and a form's
-        /// onsubmit when the click is on the form or on a submit button in it. False if no element matched.
+        /// textarea or select takes the focus instead. Fires onmousedown and onclick, and a form's onsubmit when
+        /// the click is on the form or on a submit button in it; onmouseup fires on the next frame, so the button is
+        /// held down for one frame. False if no element matched.
         /// Not part of PowerUI.</summary>
         public static bool Click(string target)
         {
@@ -99,11 +104,18 @@ namespace PowerUI
             else Element.focusedElement = null;
 
             Events.Run(clicked, "onmousedown", new UIEvent(clicked, "mousedown"));
-            Events.Run(clicked, "onmouseup", new UIEvent(clicked, "mouseup"));
+            pendingMouseUps.Add(clicked);
             Events.Run(clicked, "onclick", new UIEvent(clicked, "click"));
             Element form = Events.FormSubmittedBy(clicked);
             if (form != null) Events.Run(form, "onsubmit", new FormData(form));
             return true;
+        }
+
+        static void ReleaseMouse()
+        {
+            Element[] ups = pendingMouseUps.ToArray();
+            pendingMouseUps.Clear();
+            foreach (Element e in ups) Events.Run(e, "onmouseup", new UIEvent(e, "mouseup"));
         }
 
         static bool IsInside(Element inner, Element outer)

@@ -71,7 +71,8 @@ namespace UnityEngine
         public Coroutine StartCoroutine(IEnumerator routine)
         {
             var co = new Coroutine(this, routine);
-            if (co.Advance()) coroutines.Add(co);
+            coroutines.Add(co);
+            if (!co.Advance()) coroutines.Remove(co);
             return co;
         }
 

@@ -1,0 +1,5 @@
+public class SubButton
+{
+	public string text = string.Empty;
+	public bool active;
+}

@@ -1,0 +1,21 @@
+using UnityEngine;
+
+/// <summary>
+/// The object that hosts the scene's services (game service, actions, audio, network, HUD, joystick, chat, options).
+/// It comes from its prefab when the scene has none, as the global variables do.
+/// </summary>
+public class dalvevikSceneController : MonoBehaviour
+{
+	public static GameObject GetSceneControllerGameObject()
+	{
+		GameObject go = GameObject.Find("SceneController");
+		if (go == null) go = GameObject.Find("SceneController(Clone)");
+		if (go == null) go = (GameObject)Instantiate(Resources.Load(dalvevikGlobalVariables.resourceSceneController));
+		return go;
+	}
+
+	public static dalvevikSceneController GetSceneController()
+	{
+		return GetSceneControllerGameObject().GetComponent<dalvevikSceneController>();
+	}
+}
