@@ -1,7 +1,7 @@
 // The start program: does the Unity player's part. It sets up the stand-in engine, creates the opening scene's first
 // object, runs frames and follows an input script (a file named on the command line, or stdin), printing the screen.
 //   frames N | wait SECONDS | click TEXT-OR-NAME (an IMGUI control, else a HUD element by id, value or text) | type NAME TEXT | key KEY | hold KEY | release KEY
-//   axis NAME VALUE | button NAME 0|1 | mouse X Y [0|1] | print | quit        (lines starting with # are comments)
+//   axis NAME VALUE | button NAME 0|1 | mouse X Y [0|1] | room NAME GAMETYPE TEAMLIST | print | quit        (lines starting with # are comments)
 // Options: --width W --height H --url "?name=value&..." (the page address the game reads its query string from).
 using System;
 using System.Globalization;
@@ -24,9 +24,12 @@ static class Program
             else scriptFile = args[i];
         }
         Engine.Reset();
+        System.Reflection.Assembly.Load("Game"); // nothing here names a game type, so its assembly is loaded by name
         Type opening = Engine.FindType(OpeningScene);
         if (opening != null) new GameObject("MainMenu").AddComponent(opening);
         else Console.WriteLine("(the build does not hold " + OpeningScene + " yet: the scene starts empty)");
+        // Leaving the game loads the menu level (0) again; the game level's objects come from the game's own code.
+        Engine.levelLoader = level => { if (level == "0" && opening != null) new GameObject("MainMenu").AddComponent(opening); };
         Engine.Step();
 
         TextReader script = scriptFile == null ? Console.In : new StreamReader(scriptFile);
@@ -62,7 +65,9 @@ static class Program
             case "type":
                 GUI.Type(two[0], two.Length > 1 ? two[1] : "");
                 Engine.Step();
-                if (!GUI.lastInputDelivered) Console.WriteLine("  (no field named '" + two[0] + "')");
+                PowerUI.Element input = GUI.lastInputDelivered || PowerUI.UI.document == null ? null : PowerUI.UI.document.getElementById(two[0]);
+                if (input != null) input.value = two.Length > 1 ? two[1] : ""; // else a HUD input by its id
+                else if (!GUI.lastInputDelivered) Console.WriteLine("  (no field named '" + two[0] + "')");
                 break;
             case "key": InputFeed.Tap(Key(rest)); Engine.Step(); break;
             case "hold": InputFeed.Key(Key(rest), true); break;
@@ -74,6 +79,10 @@ static class Program
                 InputFeed.Mouse(float.Parse(m[0], CultureInfo.InvariantCulture), float.Parse(m[1], CultureInfo.InvariantCulture), m.Length > 2 && m[2] == "1");
                 break;
             case "print": Print(); break;
+            case "room": // a ship room of other players, listed in the lobby: room NAME GAMETYPE TEAMLIST-JSON
+                string[] r = rest.Split(new[] { ' ' }, 3);
+                PhotonCloud.CreateRemoteRoom(r[0], new ExitGames.Client.Photon.Hashtable { { "gameType", r[1] }, { "teamList", r.Length > 2 ? r[2] : "" } }, 1);
+                break;
             case "quit": Engine.quitRequested = true; break;
             default: Console.WriteLine("  (unknown command)"); break;
         }

@@ -9,6 +9,8 @@ public class ShipConsole : MonoBehaviour
 
 	public ConsoleType currentDrawingConsole = ConsoleType.Captain;
 	public ShipConsoleHelm shipConsoleHelm;
+	public ShipConsoleEngineering shipConsoleEngineering;
+	public ShipConsoleGM shipConsoleGM;
 	public List<GameObject> fullObjectList = new List<GameObject>();
 	public bool initialized;
 	public bool warpMode;
@@ -26,7 +28,7 @@ public class ShipConsole : MonoBehaviour
 
 	// The seats of each crew size, in dalvevikInterface.InterfaceType order (as in UIHelper's station popup).
 	// The captain also works every station that has no seat on the ship.
-	private static string[] crewSeats = {
+	public static string[] crewSeats = {
 		"Captain", "Captain Tactical", "Captain Engineering Science",
 		"Captain Helm Tactical Engineering", "Captain Helm Tactical Engineering Science" };
 
@@ -64,6 +66,13 @@ public class ShipConsole : MonoBehaviour
 		shipConsoleHelm.parentConsole = this;
 		shipConsoleHelm.dalvevikUIHelper = dalvevikUIHelper;
 		shipConsoleHelm.uiBuilder = uiBuilder;
+		if (shipConsoleEngineering == null) shipConsoleEngineering = GetComponent<ShipConsoleEngineering>();
+		shipConsoleEngineering.parentConsole = this;
+		shipConsoleEngineering.dalvevikUIHelper = dalvevikUIHelper;
+		shipConsoleEngineering.uiBuilder = uiBuilder;
+		if (shipConsoleGM == null) shipConsoleGM = GetComponent<ShipConsoleGM>();
+		shipConsoleGM.parentConsole = this;
+		shipConsoleGM.dalvevikUIHelper = dalvevikUIHelper;
 
 		foreach (ConsoleType t in System.Enum.GetValues(typeof(ConsoleType)))
 			if (t.ToString().ToLower() == dalvevikGlobal.Get("consoleName").ToLower()) currentDrawingConsole = t;
@@ -77,7 +86,9 @@ public class ShipConsole : MonoBehaviour
 		if (shipInterface != null) shipInterface.console = this;
 		currentTarget = null;
 		shipConsoleHelm.Reset();
+		shipConsoleEngineering.Reset();
 		initialized = false;
+		dalvevikCamera.Follow(go);
 	}
 
 	void Update()
@@ -85,8 +96,11 @@ public class ShipConsole : MonoBehaviour
 		if (shipInterface == null)
 		{
 			initialized = false;
+			// a crew member's ship, or the escape pod, is the one that has the team's name
 			GameObject go = GameObject.FindGameObjectWithTag("LocalPlayer");
+			if (go == null) go = dalvevikInterface.FindByObjectID(dalvevikGlobal.Get("teamName"));
 			if (go == null || go.GetComponent<dalvevikInterface>() == null) return;
+			go.tag = "LocalPlayer";
 			SetShip(go);
 		}
 
@@ -145,6 +159,8 @@ public class ShipConsole : MonoBehaviour
 			shipConsoleHelm.DrawHelmControls(hideUI, shipInterface, UIHelper.HexToColor(dalvevikUIHelper.GetConsoleColor(ConsoleType.Helm)), xScale, yScale);
 			foreach (dalvevikShipComponent c in shipInterface.allComponents)
 				if (c.consoleType == dalvevikShipComponent.ConsoleType.Helm && !(c is dalvevikEngine) && !(c is dalvevikWarpDrive)) buttonID++;
+			dalvevikWarpDrive warp = ship.GetComponentInChildren<dalvevikWarpDrive>();
+			if (warp != null && !hideUI) warp.DrawWarp(xScale, yScale);
 		}
 
 		// The other stations' components, numbered per class as the helm does, on the buttons after the helm's.
@@ -155,7 +171,7 @@ public class ShipConsole : MonoBehaviour
 			typeCount[c.GetType()] = instanceNo;
 
 			ConsoleType t = (ConsoleType)(int)c.consoleType;
-			if (t == ConsoleType.Helm || !Covers(t)) continue;
+			if (t == ConsoleType.Helm || t == ConsoleType.Engineering || !Covers(t)) continue;
 
 			if (dalvevikUIHelper.ButtonIDPressed(buttonID, c is dalvevikWeapon ? "FireAll" : string.Empty) && c.CanActivate())
 				c.ConsoleActivate(shipInterface, instanceNo);
@@ -163,6 +179,18 @@ public class ShipConsole : MonoBehaviour
 			if (!hideUI) c.Draw(shipInterface, instanceNo, xScale, yScale, buttonID);
 			buttonID++;
 		}
+
+		// Engineering draws its panels and its components on the next buttons, then the shield's modulation.
+		if (Covers(ConsoleType.Engineering))
+		{
+			shipConsoleEngineering.firstButtonID = buttonID;
+			shipConsoleEngineering.Draw(hideUI, 400 * xScale, 400 * xScale, shipInterface, xScale, yScale);
+			foreach (dalvevikShipComponent c in shipInterface.allComponents)
+				if (c.consoleType == dalvevikShipComponent.ConsoleType.Engineering) buttonID++;
+			shipConsoleEngineering.DrawShieldFreqChange(hideUI, shipInterface, false, xScale, yScale, new Rect(), buttonID);
+		}
+
+		if (drawGM) shipConsoleGM.Draw(UIHelper.HexToColor(dalvevikUIHelper.GetConsoleColor(currentDrawingConsole)), 400 * xScale, 400 * xScale, shipInterface, xScale, yScale);
 	}
 
 	// The stations this ship has seats for, then the view screens.
@@ -188,6 +216,7 @@ public class ShipConsole : MonoBehaviour
 	{
 		currentDrawingConsole = t;
 		dalvevikGlobal.Set("consoleName", t.ToString().ToLower());
+		dalvevikNetworkController.GetSceneNetworkController().SeatCrew();
 		shipConsoleHelm.Reset();
 		if (GetEngine() != null) GetEngine().SetTurn(Vector3.zero);
 		uiBuilder.SwitchConsole();

@@ -37,6 +37,8 @@ public class ShipConsoleEngineering : MonoBehaviour
 	private dalvevikGlobalVariables dalvevikGlobal;
 
 	public bool hideConsole;
+	// The first button ID of the components drawn here (after the helm's, when the captain works both stations).
+	public int firstButtonID;
 	private bool doTheTightenUp = false;
 
 	private dalvevikStats parentStats;
@@ -46,6 +48,7 @@ public class ShipConsoleEngineering : MonoBehaviour
 
 	public void Reset()
 	{		
+		parentStats = null;
 	}
 
 	void Start() 
@@ -73,7 +76,7 @@ public class ShipConsoleEngineering : MonoBehaviour
 
 	public void Draw(bool hideUI, float leftSideWidth, float rightSideWidth, dalvevikInterface targetInterface, float xScale, float yScale)
 	{		
-		// parentStats is cached from the first non-null interface and is not replaced later.
+		// parentStats is cached from the first non-null interface until Reset (a new ship).
 		if (parentStats == null && targetInterface != null)
 		{
 			parentStats = targetInterface.GetStats();
@@ -92,7 +95,7 @@ public class ShipConsoleEngineering : MonoBehaviour
 			doTheTightenUp = true;
 		}
 
-		int currentButtonID = 0;
+		int currentButtonID = firstButtonID;
 		
 		int totalCmp = 0;
 		for (int loop = 0; loop < targetInterface.allComponents.Length; loop ++)

@@ -330,7 +330,7 @@ public class ShipConsoleGM : MonoBehaviour
       GUILayout.BeginArea(listRectFudge);
 
       // Index 0 is the header such as "Alien-". The last element is the empty string left by the
-      // trailing newline and still gets a blank button.
+      // trailing newline, which gets no button.
       string[] vals = cols[col].Split('\n');
       string team = vals[0].Replace("\n",string.Empty);
 
@@ -340,6 +340,7 @@ public class ShipConsoleGM : MonoBehaviour
       {
 
         string shipbutton = vals[i];
+        if(shipbutton == string.Empty) continue;
 
         // Strip the faction prefix for the label, e.g. "Alien-Mothership" shows as "Mother". The
         // full name is what gets sent to /spawn.

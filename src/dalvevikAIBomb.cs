@@ -88,9 +88,7 @@ public class dalvevikAIBomb : dalvevikAI
             return true;
         }
 
-        // The name is lowercased before StartsWith, so this mixed-case prefix can never match as
-        // written.
-        if(go.name.ToLower().Replace("(clone)", string.Empty).StartsWith("TransportShip"))
+        if(go.name.ToLower().Replace("(clone)", string.Empty).StartsWith("transportship"))
         {
             return true;
         }

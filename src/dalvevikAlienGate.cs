@@ -203,6 +203,14 @@ public class dalvevikAlienGate : MonoBehaviour {
 	int GetColor(int playerFaction) {
 		
 		dalvevikGameType currentType = dalvevikGlobal.GetGameType();
+		if (playerFaction < 0 || playerFaction >= currentType.teamNameList.Length) {
+			return playerFaction;
+		}
+		// Race team names (Human, Zurna, Davul, Santoor, Udu) are in the color slot order.
+		int race = System.Array.IndexOf(dalvevikGlobalVariables.raceNameList, currentType.teamNameList[playerFaction]);
+		if (race >= 0) {
+			return race;
+		}
 		
 		string teamName = currentType.teamNameList[playerFaction].ToLower();
 		if (teamName == "white") {
@@ -237,6 +245,7 @@ public class dalvevikAlienGate : MonoBehaviour {
 			
 		currentFaction = faction;
 		SetCaptureColors(GetColor(faction));
+		Debug.Log("AlienGate: captured by " + objectName + " for faction " + faction + ", " + mr[0].sharedMaterial.name);
 		
 		// Check against trigger delay
 		triggerDelayLeft = triggerDelay;
@@ -260,7 +269,7 @@ public class dalvevikAlienGate : MonoBehaviour {
 			return;	
 		}
 		
-		Vector3 pos = Vector3.zero;
+		Vector3 pos = this.transform.position;
 		Quaternion rot = Quaternion.identity;
 		
 		string coord = dalvevikGlobal.currentCoords + "_lock";

@@ -30,6 +30,13 @@ public class dalvevikAssets : MonoBehaviour {
 		DontDestroyOnLoad(this.gameObject);
 	}
 	
+	// Leaving the game loads the main menu's level again, with its theme.
+	void OnLevelWasLoaded(int level) {
+		if (level == dalvevikNetworkController.menuLevel) {
+			CrossFadeMusic(MusicType.Theme);
+		}
+	}
+	
 	public void CrossFade(MusicType musicType) {
 		dalvevikAudioController ac = dalvevikAudioController.GetSceneAudioController();
 		if (ac == null) {
@@ -52,29 +59,22 @@ public class dalvevikAssets : MonoBehaviour {
 		}
 	}
 	
-	/// <summary>
-	/// Returns false only when _Assets is missing; a missing component on that object is not
-	/// checked.
-	/// </summary>
 	public static bool CrossFadeMusic(MusicType musicType) {
 		
-		GameObject assetsGo = GameObject.Find("_Assets");
-		if (assetsGo == null) {
-			Debug.Log("_Assets not found.");
-			return false;
-		}
-		
-		dalvevikAssets assets = assetsGo.GetComponent<dalvevikAssets>();
+		dalvevikAssets assets = GetSceneAssets();
+		Debug.Log("Music: " + musicType);
 		assets.CrossFade(musicType);
 		
 		return true;
 	}
 	
+	// _Assets comes from its prefab when the scene has none.
 	public static dalvevikAssets GetSceneAssets() {
 		
 		GameObject assetsGo = GameObject.Find("_Assets");
 		if (assetsGo == null) {
-			return null;
+			assetsGo = (GameObject)Instantiate(Resources.Load(dalvevikGlobalVariables.resourceAssets));
+			assetsGo.name = "_Assets";
 		}
 		
 		dalvevikAssets assets = assetsGo.GetComponent<dalvevikAssets>();

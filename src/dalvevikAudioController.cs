@@ -93,6 +93,9 @@ public class dalvevikAudioController : MonoBehaviour
 		SetSpeachVolume(PlayerPrefs.GetFloat("dalvevikAudioController_Speach", 1.0f));
 		
 		initialized = true;
+		
+		// The scene controller comes with the main menu, the first scene: its theme starts.
+		dalvevikAssets.CrossFadeMusic(dalvevikAssets.MusicType.Theme);
 	}
 	
 	private void InitVoiceChat()

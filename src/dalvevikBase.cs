@@ -54,7 +54,7 @@ public class dalvevikBase : MonoBehaviour {
 			return;	
 		}
 		// A base named Base-Red or Red-BaseBig becomes Red, which must match a team name exactly.
-		string baseName = stats.objectName.Replace("Base-","").Replace("-Base","").Replace("BaseBig-","").Replace("-BaseBig","");
+		string baseName = stats.objectName.Replace("BaseBig-","").Replace("-BaseBig","").Replace("Base-","").Replace("-Base","");
 		for (int i=0; i<gameType.numberOfTeams; ++i) {
 			if (gameType.teamNameList[i] == baseName) {
 				faction = i;

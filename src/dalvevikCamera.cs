@@ -67,6 +67,10 @@ public class dalvevikCamera : MonoBehaviour {
 	public bool 			debugCamera;
 	float 					oldDistance;
 
+	public Vector3			followOffset			= new Vector3(0f, 20f, -80f);
+	public float			freeLookSpeed			= 0.3f;
+	Vector3					lastMouse;
+	
 	dalvevikRadarController 		radarController;
 	
 	Behaviour flareLayer = null;
@@ -95,8 +99,7 @@ public class dalvevikCamera : MonoBehaviour {
 		
 		freeCamera = this.transform.FindChild("FreeCamera");
 		
-		GameObject rgo = GameObject.Find("_radar");
-		radarController = rgo.GetComponent<dalvevikRadarController>();
+		radarController = dalvevikRadarController.GetSceneRadar();
 		
 		// Looked up by name; HandleViewMode uses it without a null check.
 		flareLayer = (Behaviour)GetComponent("FlareLayer");
@@ -170,14 +173,44 @@ public class dalvevikCamera : MonoBehaviour {
 	{
 		if (updateMethod == UpdateMethod.Update)
 			UpdateCamera (Time.deltaTime);
+		FreeLook();
 		HandleViewMode();
+	}
+	
+	// Holding the right mouse button looks about as the mouse moves; letting it go looks ahead again.
+	void FreeLook() {
+		Vector3 m = Input.mousePosition;
+		if (Input.GetMouseButton(1)) {
+			FreeRotate((m.x - lastMouse.x) * freeLookSpeed, (lastMouse.y - m.y) * freeLookSpeed);
+		} else if (Input.GetMouseButtonUp(1)) {
+			Debug.Log("Camera: free look " + freeCamera.localEulerAngles + ", back ahead");
+			ResetFreeCamera();
+		}
+		lastMouse = m;
+	}
+	
+	// The main camera (from its prefab when the scene has none) follows the ship from its CameraMount child, which is
+	// made at followOffset when the ship has none.
+	public static dalvevikCamera Follow(GameObject ship) {
+		Camera main = Camera.main;
+		GameObject go = main != null ? main.gameObject : (GameObject)Instantiate(Resources.Load(dalvevikGlobalVariables.resourceMainCamera));
+		dalvevikCamera cam = go.GetComponent<dalvevikCamera>();
+		Transform mount = ship.transform.Find("CameraMount");
+		if (mount == null) {
+			mount = new GameObject("CameraMount").transform;
+			mount.parent = ship.transform;
+			mount.localPosition = cam.followOffset;
+			mount.localRotation = Quaternion.identity;
+		}
+		cam.SetObservingTransform(ship.transform, mount, true, true);
+		Debug.Log("Camera: following " + dalvevikStats.GetObjectStats(ship).objectName);
+		return cam;
 	}
 	
 	void HandleViewMode() {
 		
 		if (radarController == null) {
-			GameObject rgo = GameObject.Find("_radar");
-			radarController = rgo.GetComponent<dalvevikRadarController>();
+			radarController = dalvevikRadarController.GetSceneRadar();
 		}
 		
 		if (radarController == null) {
@@ -189,9 +222,11 @@ public class dalvevikCamera : MonoBehaviour {
 		if (radarController.display && this.camera.cullingMask != 0) {
 			this.camera.cullingMask = 0;
 			flareLayer.enabled = false;
+			Debug.Log("Camera: radar view");
 		} else if (!radarController.display && this.camera.cullingMask == 0) {
 			this.camera.cullingMask = dalvevikGlobalVariables.layersForMainCamera;
 			flareLayer.enabled = true;
+			Debug.Log("Camera: world view");
 		}
 		
 	}

@@ -1204,7 +1204,7 @@ public class dalvevikGameService : MonoBehaviour
 		
 		if (action == "chatlist" || action == "chatlistv2" || action == "chatadd" || action == "chatListNoSession" || action == "chatListNoSessionv2")
 		{
-			chatData = data;
+			userSessionList = chatData = data;
 			return;
 		}
 
@@ -1239,6 +1239,7 @@ public class dalvevikGameService : MonoBehaviour
 				string teamName = dalvevikGlobal.Get("teamName");
 				
 				dalvevikNet.SetScenarioDetails(id, jsonBlockDetails, teamName);				
+				SetDetails(id, jsonBlockDetails);
 			}
 			catch
 			{

@@ -28,6 +28,7 @@ public class dalvevikGameType
 	public string localShipLayout = string.Empty;
 	public string finalGameStatus = string.Empty;
 	public List<string> playlist = new List<string>();
+	public List<dalvevikMission> missions = new List<dalvevikMission>();
 
 	public dalvevikGameType()
 	{
@@ -73,6 +74,7 @@ public class dalvevikGameType
 		if (m is string && (string)m != string.Empty) map = new dalvevikMap(roomName, (string)m);
 		else if (m is Dictionary<string, object>) map = new dalvevikMap(roomName, (Dictionary<string, object>)m);
 		else if (m is List<object>) map = new dalvevikMap(roomName, (List<object>)m);
+		foreach (object o in GetList(d, "missions") ?? new List<object>()) missions.Add(new dalvevikMission(o as Dictionary<string, object>));
 		List<object> actions = GetList(d, "actions");
 		if (actions == null) return;
 		foreach (object o in actions)
@@ -88,7 +90,8 @@ public class dalvevikGameType
 		return dalvevikGlobalVariables.GetSceneGlobalVariables().GetGameType(playlist[index]);
 	}
 
-	// the "screen" score: the scenario is over, its status is shown and its running actions stop
+	// the "screen" score: the scenario is over, its status is shown, its running actions stop, and then the players
+	// leave for the main menu
 	public void SetGameOver()
 	{
 		dalvevikAction ac = dalvevikAction.GetSceneActionController();
@@ -98,6 +101,8 @@ public class dalvevikGameType
 		if (finalGameStatus == "Failure") net.ShowFailure(string.Empty);
 		else if (finalGameStatus == "Success") net.ShowSuccess(string.Empty);
 		else net.ShowText("Game Over", string.Empty, 10f);
+		dalvevikAssets.CrossFadeMusic(finalGameStatus == "Success" ? dalvevikAssets.MusicType.Win : dalvevikAssets.MusicType.Lose);
+		net.EndGame(10f);
 	}
 
 	// spawns a fleet for the location's size (locationType) in its race (a colour name), grouped as given

@@ -985,6 +985,8 @@ public class dalvevikGlobalVariables : MonoBehaviour
 	public static string resourceUIController = "UI/UIController";
 	public static string resourceShipConsoleController = "UI/ShipConsoleController";
 	public static string resourceRadar = "UI/Radar";
+	public static string resourceMainCamera = "UI/MainCamera";
+	public static string resourceAssets = "UI/Assets";
 	
 	public static string resourceEnvironmentAeon = "Environment/Aeon";
 	public static string resourceEnvironmentOutpost = "Environment/Outpost";

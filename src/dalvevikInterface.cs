@@ -44,7 +44,8 @@ public class dalvevikInterface : MonoBehaviour
 
 	// message code and system class
 	static readonly string[] codes = { "e", "dalvevikEngine", "w", "dalvevikWeapon", "s", "dalvevikShield", "c", "dalvevikScanner",
-		"r", "dalvevikTractorBeam", "m", "dalvevikShieldTransfer", "k", "dalvevikCloak", "f", "dalvevikDeflector", "o", "dalvevikPushForce", "h", "dalvevikHack" };
+		"r", "dalvevikTractorBeam", "m", "dalvevikShieldTransfer", "k", "dalvevikCloak", "f", "dalvevikDeflector", "o", "dalvevikPushForce", "h", "dalvevikHack",
+		"n", "dalvevikRam", "u", "dalvevikMultiEffectControl" };
 
 	public static string CodeOf(dalvevikShipComponent c)
 	{
@@ -162,11 +163,14 @@ public class dalvevikInterface : MonoBehaviour
 	public dalvevikShieldTransfer[] GetShieldTransfers() { PreInitialize(); return shieldTransfers; }
 	public dalvevikDropAThing[] GetDropAThings() { PreInitialize(); return dropAThings; }
 	public dalvevikDeflector[] GetDeflectors() { PreInitialize(); return deflectors; }
+	public dalvevikShipComponent[] GetTeleporters() { return new dalvevikShipComponent[0]; }
 	public dalvevikShield GetTheShield() { PreInitialize(); return shields.Length > 0 ? shields[0] : null; }
 	public bool HasDAT() { return GetDropAThings().Length > 0; }
 	public bool HasForceField() { return GetDeflectors().Length > 0; }
 	public bool HasShieldTransfer() { return GetShieldTransfers().Length > 0; }
 	public bool HasCloak() { return GetCloaks().Length > 0; }
+	public dalvevikPushForce[] GetPushForces() { return GetComponentsInChildren<dalvevikPushForce>(); }
+	public bool HasPushForce() { return GetPushForces().Length > 0; }
 
 	public dalvevikStats GetStats() { PreInitialize(); return stats; }
 	public string ObjectID() { return GetStats().objectName; }
@@ -238,6 +242,7 @@ public class dalvevikInterface : MonoBehaviour
 		PreInitialize();
 		string[] p = msg.Split('|');
 		if (p[0] == "ex" || p[0] == "targetex") { ReceiveData(msg.Substring(p[0].Length + 1)); return; }
+		dalvevikMissionControl.Message(this, msg);
 		if (p.Length < 2) return;
 		if (p[0] == "a") Command(p);
 		else if (p[0] == "i") { PhotonView pv = GetComponent<PhotonView>(); if (PhotonNetwork.inRoom && !PhotonNetwork.offlineMode && pv != null && pv.viewID != 0) pv.RPC("RPCInfo", PhotonTargets.Others, msg); }
@@ -300,9 +305,10 @@ public class dalvevikInterface : MonoBehaviour
 		else if (p[1] == "a" && p.Length > 3) { ai.dontAttack = p[2] == "1"; ai.useAIControllerTargeting = p[3] == "1"; }
 	}
 
-	// splash damage to everything within splashDistance, then death
+	// splash damage to everything within splashDistance, then death; only once (a mine reports each collider it touches)
 	void Detonate()
 	{
+		if (stats.healthCurrent <= 0f) return;
 		foreach (dalvevikInterface i in FindObjectsOfType(typeof(dalvevikInterface)))
 		{
 			if (i == this || i.removed) continue;
@@ -316,6 +322,7 @@ public class dalvevikInterface : MonoBehaviour
 	public void Die()
 	{
 		if (removed) return;
+		dalvevikMissionControl.Message(this, "a|d");
 		RunAction(deathAction);
 		if (group != string.Empty && groupDeathAction != string.Empty)
 		{
@@ -323,6 +330,7 @@ public class dalvevikInterface : MonoBehaviour
 			foreach (dalvevikInterface i in FindObjectsOfType(typeof(dalvevikInterface))) if (i != this && !i.removed && i.group == group) last = false;
 			if (last) RunAction(groupDeathAction);
 		}
+		if (tag == "LocalPlayer") dalvevikNetworkController.GetSceneNetworkController().ShipDestroyed(this);
 		Remove();
 	}
 

@@ -4,15 +4,6 @@ using ExitGames.Client.Photon;
 
 public partial class dalvevikMainMenu : dalvevikScene
 {
-	enum MenuState
-	{
-		Loading,
-		MainScreen,
-		ChooseShip,
-		ChooseStation,
-		ChooseOmega,
-		ChooseModified
-	}
 
 	/// <summary>
 	/// Returns true only when the launch is blocked waiting for a team choice. Every other path,

@@ -39,7 +39,7 @@ public partial class dalvevikMainMenu : dalvevikScene {
 		for (int n = 0; n < assignments.Length; ++n) {
 			string[] temp = assignments[n].Split('=');
 			// A pair without '=' maps to an empty value.
-			var name = WWW.UnEscapeURL(temp[0]), value = temp.Length > 1 ? WWW.UnEscapeURL(temp[1]) : string.Empty;
+			string name = WWW.UnEscapeURL(temp[0]), value = temp.Length > 1 ? WWW.UnEscapeURL(temp[1]) : string.Empty;
 			// A repeated name keeps its last value, and anything after a second '=' in one pair is
 			// dropped.
 			pairs[name] = value;
@@ -47,8 +47,13 @@ public partial class dalvevikMainMenu : dalvevikScene {
 		return pairs;
 	}
 	
+	// Applies the start address's query (kioskmode, desireddeviceid, desiredconsole …) to the global settings, once.
 	void TryQueryString() {
+		if (triedQueryString) return;
 		triedQueryString = true;
+		foreach (KeyValuePair<string, string> pair in GetQueryParams()) {
+			dalvevikGlobal.Set(pair.Key, pair.Value);
+		}
 	}
 	
 	private bool AskFeedback() {

@@ -1,6 +1,49 @@
 using UnityEngine;
+using System.Collections;
+using System.Collections.Generic;
 
 public partial class dalvevikMainMenu : dalvevikScene {
+    // Fields
+    MenuState menuState = MenuState.Begin;
+    // The control names of each screen, in the order the joystick moves through them.
+    int menuIndex;
+    string[] currentMenuList;
+    string[] btnListOfflineMode = { "btnPlay", "btnOptions", "btnNetworkSettings", "btnCredits" };
+    string[] btnListLoggedIn = { "btnPlay", "btnLogout", "btnOptions", "btnNetworkSettings", "btnCredits" };
+    string[] btnListNotLoggedIn = { "btnLogin", "btnSignup", "btnPlay", "btnOptions", "btnNetworkSettings", "btnCredits" };
+    string[] btnNetworkSettingsListCurrent = { "btnNetworkSetupOffline", "btnNetworkSetupInternet", "btnNetworkSetupLAN", "btnNetworkSetupOK" };
+    int btnNetworkSettingsListIndex;
+    string[] btnLoginScreenListCurrent;
+    string[] btnLoginScreenListLogin = { "btnTxtLogin", "btnTxtPassword", "btnTxtLoginRemember", "btnTxtLoginCancel", "btnTxtLoginOK" };
+    string[] btnLoginScreenListSignup = { "btnTxtLogin", "btnTxtEmail", "btnTxtPassword", "btnTxtLoginRemember", "btnTxtLoginCancel", "btnTxtLoginOK" };
+    int btnLoginScreenListIndex;
+    string[] btnShipTypeListShips = { "txtShipName", "txtShipPassword", "btnChooseShip0", "btnBack" };
+    string[] btnShipTypeListExtra = { "btnTxtShipName", "btnTxtShipPassword", "btnChooseShip0", "btnBack" };
+    string[] btnShipTypeListCurrent;
+    int shipTypeListIndex;
+    string[] launchMenu = { "btnLaunch", "btnBack" };
+    int launchMenuIndex;
+    bool drawingNetworkSettings, drawingCredits, drawingLogin, drawingSignup, drawingExtraLogin, drawingHelp;
+    bool showNameInUse, showNeedsUpgrade, showNeedsAccount, showNoScenario, showShipNameInUse;
+    bool joining, clickedJoin, justClickedSignupLogin, firstPass, shortTop, triedQueryString, privateRoom, rememberMe, waitingForWebAPI;
+    float webAPIOverTimeLeft, timeOffLineLeft, scrollViewHeight, newsTicker = 1f;
+    int shipCount, totalRowsDisplayed, rowsThatFit, userListRows, newsPos, hasBeenCaptain, tempPasswordStatus, selectedFaction = -1;
+    RoomInfo[] roomList;
+    string[] shipTypeRacePrefix = { "Ship", "Alien", "Yellow", "Red", "Green", "Blue" };
+    // Each faction's ship types, one per crew size.
+    string[] whiteList = ShipTypes("Ship"), yellowList = ShipTypes("Yellow"), redList = ShipTypes("Red"), greenList = ShipTypes("Green"), blueList = ShipTypes("Blue");
+    string teamList = string.Empty;
+    dalvevikScrollBar roomListScrollBar = new dalvevikScrollBar(), scenarioListScrollBar = new dalvevikScrollBar(), userListScrollBar = new dalvevikScrollBar();
+    dalvevikTween optionTween;
+    dalvevikVersion version;
+    dalvevikGameType currentSelectedGameType, roomGameType;
+    string currentGameTypeGroup = "beginners";
+    string shipName = string.Empty, shipPassword = string.Empty, shipTypeSelected = string.Empty, joiningPhrase = string.Empty;
+    string txtLogin = string.Empty, txtPassword = string.Empty, txtEmail = string.Empty;
+    // The ship picked to join (DoJoining).
+    string joinConsole, joinTeamName, joinRoomName, joinShipType, joinHashedPassword;
+    dalvevikGameType joinGameType;
+
     // Methods
     private void DrawNetworkSettings() {
         // Clamp first: the button list can be swapped for a shorter one between frames, and every
@@ -686,5 +729,519 @@ public partial class dalvevikMainMenu : dalvevikScene {
             }
             i++;
         }
+    }
+
+    void Awake() {
+        FindSceneObjects();
+        version = dalvevikVersion.GetSceneVersion();
+        optionTween = new dalvevikTween();
+        btnShipTypeListCurrent = btnShipTypeListShips;
+    }
+
+    // The saved settings come back first; the remembered login is tried a frame later, once the scene's services have
+    // started (the network system among them).
+    IEnumerator Start() {
+        dalvevikNet.lanServer = PlayerPrefs.GetString("lanServer", dalvevikNet.lanServer);
+        shipName = PlayerPrefs.GetString("shipName", string.Empty);
+        ChooseShipType(PlayerPrefs.GetString("shipType", whiteList[0]));
+        hasBeenCaptain = PlayerPrefs.GetInt("mainMenu_hasBeenCaptain", 0);
+        txtLogin = PlayerPrefs.GetString("txtLogin", string.Empty);
+        rememberMe = txtLogin != string.Empty;
+        TryQueryString();
+        yield return null;
+        if (gs.GetRememberMeKey() != string.Empty) {
+            gs.AutoLogin();
+        }
+    }
+
+    private float userListTimeLeft;
+
+    void Update() {
+        roomList = dalvevikNet.roomList;
+        // The online users panel reads the game service's session list, asked for again every 30 s.
+        userListTimeLeft -= Time.deltaTime;
+        if ((userListTimeLeft <= 0f) && (dalvevikNet.networkSystem == dalvevikNetworkController.NetworkSystem.Internet)) {
+            userListTimeLeft = 30f;
+            gs.RequestChatList();
+        }
+        newsTicker = Mathf.Clamp01(newsTicker - (Time.deltaTime * 30f));
+        // A login, signup, guest or offline play that went through opens the ship screen.
+        if (justClickedSignupLogin && (menuState == MenuState.Begin) && (gs.IsLoggedIn() || gs.isGuest)) {
+            justClickedSignupLogin = false;
+            menuState = MenuState.MainScreen;
+        }
+        // A room that could not be created or joined gives the menu back.
+        if (joining && !dalvevikNet.InRoom() && (PhotonNetwork.connectionStateDetailed != PeerState.Joining)) {
+            joining = false;
+        }
+    }
+
+    // The menu stays until its room is joined. A dialog or prompt that is up takes the clicks from the screen under it.
+    void OnGUI() {
+        GetScale();
+        if (joining || dalvevikNet.InRoom()) {
+            if (joining) {
+                dalvevikUIHelper.CenteredMessage(dalvevikUIHelper.LanguageFilter(joiningPhrase) + "...");
+            }
+            return;
+        }
+        string prompt = PromptText();
+        GUI.enabled = !Overlay() && !drawingExtraLogin && (prompt == string.Empty);
+        DrawTopOfScreen();
+        if (menuState != MenuState.Begin) {
+            DrawOptionbuttons();
+        }
+        DrawMainMenu();
+        if (menuState == MenuState.Begin) {
+            DrawUserList();
+        }
+        if (menuState == MenuState.MainScreen) {
+            DrawServerList();
+        }
+        if ((menuState == MenuState.Begin) || (menuState == MenuState.MainScreen)) {
+            DrawNews();
+        }
+        DrawFooter();
+        if (menuState == MenuState.PickShipType) {
+            launchMenuIndex = dalvevikUIHelper.HandleJoystick(launchMenuIndex, launchMenu);
+        }
+        else if (menuState != MenuState.Begin) {
+            shipTypeListIndex = dalvevikUIHelper.HandleJoystick(shipTypeListIndex, btnShipTypeListCurrent);
+        }
+        GUI.enabled = true;
+        if (drawingNetworkSettings) {
+            DrawNetworkSettings();
+        }
+        else if (drawingCredits) {
+            DrawCredits();
+        }
+        else if (drawingLogin || drawingSignup || drawingExtraLogin) {
+            DrawLoginScreen();
+        }
+        else if (drawingHelp) {
+            DrawHelp();
+        }
+        if ((prompt != string.Empty) && (dalvevikUIHelper.Message(dalvevikUIHelper.LanguageFilter(prompt), true, dalvevikUIHelper.LanguageFilter("OK"), string.Empty) == UIHelper.MessageResults.OK)) {
+            if (gs.errorPending != string.Empty) {
+                gs.errorPending = string.Empty;
+            }
+            else {
+                showNameInUse = showNeedsUpgrade = showNeedsAccount = showNoScenario = showShipNameInUse = false;
+            }
+        }
+    }
+
+    // The prompt to show: an error from the game service first, then the show* flags; empty for none.
+    string PromptText() {
+        if (gs.errorPending != string.Empty) return gs.errorPending;
+        if (showNameInUse) return "Your player name is already in use.";
+        if (showNeedsUpgrade) return "This scenario needs the upgrade.";
+        if (showNeedsAccount) return "This scenario needs an account.\nPlease log in or sign up.";
+        if (showNoScenario) return "That ship flies a scenario you do not have.";
+        if (showShipNameInUse) return "That ship name is not available.\nPlease choose another.";
+        return string.Empty;
+    }
+
+    static string[] ShipTypes(string race) {
+        string[] sizes = System.Enum.GetNames(typeof(dalvevikInterface.InterfaceType));
+        for (int i = 0; i < sizes.Length; i++) {
+            sizes[i] = race + "-" + sizes[i];
+        }
+        return sizes;
+    }
+
+    // "Yellow-Duet" (or "Yellows/Yellow-Duet") gives "Duet".
+    static string CrewSize(string shipType) {
+        return shipType.Substring(shipType.IndexOf('-') + 1);
+    }
+
+    string ShipTypeName(string shipType) {
+        return dalvevikGlobalVariables.ColorToRace(shipType) + " " + CrewSize(shipType);
+    }
+
+    // The ship type to launch: a name such as "Yellow-Duet", or a resource path ("Yellows/Yellow-Duet").
+    void ChooseShipType(string shipType) {
+        shipTypeSelected = shipType.Substring(shipType.LastIndexOf('/') + 1);
+        dalvevikGlobal.Set("shipType", shipTypeSelected);
+    }
+
+    // A race-team scenario's faction is the race of the chosen ship; -1 when no team of that race plays.
+    void SetFactionByRace() {
+        selectedFaction = System.Array.IndexOf(currentSelectedGameType.teamNameList, dalvevikGlobalVariables.ColorToRace(shipTypeSelected));
+    }
+
+    // Whether a ship type seats a console, as ShipConsole seats a crew of its size.
+    bool HasConsole(string shipType, string console) {
+        string seats = ShipConsole.crewSeats[dalvevikGlobalVariables.NameToNumberOfPlayers(CrewSize(shipType)) - 1];
+        return (" " + seats + " ").ToLower().Contains(" " + console.ToLower() + " ");
+    }
+
+    // The menu shows no ship previews (samplers) here, so there is nothing to hide.
+    void HideAllSampler() {
+    }
+
+    void SetCurrentServer(int index) {
+        PlayButtonPress();
+        dalvevikNet.SetCurrentServer(index);
+    }
+
+    void DrawShipNameEntry(Rect containerRect) {
+        dalvevikUIHelper.GUILayoutLabel("Ship Name", dalvevikUIHelper.smallHeading);
+        GUILayout.Space(10f * yScale);
+        if (dalvevikGlobal.isOuya) {
+            shipName = ButtonTextField(shipName, "btnTxtShipName", btnShipTypeListCurrent[shipTypeListIndex], 450f * xScale, false, containerRect);
+        }
+        else {
+            shipName = TextField(shipName, dalvevikUIHelper.largeTextField, 500f * xScale, containerRect, "txtShipName", false);
+        }
+    }
+
+    void DrawShipPasswordEntry(Rect containerRect) {
+        dalvevikUIHelper.GUILayoutLabel("Ship Password (optional)", dalvevikUIHelper.smallHeading);
+        GUILayout.Space(10f * yScale);
+        if (dalvevikGlobal.isOuya) {
+            shipPassword = ButtonTextField(shipPassword, "btnTxtShipPassword", btnShipTypeListCurrent[shipTypeListIndex], 450f * xScale, true, containerRect);
+        }
+        else {
+            shipPassword = TextField(shipPassword, dalvevikUIHelper.largeTextField, 500f * xScale, containerRect, "txtShipPassword", true);
+        }
+    }
+
+    // The ship type last chosen (it is chosen again with its faction after the scenario), and Next, which takes a ship
+    // with a free name on to the scenarios. Locked or without a name, Next is faded and does nothing.
+    void DrawShipTypeEntry(bool locked, Rect containerRect) {
+        dalvevikUIHelper.GUILayoutLabel("Ship Type", dalvevikUIHelper.smallHeading);
+        dalvevikUIHelper.GUILayoutLabel(ShipTypeName(shipTypeSelected), dalvevikUIHelper.normalText);
+        GUILayout.Space(24f * yScale);
+        bool isPressed = (btnShipTypeListCurrent[shipTypeListIndex] == "btnChooseShip0") && joystick.AButtonPressed();
+        bool ready = !locked && (shipName.Trim() != string.Empty);
+        if (!ready) {
+            GUI.color = new Color(1f, 1f, 1f, 0.3f);
+        }
+        GUI.SetNextControlName("btnChooseShip0");
+        if ((dalvevikUIHelper.GreenButton("Next >", dalvevikUIHelper.smallButtonOff, true, containerRect) || isPressed) && ready) {
+            PlayButtonSelect();
+            shipName = shipName.Trim();
+            if (ShipNameUnavailable(shipName) || ShipNameInUse(shipName)) {
+                showShipNameInUse = true;
+            }
+            else {
+                menuState = MenuState.PickGameType;
+                HideAllSampler();
+            }
+        }
+        GUI.color = Color.white;
+    }
+
+    // "Join a Ship": each ship of the listed rooms with its type, scenario and captain, and a Join button. A picked ship
+    // is joined through HandleClickedJoin.
+    void DrawRoomList(Rect containerRect, bool showShipInfo) {
+        if (clickedJoin) {
+            HandleClickedJoin(containerRect);
+            return;
+        }
+        shipCount = 0;
+        scrollViewHeight = containerRect.height - (560f * yScale);
+        rowsThatFit = (int)(scrollViewHeight / (84f * yScale));
+        roomListScrollBar.listScroll = GUILayout.BeginScrollView(roomListScrollBar.listScroll, false, false, GUIStyle.none, GUIStyle.none, GUILayout.Height(scrollViewHeight));
+        foreach (RoomInfo room in roomList) {
+            if (!room.name.StartsWith("sg_")) continue;
+            dalvevikGameType gt = RoomScenario(room);
+            foreach (dalvevikTeam team in dalvevikTeam.FromTeamList(dalvevikNetProp.GetRoomProperty(room, "teamList"))) {
+                shipCount++;
+                string info = team.teamName + " <color=#888888>" + ShipTypeName(team.shipType);
+                if (showShipInfo) {
+                    info += " - " + ((gt == null) ? "?" : gt.gameName) + " - Captain: " + team.captain;
+                }
+                if (team.hashedPassword != string.Empty) {
+                    info += " (password)";
+                }
+                GUILayout.BeginHorizontal();
+                dalvevikUIHelper.GUILayoutLabel(info + "</color>", dalvevikUIHelper.normalText);
+                GUILayout.FlexibleSpace();
+                GUI.SetNextControlName("btnJoin" + shipCount);
+                if (dalvevikUIHelper.GreenButton("Join", dalvevikUIHelper.superSmallButtonOffWide, true, containerRect) && (gt != null)) {
+                    PlayButtonSelect();
+                    DoJoining(string.Empty, team.teamName, gt, room.name, team.shipType, team.hashedPassword);
+                }
+                GUILayout.EndHorizontal();
+            }
+        }
+        if (shipCount == 0) {
+            dalvevikUIHelper.GUILayoutLabel("<color=#888888>" + dalvevikUIHelper.LanguageFilter("(no ships to join on this server yet)") + "</color>", dalvevikUIHelper.normalText);
+        }
+        GUILayout.EndScrollView();
+        totalRowsDisplayed = shipCount;
+    }
+
+    // The scenario a room flies: a known one, or the custom scenario in its "customJSON", which is then kept (SetDetails).
+    dalvevikGameType RoomScenario(RoomInfo room) {
+        dalvevikGameType gt = dalvevikGlobal.GetGameType(dalvevikNetProp.GetRoomProperty(room, "gameType"));
+        int size = dalvevikNetProp.GetRoomPropertyAsInt(room, "customJSONSize");
+        if ((gt != null) || (size == 0)) return gt;
+        gt = new dalvevikGameType();
+        gt.ParseCustomScenario(dalvevikGlobalVariables.GetString(dalvevikGlobalVariables.DecompressBytes(dalvevikNetProp.GetRoomPropertyAsByteArray(room, "customJSON"), size)));
+        gs.SetDetails(gt.id, gt.customJSON);
+        return gt;
+    }
+
+    // Picks a ship to join, from the room list or by a kiosk's device id (with its console). HandleClickedJoin then asks
+    // for its password and a station, and joins.
+    void DoJoining(string console, string teamName, dalvevikGameType gt, string roomName, string shipType, string hashedPassword) {
+        if (gt.requiresUpgrade && !IsUpgraded()) {
+            showNeedsUpgrade = true;
+            return;
+        }
+        if (gt.requiresAccount && gs.isGuest) {
+            showNeedsAccount = true;
+            return;
+        }
+        joinConsole = console;
+        joinTeamName = teamName;
+        joinGameType = gt;
+        joinRoomName = roomName;
+        joinShipType = shipType;
+        joinHashedPassword = hashedPassword;
+        tempPasswordStatus = 0;
+        clickedJoin = true;
+    }
+
+    void HandleClickedJoin(Rect containerRect) {
+        if ((joinHashedPassword != string.Empty) && (tempPasswordStatus != 1)) {
+            DrawHeader(dalvevikUIHelper.LanguageFilter("Ship Password") + ": " + joinTeamName);
+            if (tempPasswordStatus == 2) {
+                dalvevikUIHelper.GUILayoutLabel("<color=#ff0000>" + dalvevikUIHelper.LanguageFilter("Wrong password.") + "</color>", dalvevikUIHelper.normalText);
+            }
+            GUILayout.BeginHorizontal();
+            shipPassword = TextField(shipPassword, dalvevikUIHelper.largeTextField, 500f * xScale, containerRect, "txtJoinPassword", true);
+            GUILayout.Space(20f * xScale);
+            GUI.SetNextControlName("btnJoinPassword");
+            if (dalvevikUIHelper.GreenButton("OK", dalvevikUIHelper.smallButtonOff, true, containerRect) || joystick.AButtonPressed()) {
+                PlayButtonSelect();
+                tempPasswordStatus = (dalvevikGlobalVariables.CalculateMD5Hash(shipPassword) == joinHashedPassword) ? 1 : 2;
+            }
+            GUILayout.Space(20f * xScale);
+            GUI.SetNextControlName("btnJoinCancel");
+            if (dalvevikUIHelper.RedSmallButtonOff("Cancel", false) || joystick.BButtonPressed()) {
+                CancelJoin();
+            }
+            GUILayout.EndHorizontal();
+        }
+        else if (joinConsole == string.Empty) {
+            dalvevikInterface.InterfaceType crew = (dalvevikInterface.InterfaceType)(dalvevikGlobalVariables.NameToNumberOfPlayers(CrewSize(joinShipType)) - 1);
+            dalvevikUIHelper.DisplayConsoleSwitchesPopup(crew, DrawJoinSeat, CancelJoin, FindJoinTeam(), false, true);
+        }
+        else {
+            dalvevikGlobal.Set("teamName", joinTeamName);
+            dalvevikGlobal.Set("shipType", joinShipType);
+            dalvevikGlobal.Set("consoleName", joinConsole.ToLower());
+            dalvevikGlobal.Set("gameType", joinGameType.id);
+            dalvevikNet.SetScenarioDetails(joinGameType.id, joinGameType.customJSON, joinTeamName);
+            clickedJoin = false;
+            joining = true;
+            joiningPhrase = "Joining";
+            dalvevikNet.JoinRoom(joinRoomName);
+        }
+    }
+
+    // A station row of the crew popup: Join when the ship seats that station and nobody holds it.
+    void DrawJoinSeat(string controlName, ShipConsole.ConsoleType consoleType, string playerName) {
+        if ((playerName != string.Empty) || !HasConsole(joinShipType, consoleType.ToString())) return;
+        GUI.SetNextControlName(controlName);
+        if (dalvevikUIHelper.BlueSmallButtonOff("Join")) {
+            PlayButtonSelect();
+            joinConsole = consoleType.ToString();
+        }
+    }
+
+    void CancelJoin() {
+        clickedJoin = false;
+    }
+
+    dalvevikTeam FindJoinTeam() {
+        foreach (RoomInfo room in roomList) {
+            if (room.name == joinRoomName) return dalvevikTeam.FindTeam(dalvevikNetProp.GetRoomProperty(room, "teamList"), joinTeamName);
+        }
+        return null;
+    }
+
+    // Launch (DrawLaunchButton): this player captains the new ship. The game start reads it from the global settings
+    // (teamName, shipType, consoleName, gameType).
+    void CreateRoom(string roomName) {
+        LaunchShip();
+        dalvevikNet.CreateRoom(roomName.Replace("GUID", System.Guid.NewGuid().ToString()));
+    }
+
+    void JoinRoom(string roomName) {
+        LaunchShip();
+        dalvevikNet.JoinRoom(roomName);
+    }
+
+    void LaunchShip() {
+        dalvevikGlobal.Set("teamName", shipName);
+        dalvevikGlobal.Set("consoleName", "captain");
+        dalvevikGlobal.Set("hashedPassword", (shipPassword == string.Empty) ? string.Empty : dalvevikGlobalVariables.CalculateMD5Hash(shipPassword));
+        dalvevikNet.SetScenarioDetails(dalvevikGlobal.Get("gameType"), roomGameType.customJSON, shipName);
+        joining = true;
+    }
+
+    // The faction and ship type screen: one column per faction with a button per crew size, the chosen one drawn on. A
+    // race-team scenario offers only its teams' races (collected in teamList).
+    void DrawPickShipType(Rect containerRect, string raceName, string[] shipTypes) {
+        bool offered = (currentSelectedGameType.teamType != "race") || (System.Array.IndexOf(currentSelectedGameType.teamNameList, raceName) >= 0);
+        if (offered) {
+            teamList += raceName + " ";
+        }
+        else {
+            GUI.color = new Color(1f, 1f, 1f, 0.3f);
+        }
+        foreach (string shipType in shipTypes) {
+            GUILayout.Space(10f * yScale);
+            GUI.SetNextControlName("btnShip" + shipType);
+            GUIStyle style = (shipType == shipTypeSelected) ? dalvevikUIHelper.superSmallButtonOnWide : dalvevikUIHelper.superSmallButtonOffWide;
+            if (dalvevikUIHelper.GreenButton(CrewSize(shipType), style, true, containerRect) && offered) {
+                PlayButtonSelect();
+                ChooseShipType(shipType);
+                SetFactionByRace();
+            }
+        }
+        GUI.color = Color.white;
+    }
+
+    // Under the factions: the scenario, the ship and its type, a public or private room, and Launch.
+    void DrawShipInfo(Rect containerRect) {
+        GUILayout.BeginHorizontal();
+        GUILayout.BeginVertical();
+        dalvevikUIHelper.GUILayoutLabel("<color=#888888>" + dalvevikUIHelper.LanguageFilter("Scenario") + ":</color> " + currentSelectedGameType.gameName, dalvevikUIHelper.normalText);
+        dalvevikUIHelper.GUILayoutLabel("<color=#888888>" + dalvevikUIHelper.LanguageFilter("Ship") + ":</color> " + shipName + " - " + ShipTypeName(shipTypeSelected), dalvevikUIHelper.normalText);
+        if ((currentSelectedGameType.numberOfTeams > 1) && (selectedFaction < 0)) {
+            dalvevikUIHelper.GUILayoutLabel("<color=#ff0000>" + dalvevikUIHelper.LanguageFilter("Choose a ship of a team") + ": " + teamList.Trim() + "</color>", dalvevikUIHelper.normalText);
+        }
+        GUILayout.EndVertical();
+        GUILayout.FlexibleSpace();
+        dalvevikUIHelper.GUILayoutLabel("<color=#888888>" + dalvevikUIHelper.LanguageFilter("Room") + ":</color> " + (privateRoom ? "Private" : "Public"), dalvevikUIHelper.normalText);
+        GUILayout.Space(10f * xScale);
+        privateRoom = dalvevikUIHelper.Toggle(privateRoom, "Private", "Public", containerRect);
+        GUILayout.Space(30f * xScale);
+        GUILayout.BeginVertical();
+        DrawLaunchButton(containerRect, "GUID", "Launch", dalvevikUIHelper.smallButtonOff);
+        GUILayout.EndVertical();
+        GUILayout.EndHorizontal();
+    }
+
+    // A scenario group of the left column, drawn on while chosen. Choosing "others" fetches the custom scenario list.
+    void DrawGameTypeGroupSelector(string group, string title, string subtitle) {
+        GUI.SetNextControlName("btnGroup_" + group);
+        if (currentGameTypeGroup == group) {
+            dalvevikUIHelper.BlueSmallButtonOn(title);
+        }
+        else if (dalvevikUIHelper.BlueSmallButtonOff(title)) {
+            PlayButtonPress();
+            currentGameTypeGroup = group;
+            scenarioListScrollBar.JumpTo(0);
+            if (group == "others") {
+                gs.RequestCustomScenarioList();
+            }
+        }
+        GUI.color = Color.grey;
+        dalvevikUIHelper.GUILayoutLabel(subtitle, dalvevikUIHelper.smallText);
+        GUI.color = Color.white;
+        GUILayout.Space(10f * yScale);
+    }
+
+    // A scenario row: its name (drawn on while selected; a click selects it), then its teams, playlist and needs.
+    void DrawGameType(dalvevikGameType gt, bool showRequirements) {
+        bool selected = (currentSelectedGameType != null) && (currentSelectedGameType.id == gt.id);
+        GUI.SetNextControlName("btnScenario_" + gt.id);
+        if (dalvevikUIHelper.GreenButton(gt.gameName, selected ? dalvevikUIHelper.superSmallButtonOnWide : dalvevikUIHelper.superSmallButtonOffWide, false, new Rect()) && !selected) {
+            PlayButtonPress();
+            currentSelectedGameType = gt;
+        }
+        string notes = string.Empty;
+        if (gt.numberOfTeams > 1) {
+            notes += gt.numberOfTeams + " teams. ";
+        }
+        if (gt.playlist.Count > 0) {
+            notes += "A playlist of " + gt.playlist.Count + " scenarios. ";
+        }
+        if (showRequirements && gt.requiresUpgrade) {
+            notes += "Needs the upgrade. ";
+        }
+        if (showRequirements && gt.requiresAccount) {
+            notes += "Needs an account. ";
+        }
+        GUI.color = Color.grey;
+        dalvevikUIHelper.GUILayoutLabel(notes.Trim(), dalvevikUIHelper.smallText);
+        GUI.color = Color.white;
+        GUILayout.Space(20f * yScale);
+    }
+
+    // "yours": the custom games this player loaded (a GM script's customgame line); "others": the game service's custom
+    // scenarios, whose details come when one is chosen (Next).
+    void DrawGameTypeCustom(string group) {
+        totalRowsDisplayed = 0;
+        if ((group == "yours") && (gs.customList != null)) {
+            foreach (dalvevikGameType gt in gs.customList) {
+                totalRowsDisplayed++;
+                DrawGameType(gt, true);
+            }
+        }
+        if ((group == "others") && (gs.customScenarios != null)) {
+            foreach (object o in gs.customScenarios) {
+                Dictionary<string, object> d = o as Dictionary<string, object>;
+                dalvevikGameType gt = dalvevikGlobal.GetGameType(dalvevikGameType.GetString(d, "id"));
+                if (gt == null) {
+                    gt = new dalvevikGameType();
+                    gt.id = dalvevikGameType.GetString(d, "id");
+                    gt.gameName = dalvevikGameType.GetString(d, "name");
+                    gt.category = "custom";
+                }
+                totalRowsDisplayed++;
+                DrawGameType(gt, false);
+            }
+        }
+        if (totalRowsDisplayed == 0) {
+            dalvevikUIHelper.GUILayoutLabel("<color=#888888>" + dalvevikUIHelper.LanguageFilter("(none yet)") + "</color>", dalvevikUIHelper.normalText);
+        }
+    }
+
+    // On to the factions and ship types. An open-world scenario (web API map) first waits for its sign-in.
+    void SwitchToPickShip() {
+        waitingForWebAPI = (currentSelectedGameType.map != null) && currentSelectedGameType.map.useWebAPI && !gs.webAPILoginSuccessful;
+        if (waitingForWebAPI) return;
+        menuState = MenuState.PickShipType;
+        HideAllSampler();
+    }
+
+    // While an open-world scenario waits for its sign-in: on to the ships once in, or its own login when refused.
+    void CheckWebAPILogin() {
+        if (!waitingForWebAPI) return;
+        dalvevikUIHelper.GUILayoutLabel("<color=#888888>" + dalvevikUIHelper.LanguageFilter("Signing in to") + " " + currentSelectedGameType.gameName + "...</color>", dalvevikUIHelper.smallText);
+        if (gs.webAPILoginSuccessful) {
+            SwitchToPickShip();
+        }
+        else if (gs.errorPending != string.Empty) {
+            drawingExtraLogin = true;
+        }
+    }
+
+    // The scenarios a short list offers: the built-in ones this player can start now.
+    List<dalvevikGameType> MakeGameTypeList() {
+        List<dalvevikGameType> list = new List<dalvevikGameType>();
+        foreach (dalvevikGameType gt in dalvevikGlobal.gameTypes) {
+            if ((!gt.requiresUpgrade || IsUpgraded()) && (!gt.requiresAccount || !gs.isGuest)) {
+                list.Add(gt);
+            }
+        }
+        return list;
+    }
+
+    void DrawPickGameTypeShort(Rect containerRect, List<dalvevikGameType> list) {
+        GUILayout.BeginArea(containerRect);
+        DrawHeader("Choose a Scenario");
+        foreach (dalvevikGameType gt in list) {
+            DrawGameType(gt, false);
+        }
+        GUILayout.EndArea();
     }
 }

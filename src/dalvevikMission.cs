@@ -27,6 +27,23 @@ public class dalvevikMission {
 	public dalvevikMission() {
 	}
 	
+	// one entry of a scenario's "missions" list
+	public dalvevikMission(Dictionary<string, object> d) {
+		key = dalvevikGameType.GetString(d, "key");
+		name = dalvevikGameType.GetString(d, "name");
+		description = dalvevikGameType.GetString(d, "description");
+		location = dalvevikGameType.GetString(d, "location");
+		sortOrder = dalvevikGameType.GetInt(d, "sortOrder");
+		requiresUpgrade = dalvevikGameType.GetBool(d, "requiresUpgrade");
+		objective = dalvevikGameType.GetString(d, "objective");
+		requiresObjectTag = dalvevikGameType.GetString(d, "requiresObjectTag");
+		failOnTagDeath = dalvevikGameType.GetString(d, "failOnTagDeath");
+		failOnPlayerDeath = dalvevikGameType.GetBool(d, "failOnPlayerDeath");
+		startupObjects = dalvevikGameType.GetList(d, "startupObjects") ?? new List<object>();
+		updateObjects = dalvevikGameType.GetList(d, "updateObjects");
+		if (d.ContainsKey("updateObjectsIfUnder")) updateObjectsIfUnder = dalvevikGameType.GetInt(d, "updateObjectsIfUnder");
+	}
+	
 	public bool CanStart() {
 		if (requiresObjectTag != string.Empty) {
 			GameObject go = GameObject.FindGameObjectWithTag(requiresObjectTag);

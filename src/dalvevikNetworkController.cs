@@ -34,6 +34,10 @@ public class dalvevikNetworkController : MonoBehaviour
 	private bool createdRoom;
 	private string bannerText = string.Empty;
 	private float bannerUntil;
+	private bool newRoom;
+	private bool warping;
+	public static int menuLevel = 0, gameLevel = 1;
+	static readonly string[] crewSeats = { "captain", "helm", "tactical", "engineering", "science" };
 
 	public static dalvevikNetworkController GetSceneNetworkController()
 	{
@@ -159,6 +163,7 @@ public class dalvevikNetworkController : MonoBehaviour
 	void OnReceivedRoomListUpdate()
 	{
 		roomList = PhotonNetwork.GetRoomList();
+		if (warping) Warp();
 	}
 
 	void OnFailedToConnectToPhoton(object cause)
@@ -222,6 +227,7 @@ public class dalvevikNetworkController : MonoBehaviour
 			team.shipType = global.Get("shipType");
 			team.captain = GetPlayerName();
 			team.deviceid = global.Get("desireddeviceid");
+			team.hashedPassword = global.Get("hashedPassword");
 			teams.Add(team);
 		}
 		props["teamList"] = dalvevikTeam.ToTeamList(teams.ToArray());
@@ -256,7 +262,125 @@ public class dalvevikNetworkController : MonoBehaviour
 		{
 			netProp.SetRoomProperty("teamList", (string)ScenarioProperties(netProp.GetRoomProperty("teamList"))["teamList"]);
 		}
+		SeatCrew();
+		newRoom = createdRoom || networkSystem == NetworkSystem.Offline;
 		createdRoom = false;
+		if (dalvevikGlobalVariables.GetSceneGlobalVariables().Get("shipType") != string.Empty) PhotonNetwork.LoadLevel(gameLevel);
+	}
+
+	// ---- the game ----
+
+	// The game level: the player's ship, unless a crew member boards one already there (ShipConsole finds it by its
+	// team name), the console and the radar; then a new room's startup action, the location's or the scenario's "start".
+	void OnLevelWasLoaded(int level)
+	{
+		if (level != gameLevel || !InRoom()) return;
+		dalvevikGlobalVariables global = dalvevikGlobalVariables.GetSceneGlobalVariables();
+		string team = global.Get("teamName"), type = global.Get("shipType");
+		dalvevikTeam t = FindTeam(team);
+		if (t == null || t.captain == GetPlayerName())
+			NetworkInstantiate(dalvevikGlobalVariables.ResourceFolder(type) + type, "Ship\n" + team + "\n" + (global.GetGameType() == null ? -1 : System.Array.IndexOf(global.GetGameType().teamNameList, dalvevikGlobalVariables.ColorToRace(type))), new Vector3(Random.Range(-500f, 500f), 0f, Random.Range(-500f, 500f)), Quaternion.identity, NetworkLevels.Player, false).tag = "LocalPlayer";
+		ShipConsole.GetSceneShipConsole();
+		dalvevikRadarController.GetSceneRadar();
+		if (!global.warpSequenceActivated) dalvevikAssets.CrossFadeMusic(dalvevikAssets.MusicType.GamePlay);
+		if (!global.warpSequenceActivated) { global.ClearWarp(); global.ResetJumpSaves(); }
+		dalvevikGameType gameType = global.GetGameType();
+		if (!newRoom || gameType == null) return;
+		dalvevikLocation at = gameType.useMap && gameType.map != null ? gameType.map.FindLocation(global.currentCoords) : null;
+		dalvevikAction.GetSceneActionController().ParseActionAtCurrentLocation(at != null ? at.startupAction : "start");
+	}
+
+	// Rewrites the room's team list: edit changes a team in place, and a team it returns false for leaves the list.
+	void EditTeams(System.Predicate<dalvevikTeam> edit)
+	{
+		dalvevikNetworkProperties netProp = dalvevikNetworkProperties.GetSceneNetworkProperties();
+		List<dalvevikTeam> teams = new List<dalvevikTeam>(dalvevikTeam.FromTeamList(netProp.GetRoomProperty("teamList")));
+		teams.RemoveAll(team => !edit(team));
+		netProp.SetRoomProperty("teamList", dalvevikTeam.ToTeamList(teams.ToArray()));
+	}
+
+	// A crew member's station (consoleName) in the ship's team record, the one held before freed; the captain's seat
+	// was set when the ship was added.
+	public void SeatCrew()
+	{
+		dalvevikGlobalVariables global = dalvevikGlobalVariables.GetSceneGlobalVariables();
+		string console = global.Get("consoleName").ToLower(), me = GetPlayerName();
+		EditTeams(team => {
+			if (team.teamName != global.Get("teamName") || team.captain == me) return true;
+			foreach (string seat in crewSeats) if (team.AtConsole(seat) == me) typeof(dalvevikTeam).GetField(seat).SetValue(team, string.Empty);
+			if (System.Array.IndexOf(crewSeats, console) > 0 && team.AtConsole(console) == string.Empty) typeof(dalvevikTeam).GetField(console).SetValue(team, me);
+			return true;
+		});
+	}
+
+	// Leaves the ship: its captain takes it out of the team list, a crew member frees the station; then the room.
+	public void LeaveRoom()
+	{
+		if (!InRoom()) return;
+		string me = GetPlayerName();
+		EditTeams(team => {
+			foreach (string seat in crewSeats) if (team.AtConsole(seat) == me && seat != "captain") typeof(dalvevikTeam).GetField(seat).SetValue(team, string.Empty);
+			return team.captain != me;
+		});
+		PhotonNetwork.LeaveRoom();
+	}
+
+	// Back to the main menu, or on to the destination of a warp (offline now, online once back in the lobby).
+	void OnLeftRoom()
+	{
+		CancelInvoke("LeaveRoom");
+		bannerText = string.Empty;
+		warping = dalvevikGlobalVariables.GetSceneGlobalVariables().warpSequenceActivated;
+		if (warping && networkSystem == NetworkSystem.Offline) Warp();
+		else if (!warping)
+		{
+			dalvevikUIBuilder.SetVisible(false);
+			Application.LoadLevel(menuLevel);
+		}
+	}
+
+	// Joins the room of the warp's destination, or creates it when nobody is there.
+	void Warp()
+	{
+		warping = false;
+		dalvevikGlobalVariables global = dalvevikGlobalVariables.GetSceneGlobalVariables();
+		global.currentCoords = global.nextDesiredLocation;
+		string room = global.GetGameType().map.FindLocation(global.currentCoords).roomPrefix + "|" + global.currentInstance + "|" + global.GetCurrentPlaylist();
+		if (System.Array.Exists(roomList, r => r.name == room)) JoinRoom(room);
+		else CreateRoom(room);
+	}
+
+	// The player's ship is gone: the crew goes on in an escape pod, and when that goes too, this player's game is over.
+	public void ShipDestroyed(dalvevikInterface ship)
+	{
+		dalvevikGlobalVariables global = dalvevikGlobalVariables.GetSceneGlobalVariables();
+		dalvevikGameService gs = dalvevikGameService.GetSceneGameService();
+		string team = global.Get("teamName");
+		gs.WebAPI("a|d", team, ship, string.Empty);
+		if (ship.originalResourceName == "Ship-EscapePod")
+		{
+			RPCShowText("Your escape pod was destroyed.", string.Empty, 10f);
+			dalvevikAssets.CrossFadeMusic(dalvevikAssets.MusicType.Lose);
+			Invoke("LeaveRoom", 10f);
+			return;
+		}
+		GameObject pod = NetworkInstantiate(dalvevikGlobalVariables.resourceShipEscapePod, team, ship.transform.position, ship.transform.rotation, NetworkLevels.Player, false);
+		pod.tag = "LocalPlayer";
+		EditTeams(t => { if (t.teamName == team) t.shipType = t.shipType.Substring(0, t.shipType.IndexOf('-') + 1) + "EscapePod"; return true; });
+		RPCShowText("Abandon ship!", string.Empty, 5f);
+		gs.WebAPI("EscapePod", team, pod.GetComponent<dalvevikInterface>(), string.Empty);
+	}
+
+	// The scenario is over: once its status has been shown, everyone leaves for the main menu.
+	public void EndGame(float seconds)
+	{
+		if (InRoom()) SendRPC("RPCEndGame", NetworkTarget.All, new object[] { seconds });
+	}
+
+	[RPC]
+	void RPCEndGame(float seconds)
+	{
+		Invoke("LeaveRoom", seconds);
 	}
 
 	// ---- network objects and RPCs ----

@@ -69,6 +69,11 @@ public class dalvevikNetworkObject : MonoBehaviour
 		{
 			enabled = false;
 		}
+		if(pv == null)
+		{
+			pv = GetComponent<PhotonView>();
+		}
+		SetTurrets(GetComponentsInChildren<dalvevikTurretController>());
 	}
 
 	public void SetTurrets(dalvevikTurretController[] turrets)
@@ -126,6 +131,8 @@ public class dalvevikNetworkObject : MonoBehaviour
 
 	void Update()
 	{
+		// The view's owner flies the ship (the master flies scene objects, also after a switch).
+		imFlying = pv.isMine;
 		if(imFlying)
 		{
 			if(!useRPCSync)

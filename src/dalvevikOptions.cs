@@ -111,6 +111,11 @@ public class dalvevikOptions : MonoBehaviour
 			PlayerPrefs.SetInt("drawThumbControls", thumb ? 1 : 0);
 		}
 
+		dalvevikNetworkController net = dalvevikNetworkController.GetSceneNetworkController();
+		if (net.InRoom() && GUILayout.Button("Leave Ship")) {
+			drawOptions = false;
+			net.LeaveRoom();
+		}
 		if (GUILayout.Button("Close")) {
 			drawOptions = false;
 			PlayerPrefs.Save();

@@ -40,6 +40,8 @@ public class dalvevikShield : dalvevikShipComponent
 	public override void HandleUpdate()
 	{
 		base.HandleUpdate();
+		// a lowered shield neither stops rounds nor shields its ship from a hazard
+		foreach (dalvevikShieldSegment g in segments) if (g.collider != null) g.collider.enabled = activated;
 		if (activated) for (int i = 0; i < segmentHealth.Length; i++) segmentHealth[i] = Mathf.Min(shieldMax, segmentHealth[i] + CalculatedStrength() * Time.deltaTime);
 		if (nextShieldFrequency < 0 || (timeToChangeFrequencyLeft -= Time.deltaTime) > 0f) return;
 		shieldFrequency = nextShieldFrequency;

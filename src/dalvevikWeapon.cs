@@ -1,6 +1,7 @@
 using UnityEngine;
 
-// Locks on its target and fires an instant hit that sends the projectile's damage message ("d|p") to the target.
+// Locks on its target and fires: a beam weapon's instant hit sends the damage message ("d|p") to the target, a weapon
+// with a projectile launches that round, which sends the message when it hits.
 public class dalvevikWeapon : dalvevikShipComponent
 {
 	public enum LockStatus { Unlocked, Locking, Locked }
@@ -11,6 +12,7 @@ public class dalvevikWeapon : dalvevikShipComponent
 	public float lockTimeLeft;
 	public int frequency = -1;
 	public dalvevikBeamControl beam;
+	public GameObject projectile;
 	public float beamTime = 0.5f;
 	float beamTimeLeft;
 
@@ -59,6 +61,7 @@ public class dalvevikWeapon : dalvevikShipComponent
 		coolDownLeft = CalculatedCoolDown();
 		RaycastHit hit;
 		if (!CanSeeTarget(out hit)) return;
+		if (projectile != null) { Launch(); return; }
 		if (beam != null)
 		{
 			beam.UpdateStartPos(currentMountTransform.position);
@@ -73,6 +76,17 @@ public class dalvevikWeapon : dalvevikShipComponent
 		// a weapon tuned to the shield's frequency passes through it
 		if (shield != null) colliderName = shield.shieldFrequency == frequency ? ti.name : "shield-" + shield.componentName;
 		ti.RemoteSendData(parentInterface.GetObjectName(), "d", "p", colliderName, CalculatedStrength(), parentInterface.GetTag());
+	}
+
+	// the round starts at the mount, turned toward the target, and carries this weapon's damage
+	void Launch()
+	{
+		Vector3 at = currentMountTransform.position;
+		GameObject go = (GameObject)Instantiate(projectile, at, Quaternion.LookRotation(targetObject.transform.position - at));
+		dalvevikProjectile round = go.GetComponent<dalvevikProjectile>();
+		round.SetLauncher(this, parentInterface);
+		round.SetupParent(parentInterface);
+		round.Fire(targetObject);
 	}
 
 	protected override string ButtonText()

@@ -183,11 +183,11 @@ public class ShipConsoleTests : Scene
         console.HandleBoost("ebr|phaser|1");
         Assert.Equal(1.5f, console.GetEngine().engBoostRange);
 
-        // Hull, engine, shield, then the one weapon: 3 is the phaser and 4 is out of range.
+        // Hull, engine, shield, then the two weapons: 3 is the phaser and 5 is out of range.
         dalvevikStats stats = ship.GetComponent<dalvevikStats>();
         console.HandleRepair("3");
         Assert.Equal(3, stats.healing);
-        console.HandleRepair("4");
+        console.HandleRepair("5");
         Assert.Equal(3, stats.healing);
         Assert.Same(phaser, stats.RepairTarget(3));
     }

@@ -155,7 +155,8 @@ public class ShipModelTests : Scene
         ai.UpdateTarget();
         LockAndFire(ship, alien);
         Assert.Equal("Human-S1", alien.GetStats().lastObjectIDThatAttackedMe);
-        Engine.Run(20);
+        // the drone, idle at the start, sleeps its 5 s before it answers
+        Engine.Run(300);
         Assert.Same(ship.gameObject, ai.targetObject);
         Assert.Same(ship.gameObject, alien.GetWeapons()[0].targetObject);
     }

@@ -17,7 +17,7 @@ public partial class StandInServer
         public readonly HashSet<string> RememberKeys = new HashSet<string>();
     }
 
-    sealed class Session { public string Id; public Account Account; public DateTime LastSeen; }
+    sealed class Session { public string Id; public Account Account; public DateTime LastSeen; public string Server = "", Version = ""; }
 
     sealed class Instance
     {
@@ -114,8 +114,8 @@ public partial class StandInServer
         {
             case "signup": return Signup(f);
             case "login": return Login(f);
-            case "guest": return Guest();
-            case "chatListNoSession": case "chatListNoSessionv2": return string.Join("\n", chat);
+            case "guest": return Guest(f);
+            case "chatListNoSession": case "chatListNoSessionv2": return UserSessionList();
         }
         if (!sessionActions.Contains(action)) throw new Refused("Unknown action '" + action + "'.");
         if (!sessions.TryGetValue(Field(f, "session_id"), out Session s)) throw new Refused("Session Invalid.");
@@ -129,8 +129,8 @@ public partial class StandInServer
                 if (Field(f, "text").Length == 0) throw new Refused("Chat text can not be empty.");
                 chat.Add(string.Join("|", Clean(Field(f, "chatMsgID")), Clean(user), Clean(Field(f, "targetType")), Clean(Field(f, "targetName")), Clean(Field(f, "text"))));
                 if (chat.Count > 100) chat.RemoveAt(0);
-                return string.Join("\n", chat);
-            case "chatlist": case "chatlistv2": return string.Join("\n", chat);
+                return UserSessionList();
+            case "chatlist": case "chatlistv2": return UserSessionList();
             case "customscenariolist":
                 return Json.Serialize(customScenarios.Select(c => (object)new Dictionary<string, object> { { "id", c[0] }, { "name", c[1] } }).ToList());
             case "customscenariodetails":
@@ -236,14 +236,20 @@ public partial class StandInServer
         return SignIn(a, f, usedKey);
     }
 
-    string Guest()
+    // The players online: "name|realPlayer|realCharacter|server|version" entries joined by "~~~", as the menu reads them.
+    string UserSessionList()
+    {
+        return string.Join("~~~", sessions.Values.Select(v => string.Join("|", Clean(v.Account.Name), "", "", Clean(v.Server), Clean(v.Version))));
+    }
+
+    string Guest(Dictionary<string, string> f)
     {
         string name;
         do name = "Guest" + (++guestCount); while (FindAccount(name) != null);
         var a = new Account { Name = name, Uid = (nextUid++).ToString(), Guest = true };
         accounts.Add(a);
         string sid = NewToken();
-        sessions[sid] = new Session { Id = sid, Account = a, LastSeen = DateTime.UtcNow };
+        sessions[sid] = new Session { Id = sid, Account = a, LastSeen = DateTime.UtcNow, Server = Field(f, "serverCode"), Version = Field(f, "version") };
         return "session_id|" + sid + "\nusername|" + name;
     }
 
@@ -251,7 +257,7 @@ public partial class StandInServer
     string SignIn(Account a, Dictionary<string, string> f, string usedKey)
     {
         string sid = NewToken();
-        sessions[sid] = new Session { Id = sid, Account = a, LastSeen = DateTime.UtcNow };
+        sessions[sid] = new Session { Id = sid, Account = a, LastSeen = DateTime.UtcNow, Server = Field(f, "serverCode"), Version = Field(f, "version") };
         var lines = new List<string>
         {
             "session_id|" + sid, "username|" + a.Name, "uid|" + a.Uid, "q|" + a.Q, "email|" + a.Email,

@@ -13,6 +13,7 @@ namespace UnityEngine
             public bool horizontal;
             public float cursor;
             public float extent;
+            public bool area;
         }
 
         static readonly Stack<Group> groups = new Stack<Group>();
@@ -45,6 +46,9 @@ namespace UnityEngine
             g.cursor += g.horizontal ? size.x : size.y;
             g.extent = Mathf.Max(g.extent, g.horizontal ? size.y : size.x);
             lastRect = Event.current.type == EventType.Layout ? new Rect(0, 0, 1, 1) : r;
+            // As in Unity, GetLastRect is relative to the area the control is in.
+            Group area = groups.FirstOrDefault(a => a.area);
+            if (area != null) { lastRect.x -= area.rect.x; lastRect.y -= area.rect.y; }
             return r;
         }
 
@@ -73,7 +77,7 @@ namespace UnityEngine
         public static GUILayoutOption ExpandWidth(bool expand) { return new GUILayoutOption("expandwidth", expand ? 1 : 0); }
         public static GUILayoutOption ExpandHeight(bool expand) { return new GUILayoutOption("expandheight", expand ? 1 : 0); }
 
-        public static void BeginArea(Rect screenRect) { groups.Push(new Group { rect = screenRect }); }
+        public static void BeginArea(Rect screenRect) { groups.Push(new Group { rect = screenRect, area = true }); }
         public static void BeginArea(Rect screenRect, GUIStyle style) { BeginArea(screenRect); }
         public static void BeginArea(Rect screenRect, string text) { BeginArea(screenRect); }
         public static void BeginArea(Rect screenRect, string text, GUIStyle style) { BeginArea(screenRect); }

@@ -58,7 +58,8 @@ namespace UnityEngine
 
         public static GUIStyle none { get { return new GUIStyle(); } }
 
-        public float lineHeight { get { return (fontSize > 0 ? fontSize : 14) * 1.25f; } }
+        // Unity's default font (Arial) spaces its lines at about 1.15 times the font size.
+        public float lineHeight { get { return (fontSize > 0 ? fontSize : 14) * 1.15f; } }
 
         /// <summary>A rough text size: the stand-in has no fonts.</summary>
         public Vector2 CalcSize(GUIContent content)
