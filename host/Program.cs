@@ -1,7 +1,7 @@
 // The start program: does the Unity player's part. It sets up the stand-in engine, creates the opening scene's first
 // object, runs frames and follows an input script (a file named on the command line, or stdin), printing the screen.
 //   frames N | wait SECONDS | click TEXT-OR-NAME (an IMGUI control, else a HUD element by id, value or text) | type NAME TEXT | key KEY | hold KEY | release KEY
-//   axis NAME VALUE | button NAME 0|1 | mouse X Y [0|1] | room NAME GAMETYPE TEAMLIST | print | quit        (lines starting with # are comments)
+//   axis NAME VALUE | button NAME 0|1 | mouse X Y [0|1] | room NAME GAMETYPE TEAMLIST | peer PREFAB X Y Z | print | quit        (lines starting with # are comments)
 // Options: --width W --height H --url "?name=value&..." (the page address the game reads its query string from).
 using System;
 using System.Globalization;
@@ -83,10 +83,18 @@ static class Program
                 string[] r = rest.Split(new[] { ' ' }, 3);
                 PhotonCloud.CreateRemoteRoom(r[0], new ExitGames.Client.Photon.Hashtable { { "gameType", r[1] }, { "teamList", r.Length > 2 ? r[2] : "" } }, 1);
                 break;
+            case "peer": // another player's ship in this online room: peer PREFAB X Y Z (it appears, or its owner moves it there)
+                string[] q = rest.Split(' ');
+                var at = new Vector3(float.Parse(q[1], CultureInfo.InvariantCulture), float.Parse(q[2], CultureInfo.InvariantCulture), float.Parse(q[3], CultureInfo.InvariantCulture));
+                if (peerShip == null) peerShip = PhotonCloud.RemoteInstantiate(PhotonCloud.AddRemotePlayer("Peer"), q[0], at, Quaternion.identity, new object[] { "Ship\nPeer\n-1" }).GetComponent<PhotonView>();
+                else PhotonCloud.RemoteSerialize(peerShip.viewID, at, Quaternion.identity, Vector3.zero, Vector3.zero);
+                break;
             case "quit": Engine.quitRequested = true; break;
             default: Console.WriteLine("  (unknown command)"); break;
         }
     }
+
+    static PhotonView peerShip;
 
     static KeyCode Key(string name) { return (KeyCode)Enum.Parse(typeof(KeyCode), name, true); }
 
