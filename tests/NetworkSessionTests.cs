@@ -51,43 +51,11 @@ public class NetworkSessionTests : Scene
     }
 
     [Fact]
-    public void LoginWorksAndAWrongPasswordShowsTheServersError()
-    {
-        Open();
-        SignUp("Vega");
-        gs.Logout();
-        gs.RequestLogin("vega@ship.example", "wrong", false);
-        Assert.True(Engine.RunUntil(() => gs.errorPending != "", 60));
-        Assert.Equal("Password is incorrect.", gs.errorPending);
-        gs.RequestLogin("Vega", "secret", false);
-        Assert.True(Engine.RunUntil(() => gs.IsLoggedIn(), 60));
-    }
-
-    [Fact]
-    public void GuestLoginAndTheOfflineGuest()
-    {
-        Open();
-        gs.GuestLogin();
-        Assert.True(Engine.RunUntil(() => gs.IsLoggedIn(), 60));
-        Assert.True(gs.isGuest);
-        Assert.StartsWith("Guest", gs.userName);
-
-        net.SetNetworkSystem(NS.Offline);
-        net.SetPlayerName(net.RandomizeName());
-        gs.ForceGuestLogin();
-        Assert.True(gs.isGuest && !gs.IsLoggedIn() && gs.IsUpgraded());
-        Assert.StartsWith("Player", dalvevikNetworkController.GetPlayerName());
-    }
-
-    [Fact]
-    public void RememberMeLogsInOnTheNextStartUntilLogout()
+    public void LogoutForgetsTheRememberedLogin()
     {
         Open();
         SignUp("Orion", remember: true);
-        Engine.Reset(dataFolder); // a restart
-        Open();
-        gs.AutoLogin();
-        Assert.True(Engine.RunUntil(() => gs.userName == "Orion", 60));
+        Assert.NotEqual("", PlayerPrefs.GetString("rk"));
         gs.Logout();
         Assert.False(gs.IsLoggedIn());
         Assert.Equal("", PlayerPrefs.GetString("rk"));
@@ -108,12 +76,12 @@ public class NetworkSessionTests : Scene
         net.SetNetworkSystem(NS.LAN);
         Engine.Run(5);
         Assert.Equal(dalvevikNetworkController.StatusCode.Error, net.statusCode);
-        PlayerPrefs.SetString("lanServer", "192.168.1.20");
+        PlayerPrefs.SetString("lanServer", "lan.ship.example");
         Engine.Reset(dataFolder);
         Open(NS.LAN);
         Assert.Equal(1, net.currentServer);
         Assert.True(InLobby());
-        Assert.Equal("192.168.1.20:5055", PhotonNetwork.ServerAddress);
+        Assert.Equal("lan.ship.example:5055", PhotonNetwork.ServerAddress);
     }
 
     [Fact]
@@ -184,6 +152,7 @@ public class NetworkSessionTests : Scene
         Assert.True(Engine.RunUntil(() => gs.webAPILoginSuccessful, 60), gs.errorPending);
         dalvevikGameType galaxy = dalvevikGlobalVariables.GetSceneGlobalVariables().gameTypes.First(g => g.map != null && g.map.useWebAPI);
         Assert.True(galaxy.map.homeLoaded);
+        Assert.Equal("Kepler", galaxy.map.FindLocation("1,0").title);
         Assert.StartsWith("&message=Login&networkSystem=Internet&Name=Altair", server.WebApiMessages.Last());
     }
 

@@ -143,25 +143,6 @@ public class ScenarioDataTests : Scene
     }
 
     [Fact]
-    public void OpenWorldMapComesFromTheWebApiLogin()
-    {
-        StandInServer server = StartServer();
-        dalvevikGlobalVariables gv = Start();
-        dalvevikNetworkController.GetSceneNetworkController().networkSystem = dalvevikNetworkController.NetworkSystem.Internet;
-        dalvevikGameService gs = dalvevikGameService.GetSceneGameService();
-        dalvevikGameType galaxy = gv.GetGameType("galaxy");
-        Assert.True(galaxy.map.useWebAPI && galaxy.requiresAccount);
-        galaxy.map.homeLoaded = false;
-        gs.RequestSignup("picard", "picard@example.com", "earlgrey", false);
-        Assert.True(Engine.RunUntil(() => gs.IsLoggedIn()));
-        gs.WebAPIQLogin("Stargazer", "captain");
-        Assert.True(Engine.RunUntil(() => gs.webAPILoginSuccessful));
-        Assert.True(galaxy.map.homeLoaded);
-        Assert.Equal("Kepler", galaxy.map.FindLocation("1,0").title);
-        Assert.Equal("sg_galaxy|0,0", galaxy.map.GetStartLocation(string.Empty).roomPrefix);
-    }
-
-    [Fact]
     public void FleetCommandSpawnsAGroupedFleetOfTheRace()
     {
         dalvevikGlobalVariables gv = StartInRoom("sg_alienhunt|||");

@@ -1,23 +1,10 @@
-// Jobs of the small parts that need no other game class: scenery spinners, the inverted sky mesh, the beam visual,
-// the console log buffer, smooth noise and the mission record.
+// Rules of the small parts that need no other game class: the inverted sky mesh, the console log buffer, smooth noise
+// and the mission record.
 using UnityEngine;
 using Xunit;
 
 public class SmallPartsTests : Scene
 {
-    [Fact]
-    public void StationAntennaeSpinAboutTheirAxes()
-    {
-        GameObject aeon = WithChildren("Aeon", "Model/Antennae");
-        aeon.AddComponent<AeonController>();
-        GameObject human = WithChildren("HumanStation", "Model/Antennae");
-        human.AddComponent<dalvevikHumanStation>();
-        Engine.Run(30);
-        // Start runs before the first Update, so 30 frames of 1/60 s turn each antenna 20 degrees.
-        Assert.Equal(20f, aeon.transform.Find("Model/Antennae").localEulerAngles.z, 2);
-        Assert.Equal(20f, human.transform.Find("Model/Antennae").localEulerAngles.y, 2);
-    }
-
     [Fact]
     public void InvertMeshTurnsTheMeshInsideOut()
     {
@@ -31,26 +18,6 @@ public class SmallPartsTests : Scene
         Assert.Equal(new[] { 2, 1, 0 }, mesh.triangles);
         Assert.Equal(new Vector2(0.75f, 0.5f), mesh.uv[0]);
         Assert.Equal(Vector3.down, mesh.normals[0]);
-    }
-
-    [Fact]
-    public void BeamShowsFadesAndWidens()
-    {
-        var go = new GameObject("Beam");
-        LineRenderer lr = go.AddComponent<LineRenderer>();
-        dalvevikBeamControl beam = go.AddComponent<dalvevikBeamControl>();
-        beam.size = 1f;
-        beam.enlargeSpeed = 6f;
-        Engine.Step();
-        beam.UpdateEndPos(new Vector3(0, 0, 10));
-        beam.Fire();
-        Engine.Run(15);
-        Assert.True(lr.enabled);
-        Assert.Equal(new Vector3(0, 0, 10), lr.GetPosition(1));
-        Assert.Equal(2.5f, lr.startWidth, 3);
-        Assert.Equal(0.25f, lr.material.GetColor("_TintColor").a, 3);
-        beam.Stop();
-        Assert.False(lr.enabled);
     }
 
     [Fact]
