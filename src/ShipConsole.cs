@@ -135,12 +135,18 @@ public class ShipConsole : MonoBehaviour
 		if (e == null) return;
 
 		float thrust = h.useSpeedSet ? h.speedSet : e.GetThrustFactor();
-		e.SetThrustFactor(Mathf.Clamp(thrust + h.speedChange * speedStep, -0.2f, 1f));
+		thrust = Mathf.Clamp(thrust + h.speedChange * speedStep, -0.2f, 1f);
+		// Through the ship's messages, so a helm on another client than the ship's reaches its engine.
+		if (thrust != e.GetThrustFactor()) shipInterface.SendData("e", "f", thrust);
+		if (h.turnDesired != e.turnDesired) shipInterface.SendData("e|r|" + Num(h.turnDesired.x) + "|" + Num(h.turnDesired.y) + "|" + Num(h.turnDesired.z));
+		e.SetThrustFactor(thrust);
 		e.SetTurn(h.turnDesired);
 		h.desiredSpeed = e.GetThrustFactor();
 		h.speedChange = 0;
 		h.useSpeedSet = false;
 	}
+
+	static string Num(float f) { return f.ToString(System.Globalization.CultureInfo.InvariantCulture); }
 
 	void OnGUI()
 	{

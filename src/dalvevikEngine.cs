@@ -46,7 +46,8 @@ public class dalvevikEngine : dalvevikShipComponent
 	void FixedUpdate()
 	{
 		Rigidbody rb = Body();
-		if (rb == null || Effeciency() <= 0f) return;
+		// Only the client that controls the ship moves it; the others follow its network updates.
+		if (rb == null || Effeciency() <= 0f || (parentInterface != null && !parentInterface.IControlThis())) return;
 		if (thrustFactor != 0f) rb.AddForce(rb.transform.forward * CalculatedThrustForce() * thrustFactor);
 		if (turnDesired != Vector3.zero) rb.rotation = rb.rotation * Quaternion.Euler(new Vector3(-turnDesired.y, turnDesired.x, turnDesired.z) * turnSpeed * Effeciency() * Time.fixedDeltaTime);
 	}

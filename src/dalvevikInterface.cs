@@ -250,6 +250,7 @@ public class dalvevikInterface : MonoBehaviour
 		else if (p[0] == "l") { if (console != null) console.AddLogMessage(msg); }
 		else if (p[0] == "b") SendMessage("FakeWarp", SendMessageOptions.DontRequireReceiver);
 		else if (p[0] == "e" && p[1] == "f") foreach (dalvevikEngine e in engines) e.SetThrustFactor(P(p[2]));
+		else if (p[0] == "e" && p[1] == "r" && p.Length > 4) foreach (dalvevikEngine e in engines) e.SetTurn(new Vector3(P(p[2]), P(p[3]), P(p[4])));
 		else if (p[0] == "w" && p[1] == "j") foreach (dalvevikWeapon w in weapons) w.jamTimeLeft = P(p[2]);
 		else if (p[0] == "s" && p[1] == "a" && p.Length > 3) { foreach (dalvevikShield s in shields) if (s.componentName == p[2]) s.activated = P(p[3]) > 0f; }
 		else if (p.Length > 2) SystemCommand(p);

@@ -266,12 +266,20 @@ public class GameFlowTests : Scene
     }
 
     [Fact]
-    public void ACrewMemberBoardsTheCaptainsShipAtAFreeStation()
+    public void ACrewMemberBoardsTheCaptainsShipAtAFreeStationAndFliesItFromTheHelm()
     {
         GameObject ship = Board();
         Assert.Equal("LocalPlayer", ship.tag);
         Assert.Equal(ShipConsole.ConsoleType.Helm, ShipConsole.GetSceneShipConsole().currentDrawingConsole);
         Assert.Same(ship, ShipConsole.GetSceneShipConsole().ship);
+        // the helm flies Ann's ship through its messages to her client
+        InputFeed.Axis("Horizontal", 1f);
+        Assert.True(UI.Click("helm_setspeed_50"));
+        Engine.Run(2);
+        var sent = PhotonCloud.sentToOthers.Where(m => m.method == "RPCData").Select(m => (string)m.args[0]).ToList();
+        Assert.Contains("e|f|0.5", sent);
+        Assert.Contains(sent, m => m.StartsWith("e|r|1|"));
+        Assert.Equal(Vector3.zero, ship.transform.position);
     }
 
     [Fact]
