@@ -23,6 +23,7 @@ public class dalvevikStats : MonoBehaviour
 	public Rect labelRect;
 	public string labelColor = "#ffffff";
 	public string nameColor = string.Empty;
+	private float labelTimeLeft = 1f;
 	public Color tagColorOverride = Color.clear;
 	dalvevikInterface iface;
 	dalvevikUIBuilder uiBuilder;
@@ -122,8 +123,22 @@ public class dalvevikStats : MonoBehaviour
 		if (c != null && healthMax > 0f) c.damage = Mathf.Min(100f, c.damage + amount / healthMax * 100f);
 	}
 
+	// The HUD forgets its labels whenever it is built anew (a new ship console), so the label is registered again now
+	// and then; with few labels the HUD hides its own and the game draws a plain GUI label instead.
+	void OnGUI()
+	{
+		if (!labelIsVisible || uiBuilder == null || !uiBuilder.UseGUILabels()) return;
+		GUI.Label(labelRect, "<color=" + labelColor + ">" + objectName + "</color>");
+	}
+
 	void UpdateLabel()
 	{
+		labelTimeLeft -= Time.deltaTime;
+		if (labelTimeLeft <= 0f && uiBuilder != null)
+		{
+			labelTimeLeft = 1f;
+			uiBuilder.RegisterObjectLabel(this);
+		}
 		Camera cam = Camera.main;
 		Vector3 sp = cam == null ? Vector3.zero : cam.WorldToScreenPoint(transform.position);
 		labelIsVisible = sp.z > 0f && tag != "LocalPlayer" && (iface == null || !iface.IsCloaked());

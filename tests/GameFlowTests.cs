@@ -51,6 +51,8 @@ public class GameFlowTests : Scene
         Seconds(0.2f);
         Assert.True(Shown("Command: A target drone is on its way."));
         Assert.NotNull(Find("Drone"));
+        Seconds(1f);
+        Assert.True(Shown("Drone"), "the drone ahead has its name label");
     }
 
     [Fact]
