@@ -476,6 +476,7 @@ public class ShipConsole : MonoBehaviour
 		if (shipInterface.GetShields().Length > 0) rows++;
 		if (index < 0 || index >= rows) return;
 		PlayButtonPress();
+		shipInterface.SendData("g|r|" + index);
 		ship.GetComponent<dalvevikStats>().healing = index;
 	}
 
@@ -502,11 +503,10 @@ public class ShipConsole : MonoBehaviour
 		if (boosted == null) return;
 
 		PlayButtonPress();
-		foreach (dalvevikShipComponent c in shipInterface.allComponents)
-			c.engBoostRange = c.engBoostStrength = c.engBoostCoolDown = 1f;
-		if (p[0] == "ebr") boosted.engBoostRange = boostFactor;
-		if (p[0] == "ebs") boosted.engBoostStrength = boostFactor;
-		if (p[0] == "ebc") boosted.engBoostCoolDown = boostFactor;
+		// Through the ship's messages, so Engineering on another client than the ship's reaches it; shown here at once.
+		string msg = "g|b|" + System.Array.IndexOf(shipInterface.allComponents, boosted) + "|" + p[0] + "|" + Num(boostFactor);
+		shipInterface.SendData(msg);
+		shipInterface.Boost(msg.Split('|'));
 	}
 
 	public void HandleFocus(string id)

@@ -251,9 +251,22 @@ public class dalvevikInterface : MonoBehaviour
 		else if (p[0] == "b") SendMessage("FakeWarp", SendMessageOptions.DontRequireReceiver);
 		else if (p[0] == "e" && p[1] == "f") foreach (dalvevikEngine e in engines) e.SetThrustFactor(P(p[2]));
 		else if (p[0] == "e" && p[1] == "r" && p.Length > 4) foreach (dalvevikEngine e in engines) e.SetTurn(new Vector3(P(p[2]), P(p[3]), P(p[4])));
+		else if (p[0] == "g" && p[1] == "r") stats.healing = (int)P(p[2]);
+		else if (p[0] == "g" && p[1] == "b") Boost(p);
 		else if (p[0] == "w" && p[1] == "j") foreach (dalvevikWeapon w in weapons) w.jamTimeLeft = P(p[2]);
 		else if (p[0] == "s" && p[1] == "a" && p.Length > 3) { foreach (dalvevikShield s in shields) if (s.componentName == p[2]) s.activated = P(p[3]) > 0f; }
 		else if (p.Length > 2) SystemCommand(p);
+	}
+
+	// "g|b|i|ebr|ebs|ebc|factor": Engineering boosts the range, strength or cool down of component i; one boost at a time
+	public void Boost(string[] p)
+	{
+		int i = p.Length > 4 ? (int)P(p[2]) : -1;
+		if (i < 0 || i >= allComponents.Length) return;
+		foreach (dalvevikShipComponent c in allComponents) c.engBoostRange = c.engBoostStrength = c.engBoostCoolDown = 1f;
+		if (p[3] == "ebr") allComponents[i].engBoostRange = P(p[4]);
+		if (p[3] == "ebs") allComponents[i].engBoostStrength = P(p[4]);
+		if (p[3] == "ebc") allComponents[i].engBoostCoolDown = P(p[4]);
 	}
 
 	// "x|t|i|id" aims system i, "x|a|i[|id]" (also "i", and "f" for weapons) starts it, "w|q|i|freq" tunes a weapon.

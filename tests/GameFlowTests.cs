@@ -268,7 +268,7 @@ public class GameFlowTests : Scene
     }
 
     [Fact]
-    public void ACrewMemberBoardsTheCaptainsShipAtAFreeStationAndFliesItFromTheHelm()
+    public void ACrewMemberBoardsTheCaptainsShipAndWorksItFromTheirStations()
     {
         GameObject ship = Board();
         Assert.Equal("LocalPlayer", ship.tag);
@@ -282,6 +282,12 @@ public class GameFlowTests : Scene
         Assert.Contains("e|f|0.5", sent);
         Assert.Contains(sent, m => m.StartsWith("e|r|1|"));
         Assert.Equal(Vector3.zero, ship.transform.position);
+        // and Engineering's boosts (and repairs) reach it the same way
+        Assert.True(UI.Click("switch_Engineering"));
+        Engine.Step();
+        Assert.True(UI.Click("boost_ebs|Phaser|0"));
+        Engine.Step();
+        Assert.Contains(PhotonCloud.sentToOthers, m => m.method == "RPCData" && ((string)m.args[0]).StartsWith("g|b|") && ((string)m.args[0]).EndsWith("|ebs|1.5"));
     }
 
     [Fact]
