@@ -137,10 +137,14 @@ public class ShipConsole : MonoBehaviour
 		float thrust = h.useSpeedSet ? h.speedSet : e.GetThrustFactor();
 		thrust = Mathf.Clamp(thrust + h.speedChange * speedStep, -0.2f, 1f);
 		// Through the ship's messages, so a helm on another client than the ship's reaches its engine.
+		// On the ship's own client the messages have set the engine already; elsewhere it shows what was sent.
 		if (thrust != e.GetThrustFactor()) shipInterface.SendData("e", "f", thrust);
 		if (h.turnDesired != e.turnDesired) shipInterface.SendData("e|r|" + Num(h.turnDesired.x) + "|" + Num(h.turnDesired.y) + "|" + Num(h.turnDesired.z));
-		e.SetThrustFactor(thrust);
-		e.SetTurn(h.turnDesired);
+		if (!shipInterface.IControlThis())
+		{
+			e.SetThrustFactor(thrust);
+			e.SetTurn(h.turnDesired);
+		}
 		h.desiredSpeed = e.GetThrustFactor();
 		h.speedChange = 0;
 		h.useSpeedSet = false;
@@ -477,7 +481,7 @@ public class ShipConsole : MonoBehaviour
 		if (index < 0 || index >= rows) return;
 		PlayButtonPress();
 		shipInterface.SendData("g|r|" + index);
-		ship.GetComponent<dalvevikStats>().healing = index;
+		if (!shipInterface.IControlThis()) ship.GetComponent<dalvevikStats>().healing = index;
 	}
 
 	// id is "ebr|ebs|ebc" (range, strength, cool down), the component's name and its number among neighbouring
@@ -503,10 +507,10 @@ public class ShipConsole : MonoBehaviour
 		if (boosted == null) return;
 
 		PlayButtonPress();
-		// Through the ship's messages, so Engineering on another client than the ship's reaches it; shown here at once.
+		// Through the ship's messages, so Engineering on another client than the ship's reaches it; shown there at once too.
 		string msg = "g|b|" + System.Array.IndexOf(shipInterface.allComponents, boosted) + "|" + p[0] + "|" + Num(boostFactor);
 		shipInterface.SendData(msg);
-		shipInterface.Boost(msg.Split('|'));
+		if (!shipInterface.IControlThis()) shipInterface.Boost(msg.Split('|'));
 	}
 
 	public void HandleFocus(string id)
