@@ -20,7 +20,7 @@ public class dalvevikNetworkController : MonoBehaviour
 
 	public string appID = "YOUR_PHOTON_APP_ID";
 	public int photonPort = 5055;
-	public NetworkSystem networkSystem = NetworkSystem.Offline;
+	public NetworkSystem networkSystem = NetworkSystem.Internet;
 	public int currentServer;
 	public string lanServer = string.Empty;
 	public StatusCode statusCode = StatusCode.OK;

@@ -13,10 +13,12 @@ public class MainMenuTests : Scene
     dalvevikNetworkController net;
     dalvevikGlobalVariables global;
 
-    void Open(NS system = NS.Offline)
+    // With no system, nothing is saved: a new player.
+    void Open(NS? system = NS.Offline)
     {
         server = server ?? StartServer();
-        PlayerPrefs.SetInt("networkSystem", (int)system);
+        if (system == null) PlayerPrefs.DeleteKey("networkSystem");
+        else PlayerPrefs.SetInt("networkSystem", (int)system);
         new GameObject("MainMenu").AddComponent<dalvevikMainMenu>();
         gs = dalvevikGameService.GetSceneGameService();
         net = dalvevikNetworkController.GetSceneNetworkController();
@@ -85,8 +87,13 @@ public class MainMenuTests : Scene
     [Fact]
     public void TheStartScreenOffersOfflinePlayAndTheMenus()
     {
+        Open(null);
+        Assert.True(Until("Network Status: Connected"));
+        foreach (string s in new[] { "Quintet : 1.0", "Login", "Signup", "Play as Guest", "Options", "Network Setup", "Credits", "Quit", "Your Version: 1.0" })
+            Assert.True(Shows(s), s);
+        Engine.Reset(dataFolder);
         Open();
-        foreach (string s in new[] { "Quintet : 1.0", "Network: Offline Mode!", "You are in offline mode.", "Play Offline", "Options", "Network Setup", "Credits", "Quit", "Your Version: 1.0", "Network Status: Offline Mode!" })
+        foreach (string s in new[] { "Network: Offline Mode!", "You are in offline mode.", "Play Offline", "Network Status: Offline Mode!" })
             Assert.True(Shows(s), s);
     }
 
@@ -213,7 +220,7 @@ public class MainMenuTests : Scene
     [Fact]
     public void ScenariosByGroupWithTheUpgradeAndAccountGates()
     {
-        Open(NS.Internet);
+        Open(null);
         Guest();
         Type("txtShipName", "Nova");
         Click("Next >");
@@ -236,7 +243,7 @@ public class MainMenuTests : Scene
         Click("btnGroup_playlist");
         Click("btnScenario_tour");
         Click("Next >");
-        Assert.True(Shows("Scenario: Tour of Duty"));
+        Assert.True(Shows("This scenario needs the upgrade."));
     }
 
     [Fact]

@@ -14,6 +14,7 @@ public abstract class Scene : IDisposable
     {
         Engine.Reset(dataFolder);
         Debug.errors.Clear();
+        PlayerPrefs.SetInt("networkSystem", (int)dalvevikNetworkController.NetworkSystem.Offline); // tests play offline unless they say otherwise
     }
 
     StandInServer server;
