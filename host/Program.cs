@@ -78,6 +78,7 @@ static class Program
                 string[] m = rest.Split(' ');
                 InputFeed.Mouse(float.Parse(m[0], CultureInfo.InvariantCulture), float.Parse(m[1], CultureInfo.InvariantCulture), m.Length > 2 && m[2] == "1");
                 break;
+            case "pad": OuyaSDK.pads.Add(rest); break; // plugs in a pad: its sticks and buttons are the axis and button commands
             case "print": Print(); break;
             case "room": // a ship room of other players, listed in the lobby: room NAME GAMETYPE TEAMLIST-JSON
                 string[] r = rest.Split(new[] { ' ' }, 3);

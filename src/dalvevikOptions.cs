@@ -1,8 +1,8 @@
 using UnityEngine;
 using System.Collections;
 
-// The options window (sound, picture, helm), the feedback form, the quick chat and the controls help, each drawn
-// while its flag is set. Settings are kept in PlayerPrefs. drawMap, drawScenarioHelp, drawMissions and drawDialog
+// The options window (sound, picture, helm, joystick), the feedback form, the quick chat and the controls help, each
+// drawn while its flag is set. Settings are kept in PlayerPrefs. drawMap, drawScenarioHelp, drawMissions and drawDialog
 // only tell UIHelper.Overlay that such a popup is open.
 public class dalvevikOptions : MonoBehaviour
 {
@@ -110,6 +110,21 @@ public class dalvevikOptions : MonoBehaviour
 			drawThumbControls = thumb;
 			PlayerPrefs.SetInt("drawThumbControls", thumb ? 1 : 0);
 		}
+
+		dalvevikJoystick joystick = dalvevikJoystick.GetSceneJoyStick();
+		bool joy = GUILayout.Toggle(joystick.joystickEnabled, "Joystick");
+		if (joy != joystick.joystickEnabled) joystick.SetJoystick(joy);
+		GUILayout.Label("Joystick dead zone");
+		GUI.SetNextControlName("joystickDeadZone");
+		v = GUILayout.HorizontalSlider(joystick.joystickDeadZone, 0f, 1f);
+		if (v != joystick.joystickDeadZone) joystick.SetDeadZone(v);
+		GUILayout.Label("Joystick roll dead zone");
+		GUI.SetNextControlName("joystickDeadZoneRoll");
+		v = GUILayout.HorizontalSlider(joystick.joystickDeadZoneRoll, 0f, 1f);
+		if (v != joystick.joystickDeadZoneRoll) joystick.SetDeadZoneRoll(v);
+		// Relative: the right stick's Y speeds up or slows down; absolute: it sets the speed.
+		bool absolute = GUILayout.Toggle(joystick.joystickThrust != 0, "Joystick thrust sets the speed");
+		if (absolute != (joystick.joystickThrust != 0)) joystick.SetJoystickThrust(absolute ? 1 : 0);
 
 		dalvevikNetworkController net = dalvevikNetworkController.GetSceneNetworkController();
 		if (net.InRoom() && GUILayout.Button("Leave Ship")) {

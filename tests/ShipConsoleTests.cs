@@ -1,5 +1,5 @@
-// The ship console, the HUD and input: the helm steering from keys, axes and the HUD's speed bar, switching console,
-// targeting from the HUD's list, and the HUD's ship name, console name and log.
+// The ship console, the HUD and input: the helm steering from keys, axes, a pad and the HUD's speed bar, switching
+// console, targeting from the HUD's list, and the HUD's ship name, console name and log.
 using PowerUI;
 using UnityEngine;
 using Xunit;
@@ -54,6 +54,20 @@ public class ShipConsoleTests : Scene
         Engine.Run(2);
         Assert.Equal(0f, Thrust());
         Assert.Equal(Vector3.zero, console.GetEngine().turnDesired);
+    }
+
+    [Fact]
+    public void APluggedInPadTurnedOnInTheOptionsSteersAndThrottles()
+    {
+        OuyaSDK.pads.Add("Gamepad");
+        Board();
+        dalvevikOptions.GetSceneOptions().drawOptions = true;
+        foreach (string click in new[] { "Joystick", "Close" }) { GUI.Click(click); Engine.Step(); }
+        InputFeed.Axis("JoystickHorizontal", 1);
+        InputFeed.Axis("JoystickThrust", 1);
+        Engine.Run(10);
+        Assert.True(Thrust() > 0);
+        Assert.Equal(1f, console.GetEngine().turnDesired.x);
     }
 
     [Fact]

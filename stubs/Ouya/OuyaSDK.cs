@@ -1,5 +1,6 @@
-// Stand-in for the OUYA pad SDK, for a machine that is not an OUYA and has no pads: IsOUYA is false, there are no
-// joysticks, and the listeners are registered but never called.
+// Stand-in for the OUYA pad SDK, for a machine that is not an OUYA: IsOUYA is false, the joysticks are the pads the
+// start program plugs in (their sticks and buttons are Unity's input axes and buttons), and the listeners are registered
+// but never called.
 using System.Collections.Generic;
 
 public static class OuyaSDK
@@ -21,9 +22,12 @@ public static class OuyaSDK
     static readonly List<object> listeners = new List<object>();
 
     public static string[] Joysticks = new string[0];
+    public static readonly List<string> pads = new List<string>();
+
+    static OuyaSDK() { UnityEngine.Engine.ResetHooks += pads.Clear; }
 
     public static bool IsOUYA() { return false; }
-    public static void UpdateJoysticks() { Joysticks = new string[0]; }
+    public static void UpdateJoysticks() { Joysticks = pads.ToArray(); }
     public static IOuyaController GetSupportedController(OuyaPlayer player) { return null; }
 
     public static void registerMenuButtonUpListener(IMenuButtonUpListener l) { listeners.Add(l); }
