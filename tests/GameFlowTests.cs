@@ -160,6 +160,7 @@ public class GameFlowTests : Scene
         Assert.True(Engine.RunUntil(() => server.WebApiMessages.Count == 2, 300));
         Assert.StartsWith("&message=WarpJump&networkSystem=Offline&Name=Pioneer&currentCoords=0,0&nextCoords=1,0", server.WebApiMessages[0]);
         Assert.StartsWith("&message=WarpArrive&networkSystem=Offline&Name=Pioneer&currentCoords=1,0", server.WebApiMessages[1]);
+        Assert.True(Engine.RunUntil(() => UI.ScreenText().Contains("Arrival logged. Sector control wishes you a quiet watch."), 60));
         Assert.True(Shown("Warp to Zurna Home (0,0)"));
         // the location's startup action: a fleet of the owner's race
         Assert.True(Engine.RunUntil(() => Object.FindObjectsOfType(typeof(dalvevikInterface)).Cast<dalvevikInterface>().Any(i => i.group == "guards")));

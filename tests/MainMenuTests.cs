@@ -1,5 +1,6 @@
 // The main menu (dalvevikMainMenu) driven as a player does: clicks and typing on its IMGUI screen, against the stand-in
 // server and the in-process Photon cloud.
+using System.IO;
 using System.Linq;
 using ExitGames.Client.Photon;
 using UnityEngine;
@@ -368,20 +369,19 @@ public class MainMenuTests : Scene
     public void AChosenCustomScenarioLoadsBeforeItsLaunch()
     {
         Open(NS.Internet);
-        string json = "{\"id\":\"c7\",\"gameName\":\"Patrol\"}";
-        server.AddCustomScenario("c7", "Patrol", json);
+        string json = File.ReadAllText(Path.Combine(server.ContentDir, "customscenarios", "picket.json")).Trim();
         Signup("Rigel");
         Type("txtShipName", "Nova");
         Click("Next >");
         Click("btnGroup_others");
-        Assert.True(Until("Patrol"));
-        Click("btnScenario_c7");
+        Assert.True(Until("Picket Duty"));
+        Click("btnScenario_picket");
         Click("Next >");
         Click("OK");
         Assert.True(Until("Launch"));
         Click("Launch");
         Assert.True(Engine.RunUntil(() => net.InRoom(), 10));
-        RoomInfo listed = PhotonNetwork.GetRoomList().Single(r => r.name == "sg_c7|||");
+        RoomInfo listed = PhotonNetwork.GetRoomList().Single(r => r.name == "sg_picket|||");
         Assert.Equal(json, dalvevikGlobalVariables.GetString(dalvevikGlobalVariables.DecompressBytes((byte[])listed.customProperties["customJSON"], (int)listed.customProperties["customJSONSize"])));
     }
 

@@ -89,17 +89,16 @@ public class NetworkSessionTests : Scene
     {
         Open();
         SignUp("Nimbus");
-        string json = "{\"id\":\"c7\",\"gameName\":\"Patrol\"}";
-        server.AddCustomScenario("c7", "Patrol", json);
+        string json = File.ReadAllText(Path.Combine(server.ContentDir, "customscenarios", "picket.json")).Trim();
         gs.RequestCustomScenarioList();
-        Assert.True(Engine.RunUntil(() => gs.FindCustomScenarioByID("c7") == "Patrol", 10));
+        Assert.True(Engine.RunUntil(() => gs.FindCustomScenarioByID("picket") == "Picket Duty", 10));
         dalvevikGlobalVariables.GetSceneGlobalVariables().Set("teamName", "Nimbus");
-        gs.RequestCustomScenarioDetails("c7");
+        gs.RequestCustomScenarioDetails("picket");
         Engine.Run(3);
-        net.CreateRoom("sg_patrol|||");
+        net.CreateRoom("sg_picket|||");
         Assert.True(InRoom());
-        RoomInfo listed = PhotonNetwork.GetRoomList().Single(r => r.name == "sg_patrol|||");
-        Assert.Equal("c7", listed.customProperties["gameType"]);
+        RoomInfo listed = PhotonNetwork.GetRoomList().Single(r => r.name == "sg_picket|||");
+        Assert.Equal("picket", listed.customProperties["gameType"]);
         byte[] bytes = dalvevikGlobalVariables.DecompressBytes((byte[])listed.customProperties["customJSON"], (int)listed.customProperties["customJSONSize"]);
         Assert.Equal(json, dalvevikGlobalVariables.GetString(bytes));
         Assert.Equal("Nimbus", dalvevikTeam.FindTeam((string)listed.customProperties["teamList"], "Nimbus").captain);

@@ -1,8 +1,10 @@
 // Stand-in for the game service web service (notes G.1): accounts, sessions, remember-me keys, entitlements, instances,
-// custom scenarios, chat and reports, answered in the client's {"action","status","data"} envelope. All in memory.
+// custom scenarios (files of the content folder), chat and reports, answered in the client's {"action","status","data"}
+// envelope. All else in memory.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
+using System.IO;
 using System.Linq;
 using System.Text;
 using MiniJSON;
@@ -50,7 +52,6 @@ public partial class StandInServer
     readonly Dictionary<string, Session> sessions = new Dictionary<string, Session>();
     readonly Dictionary<string, Instance> instances = new Dictionary<string, Instance>();
     readonly Dictionary<string, Ship> ships = new Dictionary<string, Ship>(StringComparer.OrdinalIgnoreCase);
-    readonly List<string[]> customScenarios = new List<string[]>(); // id, name, details JSON
     readonly List<string> chat = new List<string>();
     int nextUid = 1, guestCount;
 
@@ -69,18 +70,18 @@ public partial class StandInServer
         }
     }
 
-    /// <summary>Adds (or replaces) a custom scenario; json is its details object, which gets "id" when it has none.</summary>
-    public void AddCustomScenario(string id, string name, string json)
+    // The custom scenarios: each .json file in the content folder's customscenarios folder holds one's details object
+    // ("id", "gameName" and the scenario's fields, as in json/gametypes-top), read when asked for: id, name, details.
+    List<string[]> CustomScenarios()
     {
-        var details = Json.Deserialize(json) as Dictionary<string, object>;
-        if (details == null) throw new ArgumentException("The custom scenario details must be a JSON object.", nameof(json));
-        if (!details.ContainsKey("id")) { details["id"] = id; json = Json.Serialize(details); }
-        lock (gate)
-        {
-            customScenarios.RemoveAll(c => c[0] == id);
-            customScenarios.Add(new[] { id, name, json });
-        }
+        string dir = Path.Combine(ContentDir, "customscenarios");
+        if (!Directory.Exists(dir)) return new List<string[]>();
+        return Directory.GetFiles(dir, "*.json").OrderBy(f => f, StringComparer.Ordinal).Select(f => File.ReadAllText(f).Trim())
+            .Select(json => Json.Deserialize(json) is Dictionary<string, object> d ? new[] { Text(d, "id"), Text(d, "gameName"), json } : null)
+            .Where(c => c != null).ToList();
     }
+
+    static string Text(Dictionary<string, object> d, string key) { return d.TryGetValue(key, out object v) ? v as string ?? string.Empty : string.Empty; }
 
     string GameService(Dictionary<string, string> f, out string note)
     {
@@ -132,9 +133,9 @@ public partial class StandInServer
                 return UserSessionList();
             case "chatlist": case "chatlistv2": return UserSessionList();
             case "customscenariolist":
-                return Json.Serialize(customScenarios.Select(c => (object)new Dictionary<string, object> { { "id", c[0] }, { "name", c[1] } }).ToList());
+                return Json.Serialize(CustomScenarios().Select(c => (object)new Dictionary<string, object> { { "id", c[0] }, { "name", c[1] } }).ToList());
             case "customscenariodetails":
-                string[] found = customScenarios.FirstOrDefault(c => c[0] == Field(f, "customscenarioid"));
+                string[] found = CustomScenarios().FirstOrDefault(c => c[0] == Field(f, "customscenarioid"));
                 if (found == null) throw new Refused("Custom scenario not found.");
                 return found[2];
             case "launch": return Report(action, user, Field(f, "shipName"), Field(f, "shipType"), Field(f, "scenarioName"), Field(f, "factionName"));

@@ -1,6 +1,6 @@
 // Stand-in for the ColdFusion "web API" event server (notes G.2): GET index.cfm?fuseaction=IncomingMessage&Taggert=<HEX>,
 // the query encrypted with CFMX_COMPAT; answers Login/SectorInformation with map data from the game's Resources and other
-// events with an event script registered in-process (none by default).
+// messages with the content folder's webapi/MESSAGE.txt (an event script the game runs), else with an empty text.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -12,23 +12,11 @@ using MiniJSON;
 
 public partial class StandInServer
 {
-    readonly Dictionary<string, string> eventResponses = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
-
     /// <summary>The CFMX_COMPAT key shared with the client (dalvevikGameService.webAPIKey).</summary>
     public string WebApiKey { get; set; } = "YOUR_WEB_API_KEY";
 
     /// <summary>Decrypted web-API requests ("&message=…&…"), oldest first.</summary>
     public List<string> WebApiMessages { get; } = new List<string>();
-
-    /// <summary>Sets the event script answered for a web-API message (timestart, ShipDeath, WarpJump…); null removes it.</summary>
-    public void SetEventResponse(string message, string eventScript)
-    {
-        lock (gate)
-        {
-            if (eventScript == null) eventResponses.Remove(message);
-            else eventResponses[message] = eventScript;
-        }
-    }
 
     string WebApi(Dictionary<string, string> query, out int code, out string note)
     {
@@ -63,7 +51,7 @@ public partial class StandInServer
                 if (coords.Length == 0 && ships.TryGetValue(V("Name"), out Ship ship)) coords = ship.Coords;
                 return MapAnswer(coords.Length > 0 ? coords : null);
             }
-            return eventResponses.TryGetValue(message, out string script) ? script : string.Empty;
+            return ReadAsset(Path.Combine(ContentDir, "webapi"), Path.GetFileName(message)) ?? string.Empty;
         }
     }
 
