@@ -56,7 +56,15 @@ static class Program
         switch (w[0].ToLowerInvariant())
         {
             case "frames": Engine.Run(int.Parse(rest)); break;
-            case "wait": Engine.Run(Mathf.CeilToInt(float.Parse(rest, CultureInfo.InvariantCulture) / Engine.frameTime)); break;
+            case "wait": // the seconds pass on the wall clock as well: each frame waits for its time
+                DateTime start = DateTime.Now;
+                for (int i = 1; i <= Mathf.CeilToInt(float.Parse(rest, CultureInfo.InvariantCulture) / Engine.frameTime) && !Engine.quitRequested; i++)
+                {
+                    Engine.Step();
+                    TimeSpan ahead = start.AddSeconds(i * Engine.frameTime) - DateTime.Now;
+                    if (ahead > TimeSpan.Zero) System.Threading.Thread.Sleep(ahead);
+                }
+                break;
             case "click":
                 GUI.Click(rest);
                 Engine.Step();
@@ -72,7 +80,7 @@ static class Program
             case "key": InputFeed.Tap(Key(rest)); Engine.Step(); break;
             case "hold": InputFeed.Key(Key(rest), true); break;
             case "release": InputFeed.Key(Key(rest), false); break;
-            case "axis": InputFeed.Axis(two[0], float.Parse(two[1], CultureInfo.InvariantCulture)); break;
+            case "axis": InputFeed.Axis(rest.Substring(0, rest.LastIndexOf(' ')), float.Parse(rest.Substring(rest.LastIndexOf(' ') + 1), CultureInfo.InvariantCulture)); break;
             case "button": InputFeed.Button(two[0], two[1] == "1"); break;
             case "mouse":
                 string[] m = rest.Split(' ');

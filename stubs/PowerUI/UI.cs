@@ -67,12 +67,13 @@ namespace PowerUI
         }
 
         /// <summary>Clicks the first visible element whose id equals target, else whose value attribute equals it
-        /// (ignoring case), else whose own text equals it (ignoring case; the innermost such element). Among these,
-        /// one that handles the click itself (a mouse handler, a form, a submit button in a form) goes first. An
-        /// element with no handler passes the click to its nearest ancestor with a mouse handler; a text input,
-        /// textarea or select takes the focus instead. Fires onmousedown and onclick, and a form's onsubmit when
-        /// the click is on the form or on a submit button in it; onmouseup fires on the next frame, so the button is
-        /// held down for one frame. False if no element matched.
+        /// (ignoring case), else whose own text equals it (ignoring case; the innermost such element); an exact match
+        /// (case and all) wins over one that only ignores case. Among these, one that handles the click itself (a
+        /// mouse handler, a form, a submit button in a form) goes first. An element with no handler passes the click
+        /// to its nearest ancestor with a mouse handler; a text input, textarea or select takes the focus instead.
+        /// Fires onmousedown and onclick, and a form's onsubmit when the click is on the form or on a submit button
+        /// in it; onmouseup fires on the next frame, so the button is held down for one frame. False if no element
+        /// matched.
         /// Not part of PowerUI.</summary>
         public static bool Click(string target)
         {
@@ -89,6 +90,8 @@ namespace PowerUI
                 matches.AddRange(byText.FindAll(e => !byText.Exists(o => o != e && IsInside(o, e))));
             }
             if (matches.Count == 0) return false;
+            List<Element> exact = matches.FindAll(e => e["id"] == target || e["value"] == target || Layout.OwnText(e) == wanted);
+            if (exact.Count > 0) matches = exact;
 
             // An element that handles the click itself wins over one that only passes it up.
             Element hit = matches.Find(Events.HandlesClick) ?? matches[0];

@@ -2,7 +2,7 @@
 // Nothing is rendered. Each frame runs OnGUI for Layout, then for the input events, then for Repaint; in the Repaint pass
 // every label, button, toggle and text field is recorded with its text and control name (GUI.screen), so the start
 // program can print the screen as text. A click (GUI.Click) or typed text (GUI.Type) aimed at a control by its text or
-// its control name is delivered in the input pass.
+// its control name is delivered in the input pass; a click's text matches ignoring case unless a control shows it exactly.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -59,6 +59,7 @@ namespace UnityEngine
         static string nextControlName, focusedControl = "";
         static List<ScreenItem> recording;
         static string clickTarget, typeTarget, typeText;
+        static bool exactClick; // a control in the Layout pass shows the click's text exactly (case and all)
         static readonly Stack<Vector2> groupOffsets = new Stack<Vector2>();
 
         /// <summary>The controls drawn in the last frame, in drawing order (not part of Unity's API).</summary>
@@ -73,8 +74,9 @@ namespace UnityEngine
             set { currentSkin = value; }
         }
 
-        /// <summary>Clicks the button, toggle or grid cell shown with this text or control name in the next frame.</summary>
-        public static void Click(string target) { clickTarget = target; lastInputDelivered = false; }
+        /// <summary>Clicks the button, toggle or grid cell shown with this text or control name in the next frame; its text
+        /// matches ignoring case unless a control shows it exactly.</summary>
+        public static void Click(string target) { clickTarget = target; exactClick = lastInputDelivered = false; }
 
         /// <summary>Types text into the field with this control name (or showing this text) in the next frame.</summary>
         public static void Type(string target, string text) { typeTarget = target; typeText = text; lastInputDelivered = false; }
@@ -124,7 +126,7 @@ namespace UnityEngine
         {
             if (target == null) return false;
             return (!string.IsNullOrEmpty(name) && name == target)
-                || string.Equals(PlainText(text).Trim(), target.Trim(), StringComparison.OrdinalIgnoreCase);
+                || string.Equals(PlainText(text).Trim(), target.Trim(), exactClick ? StringComparison.Ordinal : StringComparison.OrdinalIgnoreCase);
         }
 
         /// <summary>Records a control and says whether the pending click is aimed at it.</summary>
@@ -134,6 +136,7 @@ namespace UnityEngine
             nextControlName = null;
             if (recording != null && (text.Length > 0 || kind != "label"))
                 recording.Add(new ScreenItem { kind = kind, text = PlainText(text).Trim(), controlName = name, rect = Offset(rect) });
+            if (Event.current.type == EventType.Layout && kind != "label" && clickTarget != null && PlainText(text).Trim() == clickTarget.Trim()) exactClick = true;
             if (Event.current.type != EventType.MouseUp || !enabled || kind == "label" || !Matches(clickTarget, text, name)) return false;
             clickTarget = null;
             lastInputDelivered = true;
