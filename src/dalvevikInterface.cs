@@ -147,6 +147,12 @@ public class dalvevikInterface : MonoBehaviour
 		stats.objectName = objectName;
 		foreach (string w in waypoints.Split('|'))
 			if (w.Trim() != string.Empty) stats.waypoints.Add(dalvevikGameType.ParsePosition(w, false));
+		// a race or Human ship (the ships whose prefab carries no AI) spawned as an NPC is an AI ship, like the aliens
+		if (isSpawn && ai == null && engines.Length > 0)
+		{
+			ai = gameObject.AddComponent<dalvevikAIDrone>();
+			tag = "AIEnemy";
+		}
 		if (ai == null) return;
 		if (findBy != string.Empty) ai.SetFindByTag(findBy);
 		if (targetName != string.Empty) ai.SetFindByTargetName(targetName);

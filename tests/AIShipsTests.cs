@@ -13,6 +13,13 @@ public class AIShipsTests : Scene
         return go.GetComponent<dalvevikInterface>();
     }
 
+    // a ship that a player flies: the game's player data (kind, name, faction), not an NPC's spawn data
+    static dalvevikInterface Player(string name, Vector3 pos, int faction = -1)
+    {
+        return dalvevikNetworkController.NetworkInstantiate("Ships/Ship-Solo", "Ship\n" + name + "\n" + faction, pos, Quaternion.identity,
+            dalvevikNetworkController.NetworkLevels.Player, false).GetComponent<dalvevikInterface>();
+    }
+
     static void GameType(string id) { dalvevikGlobalVariables.GetSceneGlobalVariables().Set("gameType", id); }
 
     // an offline room with the local player's ship at the origin and its console; actions run in it
@@ -22,7 +29,7 @@ public class AIShipsTests : Scene
         Engine.Step();
         net.CreateRoom("ship");
         Assert.True(Engine.RunUntil(() => net.InRoom()));
-        dalvevikInterface me = Spawn("Ships/Ship-Solo", "Human-S1", Vector3.zero);
+        dalvevikInterface me = Player("Human-S1", Vector3.zero);
         me.tag = "LocalPlayer";
         ShipConsole.GetSceneShipConsole();
         Engine.Run(3);
@@ -44,7 +51,7 @@ public class AIShipsTests : Scene
     public void ControllerHandsIdleEnemiesToPlayersAtMostThreeEachNotCountingTurrets()
     {
         dalvevikInterface me = Board();
-        dalvevikInterface kim = Spawn("Ships/Ship-Solo", "Human-S2", new Vector3(20000, 0, 0));
+        dalvevikInterface kim = Player("Human-S2", new Vector3(20000, 0, 0));
         dalvevikInterface[] drones = Enumerable.Range(0, 7).Select(i => Spawn("Aliens/Alien-Solo", "Hive-D" + i, new Vector3(i * 100, 5000, 0))).ToArray();
         dalvevikInterface sentry = Spawn("Aliens/Alien-Sentry", "Hive-T1", new Vector3(0, 0, 1500));
         Engine.Run(310);
@@ -63,6 +70,17 @@ public class AIShipsTests : Scene
         Assert.True(Engine.RunUntil(() => me.GetStats().lastObjectIDThatAttackedMe == "Hive-D1", 60 * 90));
         Assert.InRange(Distance(me, drone), 1400f, 2050f);
         Assert.True(me.GetTheShield().GetSegmentHealth()[0] < 500f);
+    }
+
+    [Fact]
+    public void ARaceShipSpawnedByAnActionIsAnAIShipThatAttacksThePlayer()
+    {
+        dalvevikInterface me = Board();
+        Act("[{\"command\":\"spawn\",\"resource\":\"Red-Solo\",\"name\":\"Davul-R1\",\"position\":\"0,0,6000\",\"findbytag\":\"LocalPlayer\"}]");
+        dalvevikInterface red = dalvevikInterface.FindByObjectID("Davul-R1").GetComponent<dalvevikInterface>();
+        Assert.Equal("AIEnemy", red.tag);
+        Assert.True(Engine.RunUntil(() => me.GetStats().lastObjectIDThatAttackedMe == "Davul-R1", 60 * 90));
+        Assert.Same(me.gameObject, Target(red));
     }
 
     [Fact]
@@ -111,7 +129,7 @@ public class AIShipsTests : Scene
     public void BombFliesIntoItsTargetAndBothLoseTheirHull()
     {
         Board();
-        dalvevikInterface ship = Spawn("Ships/Ship-Solo", "Human-S2", new Vector3(0, 0, 9000));
+        dalvevikInterface ship = Player("Human-S2", new Vector3(0, 0, 9000));
         Act("[{\"command\":\"spawn\",\"resource\":\"Alien-Torpedo\",\"name\":\"Hive-B1\",\"position\":\"0,0,8000\",\"findbytag\":\"EnemyPlayer\"}]");
         dalvevikInterface bomb = dalvevikInterface.FindByObjectID("Hive-B1").GetComponent<dalvevikInterface>();
         Assert.IsType<dalvevikAIBomb>(bomb.GetComponent<dalvevikAI>());
@@ -123,7 +141,7 @@ public class AIShipsTests : Scene
     public void BombDestroysATransportInItsWay()
     {
         GameType("training");
-        dalvevikInterface ship = Spawn("Ships/Ship-Solo", "Human-S2", new Vector3(0, 0, 2000));
+        dalvevikInterface ship = Player("Human-S2", new Vector3(0, 0, 2000));
         // beside the line to the target, so the bomb does not steer round it, but close enough to touch its shield
         dalvevikInterface transport = Spawn("Scenarios/TransportShip", "Convoy-1", new Vector3(0, 52, 1000));
         transport.GetComponent<dalvevikAI>().enabled = false;
@@ -140,7 +158,7 @@ public class AIShipsTests : Scene
         dalvevikInterface mine = Spawn("Things/Alien-Thing-Mine", "(DAT)Hive-M1-Mine1", Vector3.zero, ",\"createdByTeam\":\"Hive-M1\"");
         dalvevikInterface dropper = Spawn("Aliens/Alien-Solo", "Hive-M1", new Vector3(0, 100, 0));
         dropper.GetComponent<dalvevikAI>().enabled = false;
-        dalvevikInterface ship = Spawn("Ships/Ship-Solo", "Human-S1", new Vector3(0, 0, 500));
+        dalvevikInterface ship = Player("Human-S1", new Vector3(0, 0, 500));
         Engine.Run(30);
         Assert.True(mine.IsCloaked());
         Assert.Equal(1000f, ship.GetStats().healthCurrent);
@@ -157,9 +175,9 @@ public class AIShipsTests : Scene
     {
         GameType("teamwar");
         dalvevikInterface jammer = Spawn("Aliens/Alien-SentryII", "Hive-J1", Vector3.zero, ",\"faction\":0");
-        dalvevikInterface enemy = Spawn("Ships/Ship-Solo", "Human-S1", new Vector3(0, 0, 3000), ",\"faction\":1");
-        dalvevikInterface friend = Spawn("Ships/Ship-Solo", "Human-S2", new Vector3(0, 0, -3000), ",\"faction\":0");
-        dalvevikInterface far = Spawn("Ships/Ship-Solo", "Human-S3", new Vector3(0, 9000, 0), ",\"faction\":1");
+        dalvevikInterface enemy = Player("Human-S1", new Vector3(0, 0, 3000), 1);
+        dalvevikInterface friend = Player("Human-S2", new Vector3(0, 0, -3000), 0);
+        dalvevikInterface far = Player("Human-S3", new Vector3(0, 9000, 0), 1);
         // inside the jammer's sphere, a mine whose own sphere holds no ship stays uncloaked
         dalvevikInterface mine = Spawn("Things/Alien-Thing-Mine", "Mine-1", new Vector3(3000, 0, 0), ",\"faction\":1");
         Engine.Run(10);
@@ -202,7 +220,7 @@ public class AIShipsTests : Scene
     {
         GameType("training");
         dalvevikInterface sentry = Spawn("Aliens/Alien-Sentry", "Hive-T1", Vector3.zero);
-        dalvevikInterface ship = Spawn("Ships/Ship-Solo", "Human-S1", new Vector3(0, 0, -2000));
+        dalvevikInterface ship = Player("Human-S1", new Vector3(0, 0, -2000));
         Assert.True(Engine.RunUntil(() => ship.GetStats().lastObjectIDThatAttackedMe == "Hive-T1", 60 * 15));
         Assert.Same(ship.transform, sentry.GetComponent<Turret>().target);
         Assert.True(Vector3.Dot(sentry.transform.forward, Vector3.back) > 0.99f);

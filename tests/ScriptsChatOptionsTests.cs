@@ -128,7 +128,7 @@ public class ScriptsChatOptionsTests : Scene
         Seconds(2.5f);
         Assert.Equal("ran 2 iterations", ev.status);
         Assert.Equal("ran", es.eventList["Patrol"].status);
-        Assert.Equal(2, Tagged("EnemyPlayer").Length);
+        Assert.Equal(2, Tagged("AIEnemy").Length);
 
         gs.ResetScripts();
         Assert.Equal(string.Empty, ev.status);
@@ -197,7 +197,7 @@ public class ScriptsChatOptionsTests : Scene
         InRoom(board: true);
         dalvevikChat.GetSceneChat().ParseMessage("/spawn Red-Solo");
         Engine.Step();
-        GameObject red = Tagged("EnemyPlayer").Single();
+        GameObject red = Tagged("AIEnemy").Single();
         Assert.True((red.transform.position - new Vector3(1100, 0, 0)).magnitude < 1f);
         Assert.StartsWith("Davul-", red.GetComponent<dalvevikStats>().objectName);
     }

@@ -33,7 +33,7 @@ public class WorldTests : Scene
 
     static GameObject Ship(string name, int faction, Vector3 at)
     {
-        GameObject ship = Spawn("Ships/Ship-Solo", at, "{\"objectName\":\"" + name + "\",\"faction\":" + faction + "}");
+        GameObject ship = Spawn("Ships/Ship-Solo", at, "Ship\n" + name + "\n" + faction);
         ship.tag = "LocalPlayer";
         return ship;
     }
@@ -210,7 +210,7 @@ public class WorldTests : Scene
         net.CreateRoom("sg_training");
         Assert.True(Engine.RunUntil(() => net.InRoom(), 10));
         PhotonPlayer bob = PhotonCloud.AddRemotePlayer("Bob");
-        GameObject other = PhotonCloud.RemoteInstantiate(bob, "Ships/Ship-Solo", Vector3.zero, Quaternion.identity, new object[] { "{\"objectName\":\"Bobcat\"}" });
+        GameObject other = PhotonCloud.RemoteInstantiate(bob, "Ships/Ship-Solo", Vector3.zero, Quaternion.identity, new object[] { "Ship\nBobcat\n-1" });
         int id = other.GetComponent<PhotonView>().viewID;
         for (int i = 1; i <= 20; i++)
         {
