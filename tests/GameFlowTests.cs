@@ -124,6 +124,17 @@ public class GameFlowTests : Scene
     }
 
     [Fact]
+    public void TheGMSpawnGridsStationButtonSpawnsAStation()
+    {
+        Launch();
+        Assert.True(UI.Click("gm"));
+        Engine.Step();
+        GUI.Click("Station");
+        Engine.Run(2);
+        Assert.Contains(Object.FindObjectsOfType(typeof(dalvevikInterface)).Cast<dalvevikInterface>(), i => i.originalResourceName == "Ship-Station");
+    }
+
+    [Fact]
     public void AWeaponFiresAtTheTargetFromItsButton()
     {
         Launch();
