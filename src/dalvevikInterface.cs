@@ -343,6 +343,8 @@ public class dalvevikInterface : MonoBehaviour
 	{
 		if (removed) return;
 		dalvevikMissionControl.Message(this, "a|d");
+		// a ship destroyed by another ship: the battle is reported (the destroyer, then the destroyed)
+		if (engines.Length > 0 && stats.lastObjectIDThatDamagedMe != string.Empty) dalvevikGameService.GetSceneGameService().RequestBattle(stats.lastObjectIDThatDamagedMe, GetObjectName());
 		RunAction(deathAction);
 		if (group != string.Empty && groupDeathAction != string.Empty)
 		{

@@ -1082,6 +1082,7 @@ public partial class dalvevikMainMenu : dalvevikScene {
         dalvevikGlobal.Set("consoleName", "captain");
         dalvevikGlobal.Set("hashedPassword", (shipPassword == string.Empty) ? string.Empty : dalvevikGlobalVariables.CalculateMD5Hash(shipPassword));
         dalvevikNet.SetScenarioDetails(dalvevikGlobal.Get("gameType"), roomGameType.customJSON, shipName);
+        gs.RequestLaunch(shipName, dalvevikGlobal.Get("shipType"), roomGameType.gameName, dalvevikGlobalVariables.ColorToRace(dalvevikGlobal.Get("shipType")));
         joining = true;
     }
 

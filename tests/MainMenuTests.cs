@@ -293,6 +293,20 @@ public class MainMenuTests : Scene
     }
 
     [Fact]
+    public void ASignedInPlayersLaunchAndBattleAreReported()
+    {
+        Open(NS.Internet);
+        Signup("Nova");
+        ToScenario("Nova", "beginners", "training");
+        Click("OK");
+        Click("Launch");
+        Assert.True(Engine.RunUntil(() => dalvevikInterface.FindByObjectID("Drone") != null, 120));
+        dalvevikInterface.FindByObjectID("Drone").GetComponent<dalvevikInterface>().RemoteSendData("Nova", "d", "p", "Hull", 5000f, "LocalPlayer");
+        Assert.True(Engine.RunUntil(() => server.Reports.Count == 2, 120));
+        Assert.Equal(new[] { "launch|Nova|Nova|Ship-Solo|Training|Human", "battle|Nova|Nova|Drone" }, server.Reports);
+    }
+
+    [Fact]
     public void AShipThatCannotBeJoinedGivesTheMenuBack()
     {
         Open(NS.Internet);
