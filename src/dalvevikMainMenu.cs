@@ -41,7 +41,7 @@ public partial class dalvevikMainMenu : dalvevikScene {
     string shipName = string.Empty, shipPassword = string.Empty, shipTypeSelected = string.Empty, joiningPhrase = string.Empty;
     string txtLogin = string.Empty, txtPassword = string.Empty, txtEmail = string.Empty;
     // The ship picked to join (DoJoining).
-    string joinConsole, joinTeamName, joinRoomName, joinShipType, joinHashedPassword;
+    string joinConsole, joinTeamName, joinRoomName, joinShipType, joinHashedPassword, joinPassword;
     dalvevikGameType joinGameType;
 
     // Methods
@@ -1002,6 +1002,7 @@ public partial class dalvevikMainMenu : dalvevikScene {
         joinRoomName = roomName;
         joinShipType = shipType;
         joinHashedPassword = hashedPassword;
+        joinPassword = string.Empty;
         tempPasswordStatus = 0;
         clickedJoin = true;
     }
@@ -1013,12 +1014,12 @@ public partial class dalvevikMainMenu : dalvevikScene {
                 dalvevikUIHelper.GUILayoutLabel("<color=#ff0000>" + dalvevikUIHelper.LanguageFilter("Wrong password.") + "</color>", dalvevikUIHelper.normalText);
             }
             GUILayout.BeginHorizontal();
-            shipPassword = TextField(shipPassword, dalvevikUIHelper.largeTextField, 500f * xScale, containerRect, "txtJoinPassword", true);
+            joinPassword = TextField(joinPassword, dalvevikUIHelper.largeTextField, 500f * xScale, containerRect, "txtJoinPassword", true);
             GUILayout.Space(20f * xScale);
             GUI.SetNextControlName("btnJoinPassword");
             if (dalvevikUIHelper.GreenButton("OK", dalvevikUIHelper.smallButtonOff, true, containerRect) || joystick.AButtonPressed()) {
                 PlayButtonSelect();
-                tempPasswordStatus = (dalvevikGlobalVariables.CalculateMD5Hash(shipPassword) == joinHashedPassword) ? 1 : 2;
+                tempPasswordStatus = (dalvevikGlobalVariables.CalculateMD5Hash(joinPassword) == joinHashedPassword) ? 1 : 2;
             }
             GUILayout.Space(20f * xScale);
             GUI.SetNextControlName("btnJoinCancel");
