@@ -147,6 +147,12 @@ public class dalvevikInterface : MonoBehaviour
 		stats.objectName = objectName;
 		foreach (string w in waypoints.Split('|'))
 			if (w.Trim() != string.Empty) stats.waypoints.Add(dalvevikGameType.ParsePosition(w, false));
+		// a race or Human ship (the ships whose prefab carries no AI) spawned as an NPC is an AI ship, like the aliens
+		if (isSpawn && ai == null && engines.Length > 0)
+		{
+			ai = gameObject.AddComponent<dalvevikAIDrone>();
+			tag = "AIEnemy";
+		}
 		if (ai == null) return;
 		if (findBy != string.Empty) ai.SetFindByTag(findBy);
 		if (targetName != string.Empty) ai.SetFindByTargetName(targetName);
@@ -337,6 +343,8 @@ public class dalvevikInterface : MonoBehaviour
 	{
 		if (removed) return;
 		dalvevikMissionControl.Message(this, "a|d");
+		// a ship destroyed by another ship: the battle is reported (the destroyer, then the destroyed)
+		if (engines.Length > 0 && stats.lastObjectIDThatDamagedMe != string.Empty) dalvevikGameService.GetSceneGameService().RequestBattle(stats.lastObjectIDThatDamagedMe, GetObjectName());
 		RunAction(deathAction);
 		if (group != string.Empty && groupDeathAction != string.Empty)
 		{
