@@ -6,7 +6,8 @@ set -euo pipefail
 cd "$(dirname "$0")"
 dotnet build Game.slnx -v q -nologo >&2
 run=$(mktemp -d)
-dotnet stubs/Server/bin/Debug/net10.0/Server.dll --port 0 --resources src/Resources >"$run/server.out" 2>"$run/server.log" </dev/null &
+data=${STANDIN_DATA:-.data}; mkdir -p "$data" # the server's log is kept beside the player settings
+dotnet stubs/Server/bin/Debug/net10.0/Server.dll --port 0 --resources src/Resources >"$run/server.out" 2>"$data/server.log" </dev/null &
 server=$!
 trap 'kill $server 2>/dev/null; rm -rf "$run"' EXIT
 for _ in $(seq 100); do grep -q listening "$run/server.out" && break; sleep 0.1; done
