@@ -44,7 +44,12 @@ public class ShipConsole : MonoBehaviour
 	{
 		GameObject go = GameObject.Find("ShipConsoleController");
 		if (go == null) go = GameObject.Find("ShipConsoleController(Clone)");
-		if (go == null) go = (GameObject)Instantiate(Resources.Load(dalvevikGlobalVariables.resourceShipConsoleController));
+		if (go == null)
+		{
+			// the game level's radar comes with its console, before the camera that follows the console's ship starts
+			dalvevikRadarController.GetSceneRadar();
+			go = (GameObject)Instantiate(Resources.Load(dalvevikGlobalVariables.resourceShipConsoleController));
+		}
 		return go.GetComponent<ShipConsole>();
 	}
 

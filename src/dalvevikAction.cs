@@ -79,8 +79,6 @@ public class dalvevikAction: MonoBehaviour {
     }
 
     public void ParseAction(string actionid, dalvevikGameType currentGameType, dalvevikLocation currentLocation) {
-        if (!initialized) Initialize();
-
         // first we check to see if we're still in the room, if not we exit out
         if (!dalvevikNet.InRoom()) return;
 
@@ -92,6 +90,7 @@ public class dalvevikAction: MonoBehaviour {
 
         // Make sure there's an actionList
         if (currentGameType.actionList == null) return;
+        if (currentGameType.actionList.Count <= 0) return;
 
         string currentActionString = string.Empty;
 
@@ -385,7 +384,7 @@ public class dalvevikAction: MonoBehaviour {
             if (type != string.Empty && !shipType.ToLower().EndsWith(type)) execute = false;
 
             if (!execute) {
-                string alt = dalvevikGameType.GetString(currentCommand, "else") as string;
+                string alt = dalvevikGameType.GetString(currentCommand, "else").ToLower() as string;
                 if (alt != string.Empty) ParseAction(alt, currentGameType, currentLocation);
 
             } else {

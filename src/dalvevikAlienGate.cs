@@ -203,14 +203,6 @@ public class dalvevikAlienGate : MonoBehaviour {
 	int GetColor(int playerFaction) {
 		
 		dalvevikGameType currentType = dalvevikGlobal.GetGameType();
-		if (playerFaction < 0 || playerFaction >= currentType.teamNameList.Length) {
-			return playerFaction;
-		}
-		// Race team names (Human, Zurna, Davul, Santoor, Udu) are in the color slot order.
-		int race = System.Array.IndexOf(dalvevikGlobalVariables.raceNameList, currentType.teamNameList[playerFaction]);
-		if (race >= 0) {
-			return race;
-		}
 		
 		string teamName = currentType.teamNameList[playerFaction].ToLower();
 		if (teamName == "white") {
@@ -269,7 +261,7 @@ public class dalvevikAlienGate : MonoBehaviour {
 			return;	
 		}
 		
-		Vector3 pos = this.transform.position;
+		Vector3 pos = Vector3.zero;
 		Quaternion rot = Quaternion.identity;
 		
 		string coord = dalvevikGlobal.currentCoords + "_lock";

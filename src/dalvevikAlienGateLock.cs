@@ -114,14 +114,6 @@ public class dalvevikAlienGateLock : MonoBehaviour {
 	int GetColor(int playerFaction) {
 		
 		dalvevikGameType currentType = dalvevikGlobal.GetGameType();
-		if (playerFaction < 0 || playerFaction >= currentType.teamNameList.Length) {
-			return playerFaction;
-		}
-		// Race team names (Human, Zurna, Davul, Santoor, Udu) are in the color slot order.
-		int race = System.Array.IndexOf(dalvevikGlobalVariables.raceNameList, currentType.teamNameList[playerFaction]);
-		if (race >= 0) {
-			return race;
-		}
 		
 		string teamName = currentType.teamNameList[playerFaction].ToLower();
 		if (teamName == "white") {

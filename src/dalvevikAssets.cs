@@ -59,22 +59,30 @@ public class dalvevikAssets : MonoBehaviour {
 		}
 	}
 	
+	/// <summary>
+	/// Returns false only when _Assets is missing; a missing component on that object is not
+	/// checked.
+	/// </summary>
 	public static bool CrossFadeMusic(MusicType musicType) {
 		
-		dalvevikAssets assets = GetSceneAssets();
+		GameObject assetsGo = GameObject.Find("_Assets");
+		if (assetsGo == null) {
+			Debug.Log("_Assets not found.");
+			return false;
+		}
+		
+		dalvevikAssets assets = assetsGo.GetComponent<dalvevikAssets>();
 		Debug.Log("Music: " + musicType);
 		assets.CrossFade(musicType);
 		
 		return true;
 	}
 	
-	// _Assets comes from its prefab when the scene has none.
 	public static dalvevikAssets GetSceneAssets() {
 		
 		GameObject assetsGo = GameObject.Find("_Assets");
 		if (assetsGo == null) {
-			assetsGo = (GameObject)Instantiate(Resources.Load(dalvevikGlobalVariables.resourceAssets));
-			assetsGo.name = "_Assets";
+			return null;
 		}
 		
 		dalvevikAssets assets = assetsGo.GetComponent<dalvevikAssets>();

@@ -99,7 +99,8 @@ public class dalvevikCamera : MonoBehaviour {
 		
 		freeCamera = this.transform.FindChild("FreeCamera");
 		
-		radarController = dalvevikRadarController.GetSceneRadar();
+		GameObject rgo = GameObject.Find("_radar");
+		radarController = rgo.GetComponent<dalvevikRadarController>();
 		
 		// Looked up by name; HandleViewMode uses it without a null check.
 		flareLayer = (Behaviour)GetComponent("FlareLayer");
@@ -210,7 +211,8 @@ public class dalvevikCamera : MonoBehaviour {
 	void HandleViewMode() {
 		
 		if (radarController == null) {
-			radarController = dalvevikRadarController.GetSceneRadar();
+			GameObject rgo = GameObject.Find("_radar");
+			radarController = rgo.GetComponent<dalvevikRadarController>();
 		}
 		
 		if (radarController == null) {

@@ -70,10 +70,9 @@ public class dalvevikGlobalVariables : MonoBehaviour
 		if (sceneGlobalVariables == null)
 		{
 			sceneGlobalVariables = (GameObject)Instantiate( Resources.Load( resourceGlobalVariables ) );
+		    sceneGlobalVariables.GetComponent<dalvevikGlobalVariables>().Initialize();
 		}
-		dalvevikGlobalVariables gv = sceneGlobalVariables.GetComponent<dalvevikGlobalVariables>();
-		if (!gv.initialized) gv.Initialize();
-        return gv;
+        return sceneGlobalVariables.GetComponent<dalvevikGlobalVariables>();
     }
 	
 	public void Initialize()

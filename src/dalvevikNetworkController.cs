@@ -281,7 +281,6 @@ public class dalvevikNetworkController : MonoBehaviour
 		if (t == null || t.captain == GetPlayerName())
 			NetworkInstantiate(dalvevikGlobalVariables.ResourceFolder(type) + type, "Ship\n" + team + "\n" + (global.GetGameType() == null ? -1 : System.Array.IndexOf(global.GetGameType().teamNameList, dalvevikGlobalVariables.ColorToRace(type))), new Vector3(Random.Range(-500f, 500f), 0f, Random.Range(-500f, 500f)), Quaternion.identity, NetworkLevels.Player, false).tag = "LocalPlayer";
 		ShipConsole.GetSceneShipConsole();
-		dalvevikRadarController.GetSceneRadar();
 		if (!global.warpSequenceActivated) dalvevikAssets.CrossFadeMusic(dalvevikAssets.MusicType.GamePlay);
 		if (!global.warpSequenceActivated) { global.ClearWarp(); global.ResetJumpSaves(); }
 		dalvevikGameType gameType = global.GetGameType();

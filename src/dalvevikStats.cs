@@ -73,9 +73,10 @@ public class dalvevikStats : MonoBehaviour
 		if (uiBuilder != null) uiBuilder.RegisterObjectLabel(this);
 	}
 
+	// The builder keeps labels only once it has started the HUD.
 	void OnDestroy()
 	{
-		if (uiBuilder != null) uiBuilder.RemoveObejctLabel(this);
+		if (uiBuilder != null && PowerUI.UI.document != null) uiBuilder.RemoveObejctLabel(this);
 	}
 
 	void Update()

@@ -1800,7 +1800,7 @@ public class dalvevikUIBuilder : MonoBehaviour {
 	// Handle Object Labels
 	public void RemoveObejctLabel(dalvevikStats stats) {
 
-		if (stats == null || this.statsList == null)
+		if (stats == null)
 			return;
 
 		System.Guid g = stats.localGUID;

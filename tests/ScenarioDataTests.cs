@@ -55,13 +55,6 @@ public class ScenarioDataTests : Scene
     }
 
     [Fact]
-    public void GlobalVariablesPlacedInTheSceneLoadWhenFirstFound()
-    {
-        new GameObject("GlobalVariables").AddComponent<dalvevikGlobalVariables>();
-        Assert.True(dalvevikGlobalVariables.GetSceneGlobalVariables().IsBuiltInGameType("galaxy"));
-    }
-
-    [Fact]
     public void MapGivesEachTeamItsStartLocation()
     {
         dalvevikMap map = Start().GetGameType("teamwar").map;

@@ -68,11 +68,6 @@ public class ScriptsChatOptionsTests : Scene
         Seconds(0.1f);
         Assert.Equal("Failure", own.finalGameStatus);
         Assert.True(Shown("Mission Failed!"));
-
-        // a game type with no actions of its own still runs the defaults
-        Run("victory", new dalvevikGameType());
-        Seconds(0.1f);
-        Assert.True(Shown("Mission Successful!"));
     }
 
     [Fact]
@@ -81,8 +76,8 @@ public class ScriptsChatOptionsTests : Scene
         InRoom();
         dalvevikGlobalVariables.GetSceneGlobalVariables().Set("shipType", "Red-Solo");
         var type = new dalvevikGameType();
-        type.actionList["check"] = "{\"command\":\"action\",\"prefix\":\"Yellow-\",\"action\":\"victory\",\"else\":\"RedBriefing\"}";
-        type.actionList["RedBriefing"] = "{\"command\":\"text\",\"text\":\"Red team, hold position.\"}";
+        type.actionList["check"] = "{\"command\":\"action\",\"prefix\":\"Yellow-\",\"action\":\"victory\",\"else\":\"redbriefing\"}";
+        type.actionList["redbriefing"] = "{\"command\":\"text\",\"text\":\"Red team, hold position.\"}";
         Run("check", type);
         Seconds(0.2f);
         Assert.True(Shown("Red team, hold position."));

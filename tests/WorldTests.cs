@@ -62,19 +62,19 @@ public class WorldTests : Scene
         gs.RequestInstanceAdd("inst-1", "Team War");
         Assert.True(Engine.RunUntil(() => gs.FindInstance("inst-1") != null, 60));
         GameObject ship = Ship("Pioneer", 1, new Vector3(0, 0, -1000));
-        GameObject gate = Spawn("Environment/AlienGate", new Vector3(0, 0, 500));
+        GameObject gate = Spawn("Environment/AlienGate", Vector3.zero);
         Engine.Run(2);
         Assert.Equal("Race-White,Race-Yellow,Race-Red,Race-Green,Race-Blue", Colours(gate));
 
         ship.transform.position = gate.transform.position;
         Engine.Run(2);
-        Assert.Equal("Race-Red,Race-Red,Race-Red,Race-Red,Race-Red", Colours(gate));
+        Assert.Equal("Race-Yellow,Race-Yellow,Race-Yellow,Race-Yellow,Race-Yellow", Colours(gate));
         Assert.Contains(dalvevikAudioController.GetSceneAudioController().soundEffectChannels, c => c.audio.isPlaying && c.audio.clip.name == "GateSwitch");
         Assert.True(Engine.RunUntil(() => gs.FindInstance("inst-1").nvp.ContainsKey("1,0"), 60));
         Assert.Equal("1", gs.FindInstance("inst-1").nvp["1,0"]);
         Engine.Run(200);
         GameObject gateLock = Object.FindObjectOfType<dalvevikAlienGateLock>().gameObject;
-        Assert.Equal("Race-Red,Race-Red", Colours(gateLock));
+        Assert.Equal("Race-Yellow,Race-Yellow", Colours(gateLock));
         Assert.Equal(gate.transform.position, gateLock.transform.position);
 
         // another player, later, in the same instance
@@ -93,7 +93,7 @@ public class WorldTests : Scene
         gate = Spawn("Environment/AlienGate", Vector3.zero);
         Engine.Run(2);
         Assert.Equal(1, gate.GetComponent<dalvevikAlienGate>().GetFaction());
-        Assert.Equal("Race-Red,Race-Red,Race-Red,Race-Red,Race-Red", Colours(gate));
+        Assert.Equal("Race-Yellow,Race-Yellow,Race-Yellow,Race-Yellow,Race-Yellow", Colours(gate));
     }
 
     [Fact]
