@@ -7,15 +7,12 @@ namespace ExitGames.Client.Photon
     public class Hashtable : Dictionary<object, object>
     {
         public Hashtable() { }
-        public Hashtable(int capacity) : base(capacity) { }
 
         public new object this[object key]
         {
             get { return key != null && TryGetValue(key, out object value) ? value : null; }
             set { base[key] = value; }
         }
-
-        public object Clone() { var copy = new Hashtable(); foreach (var kv in this) copy[kv.Key] = kv.Value; return copy; }
 
         public override string ToString()
         {

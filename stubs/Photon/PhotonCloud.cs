@@ -64,29 +64,6 @@ public static class PhotonCloud
         return p;
     }
 
-    /// <summary>Another player leaves: the master passes on if it was theirs, their objects go, OnPhotonPlayerDisconnected.</summary>
-    public static void RemoveRemotePlayer(PhotonPlayer player)
-    {
-        Room r = CurrentOnlineRoom();
-        if (player == null || player.isLocal || !r.players.Contains(player)) return;
-        if (r.masterId == player.ID) SwitchMaster(r, r.players.Where(p => p != player).OrderBy(p => p.ID).First());
-        if (PhotonNetwork.autoCleanUpPlayerObjects) foreach (int id in PhotonNetwork.InstantiatedBy(player.ID)) PhotonNetwork.DestroyLocal(id);
-        r.players.Remove(player);
-        PhotonNetwork.SendToScene("OnPhotonPlayerDisconnected", player);
-    }
-
-    public static void RemoveRemotePlayer(string name) { RemoveRemotePlayer(CurrentOnlineRoom().players.FirstOrDefault(p => !p.isLocal && p.name == name)); }
-
-    /// <summary>Makes a player of the local client's room (remote or local) its master: OnMasterClientSwitched.</summary>
-    public static void SetMaster(PhotonPlayer player) { SwitchMaster(CurrentOnlineRoom(), player); }
-
-    internal static void SwitchMaster(Room r, PhotonPlayer player)
-    {
-        if (r.masterId == player.ID) return;
-        r.masterId = player.ID;
-        if (ReferenceEquals(PhotonNetwork.room, r)) PhotonNetwork.SendToScene("OnMasterClientSwitched", player);
-    }
-
     /// <summary>A remote player instantiates a prefab: its views are theirs (not isMine); OnPhotonInstantiate follows.</summary>
     public static GameObject RemoteInstantiate(PhotonPlayer owner, string prefab, Vector3 position, Quaternion rotation, object[] data)
     {

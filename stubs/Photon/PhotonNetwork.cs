@@ -67,7 +67,6 @@ public static class PhotonNetwork
     public static string gameVersion { get; private set; }
 
     public static bool ConnectUsingSettings(string gameVersion) { return Connect("PhotonCloud", 5055, "", gameVersion); }
-    public static bool ConnectToBestCloudServer(string gameVersion) { return ConnectUsingSettings(gameVersion); }
 
     public static bool Connect(string serverAddress, int port, string appID, string gameVersion)
     {
@@ -139,8 +138,6 @@ public static class PhotonNetwork
         }
     }
 
-    public static bool connecting { get { return !offline && state == PeerState.Connecting; } }
-
     public static ConnectionState connectionState
     {
         get
@@ -177,22 +174,6 @@ public static class PhotonNetwork
         }
     }
 
-    public static bool JoinLobby()
-    {
-        if (offline || state != PeerState.ConnectedToMaster) return false;
-        Later(() => { if (state == PeerState.ConnectedToMaster) EnterLobby(); });
-        return true;
-    }
-
-    public static bool LeaveLobby()
-    {
-        if (!insideLobby) return false;
-        Later(() => { if (state != PeerState.JoinedLobby) return; state = PeerState.ConnectedToMaster; SendToScene("OnLeftLobby"); });
-        return true;
-    }
-
-    public static int GetPing() { return connected && !offline ? 20 : 0; }
-
     /// <summary>Network time in seconds (the engine's unscaled game time).</summary>
     public static double time { get { return Time.unscaledTime; } }
 
@@ -204,8 +185,6 @@ public static class PhotonNetwork
 
     public static PhotonPlayer[] playerList { get { return room != null ? currentRoom.players.ToArray() : new[] { localPlayer }; } }
 
-    public static PhotonPlayer[] otherPlayers { get { return playerList.Where(p => !p.isLocal).ToArray(); } }
-
     public static PhotonPlayer masterClient
     {
         get
@@ -216,18 +195,6 @@ public static class PhotonNetwork
     }
 
     public static bool isMasterClient { get { return offline || (room != null && ReferenceEquals(masterClient, localPlayer)); } }
-
-    public static bool isNonMasterClientInRoom { get { return !isMasterClient && room != null; } }
-
-    public static bool SetMasterClient(PhotonPlayer masterClientPlayer)
-    {
-        if (offline || !isMasterClient || masterClientPlayer == null || !currentRoom.players.Contains(masterClientPlayer)) return false;
-        Room r = currentRoom;
-        Later(() => { if (currentRoom == r) PhotonCloud.SwitchMaster(r, masterClientPlayer); });
-        return true;
-    }
-
-    public static void SetPlayerCustomProperties(Hashtable customProperties) { localPlayer.SetCustomProperties(customProperties ?? new Hashtable()); }
 
     // ---- rooms ----
 
@@ -241,17 +208,9 @@ public static class PhotonNetwork
         return PhotonCloud.rooms.Where(r => r.visible).Select(r => new RoomInfo(r)).ToArray();
     }
 
-    public static int countOfRooms { get { return PhotonCloud.rooms.Count; } }
     public static int countOfPlayersInRooms { get { return PhotonCloud.rooms.Sum(r => r.playerCount); } }
     public static int countOfPlayersOnMaster { get { return connected && !offline && currentRoom == null ? 1 : 0; } }
     public static int countOfPlayers { get { return countOfPlayersInRooms + countOfPlayersOnMaster; } }
-
-    public static bool CreateRoom(string roomName) { return CreateRoom(roomName, true, true, 0, null, null); }
-
-    public static bool CreateRoom(string roomName, bool isVisible, bool isOpen, int maxPlayers)
-    {
-        return CreateRoom(roomName, isVisible, isOpen, maxPlayers, null, null);
-    }
 
     /// <summary>Creates and joins a room (OnCreatedRoom, OnJoinedRoom); a null name gets a GUID; a taken name fails.</summary>
     public static bool CreateRoom(string roomName, bool isVisible, bool isOpen, int maxPlayers, Hashtable customRoomProperties, string[] propsToListInLobby)
@@ -304,37 +263,6 @@ public static class PhotonNetwork
                 state = before;
                 string why = r == null ? "Game does not exist" : r.open ? "Game full" : "Game closed";
                 SendToScene("OnPhotonJoinRoomFailed", new object[] { (short)(r == null ? 32758 : 32765), why });
-                return;
-            }
-            EnterCloudRoom(r, false);
-        });
-        return true;
-    }
-
-    public static bool JoinRandomRoom() { return JoinRandomRoom(null, 0); }
-
-    /// <summary>Joins the oldest open, visible, not full room that has these properties (and this maxPlayers, unless 0).</summary>
-    public static bool JoinRandomRoom(Hashtable expectedCustomRoomProperties, int expectedMaxPlayers)
-    {
-        if (offline)
-        {
-            if (currentRoom != null) { Debug.LogError("JoinRandomRoom failed. In offline mode you still have to leave a room to enter another."); return false; }
-            EnterOfflineRoom(new Room("offline room", expectedCustomRoomProperties, true, true, expectedMaxPlayers, null), false);
-            return true;
-        }
-        if (!ReadyForRoomOperation("JoinRandomRoom")) return false;
-        PeerState before = state;
-        state = PeerState.Joining;
-        Later(() =>
-        {
-            if (state != PeerState.Joining) return;
-            Room r = PhotonCloud.rooms.FirstOrDefault(x => x.visible && x.open && !x.IsFull
-                && (expectedMaxPlayers == 0 || x.maxPlayers == expectedMaxPlayers)
-                && (expectedCustomRoomProperties == null || expectedCustomRoomProperties.All(kv => Equals(x.customProperties[kv.Key], kv.Value))));
-            if (r == null)
-            {
-                state = before;
-                SendToScene("OnPhotonRandomJoinFailed", new object[] { (short)32760, "No match found" });
                 return;
             }
             EnterCloudRoom(r, false);
@@ -411,12 +339,6 @@ public static class PhotonNetwork
 
     // ---- scenes ----
 
-    public static void LoadLevel(string levelName)
-    {
-        if (automaticallySyncScene && isMasterClient && room != null) room.SetCustomProperties(new Hashtable { { "curScn", levelName } });
-        Application.LoadLevel(levelName);
-    }
-
     public static void LoadLevel(int levelNumber)
     {
         if (automaticallySyncScene && isMasterClient && room != null) room.SetCustomProperties(new Hashtable { { "curScn", levelNumber.ToString() } });
@@ -424,11 +346,6 @@ public static class PhotonNetwork
     }
 
     // ---- networked objects ----
-
-    public static GameObject Instantiate(string prefabName, Vector3 position, Quaternion rotation, int group)
-    {
-        return Instantiate(prefabName, position, rotation, group, null);
-    }
 
     /// <summary>Instantiates a Resources prefab with PhotonViews, owned by the local player; OnPhotonInstantiate follows.</summary>
     public static GameObject Instantiate(string prefabName, Vector3 position, Quaternion rotation, int group, object[] data)
@@ -501,8 +418,6 @@ public static class PhotonNetwork
         }
     }
 
-    public static void Destroy(PhotonView targetView) { if (targetView != null) Destroy(targetView.gameObject); }
-
     internal static void DestroyLocal(int instantiationId)
     {
         if (!instantiated.TryGetValue(instantiationId, out GameObject go)) return;
@@ -512,8 +427,6 @@ public static class PhotonNetwork
         foreach (PhotonView v in go.GetComponentsInChildren<PhotonView>(true)) UnregisterView(v);
         Object.Destroy(go);
     }
-
-    internal static IEnumerable<int> InstantiatedBy(int actor) { return instantiated.Keys.Where(id => id / PhotonView.MaxViewIds == actor).ToArray(); }
 
     internal static void RegisterView(PhotonView v) { if (v.viewID != 0) views[v.viewID] = v; }
 

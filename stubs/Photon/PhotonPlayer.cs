@@ -27,8 +27,6 @@ public class PhotonPlayer
         }
     }
 
-    internal void SetName(string value) { nameField = value ?? ""; }
-
     public bool isMasterClient { get { return ReferenceEquals(PhotonNetwork.masterClient, this); } }
 
     /// <summary>Merges the properties (a null value removes the key) and tells the scene OnPhotonPlayerPropertiesChanged.</summary>

@@ -9,17 +9,14 @@ namespace UnityEngine
 
 namespace Photon
 {
-    /// <summary>PUN's MonoBehaviour with a photonView shortcut.</summary>
-    public class MonoBehaviour : UnityEngine.MonoBehaviour
-    {
-        public PhotonView photonView { get { return PhotonView.Get(this); } }
-    }
+    /// <summary>PUN's MonoBehaviour.</summary>
+    public class MonoBehaviour : UnityEngine.MonoBehaviour { }
 }
 
 /// <summary>Who an RPC goes to. Buffered ones would also reach later joiners; ViaServer ones come back to the sender too.</summary>
 public enum PhotonTargets { All, Others, MasterClient, AllBuffered, OthersBuffered, AllViaServer, AllBufferedViaServer }
 
-public enum ConnectionState { Disconnected, Connecting, Connected, Disconnecting, InitializingApplication }
+public enum ConnectionState { Disconnected, Connecting, Connected, Disconnecting }
 
 /// <summary>The detailed client state (PhotonNetwork.connectionStateDetailed).</summary>
 public enum PeerState

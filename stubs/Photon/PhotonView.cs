@@ -71,8 +71,6 @@ public class PhotonView : Photon.MonoBehaviour
         PhotonNetwork.RPC(this, methodName, PhotonTargets.Others, targetPlayer, parameters);
     }
 
-    public static PhotonView Get(Component component) { return component == null ? null : component.GetComponent<PhotonView>(); }
-    public static PhotonView Get(GameObject gameObj) { return gameObj == null ? null : gameObj.GetComponent<PhotonView>(); }
     public static PhotonView Find(int viewID) { return PhotonNetwork.FindView(viewID); }
 
     public override string ToString()
@@ -95,7 +93,6 @@ public class PhotonStream
     }
 
     public bool isWriting { get { return write; } }
-    public bool isReading { get { return !write; } }
     public int Count { get { return data.Count; } }
 
     public void SendNext(object obj)
@@ -110,8 +107,6 @@ public class PhotonStream
         if (readIndex >= data.Count) { Debug.LogError("Error: PhotonStream.ReceiveNext read past the " + data.Count + " values sent."); return null; }
         return data[readIndex++];
     }
-
-    public object PeekNext() { return !write && readIndex < data.Count ? data[readIndex] : null; }
 
     public object[] ToArray() { return data.ToArray(); }
 }

@@ -36,7 +36,6 @@ public class RoomInfo
     public bool open { get { return openField; } }
     public bool visible { get { return visibleField; } }
     public Hashtable customProperties { get { return customPropertiesField; } }
-    public bool removedFromList { get; internal set; }
 
     public override string ToString()
     {
@@ -68,7 +67,6 @@ public class Room : RoomInfo
 
     /// <summary>The property keys the lobby shows. Null shows them all (PUN would show none; the stand-in is lenient).</summary>
     public string[] propertiesListedInLobby { get; private set; }
-    public void SetPropertiesListedInLobby(string[] propsToListInLobby) { propertiesListedInLobby = propsToListInLobby; Changed(); }
 
     internal bool IsFull { get { return maxPlayersField > 0 && players.Count >= maxPlayersField; } }
 

@@ -124,8 +124,6 @@ namespace PowerUI.Css
             }
         }
 
-        internal int Count { get { return rules.Count; } }
-
         static string StripComments(string css)
         {
             var sb = new StringBuilder();

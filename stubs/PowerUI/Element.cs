@@ -203,8 +203,6 @@ namespace PowerUI
             foreach (string n in attributeOrder) yield return new KeyValuePair<string, string>(n, attributes[n]);
         }
 
-        public string id { get { return this["id"]; } set { this["id"] = value; } }
-
         public string className { get { return this["class"]; } set { this["class"] = value; } }
 
         public string value { get { return this["value"]; } set { this["value"] = value; } }

@@ -24,11 +24,6 @@ public class Perlin
     }
 
     // Smooth gradient noise, roughly in [-1, 1], zero at integer lattice points.
-    public float Noise(float x, float y)
-    {
-        return (float)Noise((double)x, (double)y);
-    }
-
     internal double Noise(double x, double y)
     {
         double fx = Math.Floor(x), fy = Math.Floor(y);

@@ -14,10 +14,10 @@ public static class TransformChildren
 
 namespace UnityExtender
 {
-    public static class Extensions { public static Transform[] Children(this Transform parent) { return TransformChildren.Children(parent); } }
+    public static class Extensions { }
 }
 
 namespace UnityExtension
 {
-    public static class Extensions { public static Transform[] Children(this Transform parent) { return TransformChildren.Children(parent); } }
+    public static class Extensions { }
 }

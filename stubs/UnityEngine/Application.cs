@@ -6,9 +6,7 @@ namespace UnityEngine
 {
     public enum RuntimePlatform
     {
-        OSXEditor = 0, OSXPlayer = 1, WindowsPlayer = 2, OSXWebPlayer = 3, OSXDashboardPlayer = 4, WindowsWebPlayer = 5,
-        WindowsEditor = 7, IPhonePlayer = 8, PS3 = 9, XBOX360 = 10, Android = 11, NaCl = 12, LinuxPlayer = 13,
-        FlashPlayer = 15, MetroPlayerX86 = 18, WP8Player = 21, BB10Player = 22, TizenPlayer = 23
+        WindowsPlayer = 2, WindowsWebPlayer = 5, WindowsEditor = 7, IPhonePlayer = 8, Android = 11, LinuxPlayer = 13
     }
 
     public static class Application
@@ -17,17 +15,8 @@ namespace UnityEngine
         public static readonly List<string> openedURLs = new List<string>();
 
         public static RuntimePlatform platform { get { return RuntimePlatform.LinuxPlayer; } }
-        public static bool isEditor { get { return false; } }
-        public static bool isWebPlayer { get { return false; } }
-        public static bool isMobilePlatform { get { return false; } }
-        public static bool isPlaying { get { return true; } }
         public static string srcValue = "";
         public static string absoluteURL = "";
-        public static int targetFrameRate = -1;
-        public static bool runInBackground;
-        public static string persistentDataPath { get { return PlayerPrefs.DataFolder; } }
-        public static string dataPath { get { return System.AppContext.BaseDirectory; } }
-        public static string unityVersion { get { return "4.6.0"; } }
         public static int loadedLevel { get; private set; }
         public static string loadedLevelName { get; private set; } = "";
 
@@ -55,16 +44,9 @@ namespace UnityEngine
         public static int width = 1920;
         public static int height = 1080;
         public static bool fullScreen;
-        public static float dpi = 96f;
-        public static bool showCursor = true;
-        public static bool lockCursor;
-        public static int sleepTimeout;
 
         public static Resolution currentResolution { get { return new Resolution { width = width, height = height, refreshRate = 60 }; } }
-        public static Resolution[] resolutions { get { return new[] { currentResolution }; } }
 
         public static void SetResolution(int w, int h, bool full) { width = w; height = h; fullScreen = full; }
     }
-
-    public static class SleepTimeout { public const int NeverSleep = -1; public const int SystemSetting = -2; }
 }

@@ -4,16 +4,13 @@ using System.Collections.Generic;
 
 namespace UnityEngine
 {
-    public enum TextureFormat { Alpha8 = 1, ARGB4444 = 2, RGB24 = 3, RGBA32 = 4, ARGB32 = 5 }
-    public enum FilterMode { Point, Bilinear, Trilinear }
-    public enum TextureWrapMode { Repeat, Clamp }
+    public enum TextureFormat { ARGB32 = 5 }
+    public enum FilterMode { Point, Bilinear }
 
     public class Texture : Object
     {
         public virtual int width { get; set; }
         public virtual int height { get; set; }
-        public FilterMode filterMode;
-        public TextureWrapMode wrapMode;
     }
 
     public class Texture2D : Texture
@@ -30,17 +27,10 @@ namespace UnityEngine
         }
 
         public void SetPixel(int x, int y, Color color) { if (x >= 0 && y >= 0 && x < width && y < height) pixels[y * width + x] = color; }
-        public Color GetPixel(int x, int y) { return pixels[Mathf.Clamp(y, 0, height - 1) * width + Mathf.Clamp(x, 0, width - 1)]; }
-        public Color[] GetPixels() { return (Color[])pixels.Clone(); }
-        public void SetPixels(Color[] colors) { pixels = (Color[])colors.Clone(); }
         public void Apply() { }
-        public void Apply(bool updateMipmaps) { }
     }
 
-    public class Shader : Object
-    {
-        public static Shader Find(string name) { return new Shader { name = name }; }
-    }
+    public class Shader : Object { }
 
     public class Material : Object
     {
@@ -60,27 +50,19 @@ namespace UnityEngine
             foreach (var kv in source.properties) properties[kv.Key] = kv.Value;
         }
 
-        public Material(Shader shader) { this.shader = shader; }
         public Material() { }
 
         public Color color { get { return GetColor("_Color"); } set { SetColor("_Color", value); } }
         public void SetColor(string propertyName, Color c) { properties[propertyName] = c; }
         public Color GetColor(string propertyName) { return properties.TryGetValue(propertyName, out object v) ? (Color)v : Color.white; }
-        public void SetFloat(string propertyName, float value) { properties[propertyName] = value; }
-        public float GetFloat(string propertyName) { return properties.TryGetValue(propertyName, out object v) ? (float)v : 0f; }
-        public void SetTexture(string propertyName, Texture t) { properties[propertyName] = t; }
-        public bool HasProperty(string propertyName) { return true; }
     }
 
     public class Mesh : Object
     {
-        public Vector3[] vertices = new Vector3[0];
         public Vector3[] normals = new Vector3[0];
         public Vector2[] uv = new Vector2[0];
         public int[] triangles = new int[0];
         public Bounds bounds;
-        public void RecalculateNormals() { }
-        public void RecalculateBounds() { }
     }
 
     public class Font : Object { }
@@ -99,7 +81,6 @@ namespace UnityEngine
     {
         public bool enabled = true;
         public Material[] sharedMaterials = { new Material() };
-        public bool castShadows, receiveShadows;
 
         public Material sharedMaterial
         {
@@ -122,8 +103,6 @@ namespace UnityEngine
         }
 
         readonly List<Material> ownMaterials = new List<Material>();
-        public Bounds bounds { get { return new Bounds(transform.position, transform.lossyScale); } }
-        public bool isVisible { get { return enabled; } }
     }
 
     public class MeshRenderer : Renderer { }
@@ -132,17 +111,10 @@ namespace UnityEngine
     {
         Vector3[] positions = new Vector3[2];
         public float startWidth = 1f, endWidth = 1f;
-        public Color startColor = Color.white, endColor = Color.white;
-        public bool useWorldSpace = true;
 
-        public void SetVertexCount(int count) { System.Array.Resize(ref positions, count); }
         public void SetPosition(int index, Vector3 position) { positions[index] = position; }
-        public Vector3 GetPosition(int index) { return positions[index]; }
         public void SetWidth(float start, float end) { startWidth = start; endWidth = end; }
-        public void SetColors(Color start, Color end) { startColor = start; endColor = end; }
     }
-
-    public enum CameraClearFlags { Skybox = 1, SolidColor = 2, Depth = 3, Nothing = 4 }
 
     public struct Ray
     {
@@ -154,11 +126,7 @@ namespace UnityEngine
     public class Camera : Behaviour
     {
         public int cullingMask = -1;
-        public float fieldOfView = 60f, nearClipPlane = 0.3f, farClipPlane = 1000f, depth, orthographicSize = 5f, aspect = 16f / 9f;
-        public bool orthographic, hdr;
-        public Color backgroundColor = Color.black;
-        public CameraClearFlags clearFlags = CameraClearFlags.Skybox;
-        public Rect rect = new Rect(0, 0, 1, 1);
+        public float fieldOfView = 60f, farClipPlane = 1000f, aspect = 16f / 9f;
 
         public static Camera main
         {
@@ -168,8 +136,6 @@ namespace UnityEngine
                 return go == null ? null : go.GetComponent<Camera>();
             }
         }
-
-        public static Camera current { get { return main; } }
 
         public Vector3 WorldToScreenPoint(Vector3 position)
         {
@@ -184,47 +150,24 @@ namespace UnityEngine
             float z = Mathf.Max(local.z, 0.0001f);
             return new Vector3(0.5f + local.x / (z * half * aspect) * 0.5f, 0.5f + local.y / (z * half) * 0.5f, local.z);
         }
-
-        public Vector3 ScreenToWorldPoint(Vector3 position)
-        {
-            float half = Mathf.Tan(fieldOfView * 0.5f * Mathf.Deg2Rad);
-            float x = (position.x / Screen.width - 0.5f) * 2f * half * aspect * position.z;
-            float y = (position.y / Screen.height - 0.5f) * 2f * half * position.z;
-            return transform.TransformPoint(new Vector3(x, y, position.z));
-        }
-
-        public Ray ScreenPointToRay(Vector3 position) { return new Ray(transform.position, ScreenToWorldPoint(new Vector3(position.x, position.y, 1f)) - transform.position); }
     }
-
-    public enum LightType { Spot, Directional, Point }
 
     public class Flare : Object { }
 
     public class Light : Behaviour
     {
         public Color color = Color.white;
-        public float intensity = 1f, range = 10f, spotAngle = 30f;
-        public LightType type = LightType.Point;
         public Flare flare;
     }
 
     public class FlareLayer : Behaviour { }
 
-    public class AudioListener : Behaviour
-    {
-        public static float volume = 1f;
-    }
+    public class AudioListener : Behaviour { }
 
-    public class RectTransform : Transform
-    {
-        public Vector2 anchoredPosition, sizeDelta, anchorMin, anchorMax, pivot = new Vector2(0.5f, 0.5f);
-    }
-
-    public enum RenderMode { ScreenSpaceOverlay, ScreenSpaceCamera, WorldSpace }
+    public class RectTransform : Transform { }
 
     public class Canvas : Behaviour
     {
         public Camera worldCamera;
-        public RenderMode renderMode;
     }
 }

@@ -1,5 +1,5 @@
-// Stand-in for Unity's colliders and hit data (Unity 4 API): spheres, oriented boxes, capsules as their bounding sphere,
-// mesh colliders as their mesh's bounding box; ray and sphere casts and overlap tests between these shapes.
+// Stand-in for Unity's colliders and hit data (Unity 4 API): spheres, oriented boxes, mesh colliders as their mesh's
+// bounding box; ray and sphere casts and overlap tests between these shapes.
 namespace UnityEngine
 {
     public class Collider : Component
@@ -10,11 +10,6 @@ namespace UnityEngine
         public Rigidbody attachedRigidbody { get { return gameObject.GetComponentInParent<Rigidbody>(); } }
         public Bounds bounds { get { return WorldShape().Bounds(); } }
         public Vector3 ClosestPointOnBounds(Vector3 position) { return bounds.ClosestPoint(position); }
-
-        public bool Raycast(Ray ray, out RaycastHit hitInfo, float distance)
-        {
-            return Physics.Cast(this, WorldShape(), new Ray(ray.origin, ray.direction), 0f, distance, out hitInfo);
-        }
 
         internal virtual Shape WorldShape() { return Shape.Box(transform, Vector3.zero, Vector3.one); }
     }
@@ -33,18 +28,9 @@ namespace UnityEngine
         internal override Shape WorldShape() { return Shape.Box(transform, center, size); }
     }
 
-    public class CapsuleCollider : Collider
-    {
-        public Vector3 center;
-        public float radius = 0.5f, height = 2f;
-        public int direction = 1;
-        internal override Shape WorldShape() { return Shape.Sphere(transform, center, Mathf.Max(radius, height * 0.5f)); }
-    }
-
     public class MeshCollider : Collider
     {
         public Mesh sharedMesh;
-        public bool convex;
 
         internal override Shape WorldShape()
         {
@@ -84,8 +70,6 @@ namespace UnityEngine
         public Rigidbody rigidbody { get; internal set; }
         public ContactPoint[] contacts { get; internal set; }
         public Vector3 relativeVelocity { get; internal set; }
-        public GameObject gameObject { get { return rigidbody != null ? rigidbody.gameObject : collider.gameObject; } }
-        public Transform transform { get { return rigidbody != null ? rigidbody.transform : collider.transform; } }
     }
 
     /// <summary>A collider in world space: a sphere, or an oriented box given by centre, rotation and half-sizes.</summary>

@@ -7,26 +7,17 @@ namespace UnityEngine
     {
         /// <summary>Errors and exceptions logged since the engine was reset (not part of Unity's API).</summary>
         public static readonly List<string> errors = new List<string>();
-        public static bool isDebugBuild { get { return false; } }
 
         public static void Log(object message) { System.Console.Error.WriteLine(message); }
-        public static void Log(object message, Object context) { Log(message); }
         public static void LogWarning(object message) { Log("Warning: " + message); }
-        public static void LogWarning(object message, Object context) { LogWarning(message); }
         public static void LogError(object message) { errors.Add("" + message); Log("Error: " + message); }
-        public static void LogError(object message, Object context) { LogError(message); }
         public static void LogException(System.Exception exception) { errors.Add(exception.ToString()); Log("Exception: " + exception); }
         public static void DrawRay(Vector3 start, Vector3 dir, Color color = default(Color), float duration = 0f) { }
-        public static void DrawLine(Vector3 start, Vector3 end, Color color = default(Color), float duration = 0f) { }
-        public static void Break() { }
     }
 
     public static class Gizmos
     {
         public static Color color;
         public static void DrawWireSphere(Vector3 center, float radius) { }
-        public static void DrawSphere(Vector3 center, float radius) { }
-        public static void DrawLine(Vector3 from, Vector3 to) { }
-        public static void DrawRay(Vector3 from, Vector3 direction) { }
     }
 }

@@ -70,32 +70,18 @@ namespace UnityEngine
 
         public static GUILayoutOption Width(float width) { return new GUILayoutOption("width", width); }
         public static GUILayoutOption Height(float height) { return new GUILayoutOption("height", height); }
-        public static GUILayoutOption MinWidth(float width) { return new GUILayoutOption("minwidth", width); }
-        public static GUILayoutOption MaxWidth(float width) { return new GUILayoutOption("maxwidth", width); }
-        public static GUILayoutOption MinHeight(float height) { return new GUILayoutOption("minheight", height); }
-        public static GUILayoutOption MaxHeight(float height) { return new GUILayoutOption("maxheight", height); }
-        public static GUILayoutOption ExpandWidth(bool expand) { return new GUILayoutOption("expandwidth", expand ? 1 : 0); }
-        public static GUILayoutOption ExpandHeight(bool expand) { return new GUILayoutOption("expandheight", expand ? 1 : 0); }
 
         public static void BeginArea(Rect screenRect) { groups.Push(new Group { rect = screenRect, area = true }); }
-        public static void BeginArea(Rect screenRect, GUIStyle style) { BeginArea(screenRect); }
-        public static void BeginArea(Rect screenRect, string text) { BeginArea(screenRect); }
-        public static void BeginArea(Rect screenRect, string text, GUIStyle style) { BeginArea(screenRect); }
         public static void EndArea() { if (groups.Count > 1) groups.Pop(); }
 
         public static void BeginHorizontal(params GUILayoutOption[] options) { Begin(true, null, options); }
-        public static void BeginHorizontal(GUIStyle style, params GUILayoutOption[] options) { Begin(true, null, options); }
         public static void EndHorizontal() { End(); }
         public static void BeginVertical(params GUILayoutOption[] options) { Begin(false, null, options); }
         public static void BeginVertical(GUIStyle style, params GUILayoutOption[] options) { Begin(false, null, options); }
         public static void EndVertical() { End(); }
 
         public static Vector2 BeginScrollView(Vector2 scrollPosition, params GUILayoutOption[] options) { Begin(false, null, options); return scrollPosition; }
-        public static Vector2 BeginScrollView(Vector2 scrollPosition, GUIStyle style, params GUILayoutOption[] options) { return BeginScrollView(scrollPosition, options); }
-        public static Vector2 BeginScrollView(Vector2 scrollPosition, bool alwaysShowHorizontal, bool alwaysShowVertical, params GUILayoutOption[] options) { return BeginScrollView(scrollPosition, options); }
-        public static Vector2 BeginScrollView(Vector2 scrollPosition, GUIStyle horizontalScrollbar, GUIStyle verticalScrollbar, params GUILayoutOption[] options) { return BeginScrollView(scrollPosition, options); }
         public static Vector2 BeginScrollView(Vector2 scrollPosition, bool alwaysShowHorizontal, bool alwaysShowVertical, GUIStyle horizontalScrollbar, GUIStyle verticalScrollbar, params GUILayoutOption[] options) { return BeginScrollView(scrollPosition, options); }
-        public static Vector2 BeginScrollView(Vector2 scrollPosition, bool alwaysShowHorizontal, bool alwaysShowVertical, GUIStyle horizontalScrollbar, GUIStyle verticalScrollbar, GUIStyle background, params GUILayoutOption[] options) { return BeginScrollView(scrollPosition, options); }
         public static void EndScrollView() { End(); }
 
         public static void Space(float pixels) { Advance(new Vector2(pixels, pixels)); }
@@ -103,49 +89,22 @@ namespace UnityEngine
 
         public static void Label(string text, params GUILayoutOption[] options) { GUI.Label(Place(null, text, options), text); }
         public static void Label(string text, GUIStyle style, params GUILayoutOption[] options) { GUI.Label(Place(style, text, options), text); }
-        public static void Label(Texture image, params GUILayoutOption[] options) { Place(null, "", options); }
-        public static void Label(Texture image, GUIStyle style, params GUILayoutOption[] options) { Place(style, "", options); }
-        public static void Label(GUIContent content, GUIStyle style, params GUILayoutOption[] options) { GUI.Label(Place(style, content.text, options), content.text); }
-        public static void Box(string text, params GUILayoutOption[] options) { GUI.Box(Place(null, text, options), text); }
-        public static void Box(string text, GUIStyle style, params GUILayoutOption[] options) { GUI.Box(Place(style, text, options), text); }
-        public static void Box(Texture image, GUIStyle style, params GUILayoutOption[] options) { Place(style, "", options); }
 
         public static bool Button(string text, params GUILayoutOption[] options) { return GUI.Button(Place(null, text, options), text); }
         public static bool Button(string text, GUIStyle style, params GUILayoutOption[] options) { return GUI.Button(Place(style, text, options), text); }
-        public static bool Button(Texture image, GUIStyle style, params GUILayoutOption[] options) { return GUI.Button(Place(style, "", options), image); }
-        public static bool Button(GUIContent content, GUIStyle style, params GUILayoutOption[] options) { return GUI.Button(Place(style, content.text, options), content); }
-        public static bool RepeatButton(string text, params GUILayoutOption[] options) { return GUI.RepeatButton(Place(null, text, options), text); }
         public static bool RepeatButton(string text, GUIStyle style, params GUILayoutOption[] options) { return GUI.RepeatButton(Place(style, text, options), text); }
 
         public static bool Toggle(bool value, string text, params GUILayoutOption[] options) { return GUI.Toggle(Place(null, text, options), value, text); }
-        public static bool Toggle(bool value, string text, GUIStyle style, params GUILayoutOption[] options) { return GUI.Toggle(Place(style, text, options), value, text); }
 
-        public static string TextField(string text, params GUILayoutOption[] options) { return GUI.TextField(Place(null, text, options), text); }
         public static string TextField(string text, GUIStyle style, params GUILayoutOption[] options) { return GUI.TextField(Place(style, text, options), text); }
-        public static string TextField(string text, int maxLength, params GUILayoutOption[] options) { return GUI.TextField(Place(null, text, options), text); }
-        public static string TextField(string text, int maxLength, GUIStyle style, params GUILayoutOption[] options) { return GUI.TextField(Place(style, text, options), text); }
-        public static string PasswordField(string password, char maskChar, params GUILayoutOption[] options) { return GUI.PasswordField(Place(null, password, options), password, maskChar); }
         public static string PasswordField(string password, char maskChar, GUIStyle style, params GUILayoutOption[] options) { return GUI.PasswordField(Place(style, password, options), password, maskChar); }
-        public static string PasswordField(string password, char maskChar, int maxLength, GUIStyle style, params GUILayoutOption[] options) { return GUI.PasswordField(Place(style, password, options), password, maskChar); }
         public static string TextArea(string text, params GUILayoutOption[] options) { return GUI.TextArea(Place(null, text, options), text); }
-        public static string TextArea(string text, GUIStyle style, params GUILayoutOption[] options) { return GUI.TextArea(Place(style, text, options), text); }
 
         public static float HorizontalSlider(float value, float leftValue, float rightValue, params GUILayoutOption[] options) { return GUI.HorizontalSlider(Place(null, "", options), value, leftValue, rightValue); }
-        public static float HorizontalSlider(float value, float leftValue, float rightValue, GUIStyle slider, GUIStyle thumb, params GUILayoutOption[] options) { return GUI.HorizontalSlider(Place(slider, "", options), value, leftValue, rightValue); }
-        public static float VerticalSlider(float value, float topValue, float bottomValue, params GUILayoutOption[] options) { return GUI.VerticalSlider(Place(null, "", options), value, topValue, bottomValue); }
-        public static int Toolbar(int selected, string[] texts, params GUILayoutOption[] options) { return GUI.Toolbar(Place(null, "", options), selected, texts); }
-        public static int Toolbar(int selected, string[] texts, GUIStyle style, params GUILayoutOption[] options) { return GUI.Toolbar(Place(style, "", options), selected, texts); }
-        public static int SelectionGrid(int selected, string[] texts, int xCount, params GUILayoutOption[] options) { return GUI.SelectionGrid(Place(null, "", options), selected, texts, xCount); }
-        public static int SelectionGrid(int selected, string[] texts, int xCount, GUIStyle style, params GUILayoutOption[] options) { return GUI.SelectionGrid(Place(style, "", options), selected, texts, xCount); }
-
-        public static Rect Window(int id, Rect screenRect, GUI.WindowFunction func, string text, params GUILayoutOption[] options) { return GUI.Window(id, screenRect, func, text); }
-        public static Rect Window(int id, Rect screenRect, GUI.WindowFunction func, string text, GUIStyle style, params GUILayoutOption[] options) { return GUI.Window(id, screenRect, func, text); }
     }
 
     public static class GUILayoutUtility
     {
         public static Rect GetLastRect() { return GUILayout.lastRect; }
-        public static Rect GetRect(float width, float height) { return new Rect(0, 0, width, height); }
-        public static Rect GetRect(GUIContent content, GUIStyle style, params GUILayoutOption[] options) { return new Rect(0, 0, 100, 20); }
     }
 }

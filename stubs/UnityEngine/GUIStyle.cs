@@ -2,7 +2,7 @@
 // GUILayoutOption and their enums. Plain data holders; nothing is rendered.
 namespace UnityEngine
 {
-    public enum TextAnchor { UpperLeft, UpperCenter, UpperRight, MiddleLeft, MiddleCenter, MiddleRight, LowerLeft, LowerCenter, LowerRight }
+    public enum TextAnchor { UpperLeft, UpperCenter, UpperRight, MiddleLeft, MiddleCenter, MiddleRight, LowerLeft }
     public enum TextClipping { Overflow, Clip }
     public enum FontStyle { Normal, Bold, Italic, BoldAndItalic }
     public enum ImagePosition { ImageLeft, ImageAbove, ImageOnly, TextOnly }
@@ -69,42 +69,19 @@ namespace UnityEngine
             float h = fixedHeight > 0 ? fixedHeight : lineHeight + padding.vertical;
             return new Vector2(w, h);
         }
-
-        public float CalcHeight(GUIContent content, float width) { return CalcSize(content).y; }
-
-        public static implicit operator GUIStyle(string styleName) { return GUI.skin.GetStyle(styleName); }
     }
 
     public class GUIContent
     {
         public string text = "";
-        public Texture image;
-        public string tooltip = "";
 
         public GUIContent() { }
         public GUIContent(string text) { this.text = text; }
-        public GUIContent(Texture image) { this.image = image; }
-        public GUIContent(string text, Texture image) { this.text = text; this.image = image; }
-        public GUIContent(string text, string tooltip) { this.text = text; this.tooltip = tooltip; }
-        public GUIContent(GUIContent src) { text = src.text; image = src.image; tooltip = src.tooltip; }
-
-        public static GUIContent none { get { return new GUIContent(); } }
     }
 
     public class GUISkin : ScriptableObject
     {
-        public Font font;
-        public GUIStyle box = new GUIStyle(), label = new GUIStyle(), button = new GUIStyle(), toggle = new GUIStyle(),
-            textField = new GUIStyle(), textArea = new GUIStyle(), window = new GUIStyle(), scrollView = new GUIStyle(),
-            horizontalSlider = new GUIStyle(), horizontalSliderThumb = new GUIStyle(), verticalSlider = new GUIStyle(),
-            verticalSliderThumb = new GUIStyle(), horizontalScrollbar = new GUIStyle(), verticalScrollbar = new GUIStyle();
-        public GUIStyle[] customStyles = new GUIStyle[0];
-
-        public GUIStyle GetStyle(string styleName)
-        {
-            foreach (GUIStyle s in customStyles) if (s.name == styleName) return s;
-            return new GUIStyle { name = styleName };
-        }
+        public GUIStyle box = new GUIStyle();
     }
 
     public sealed class GUILayoutOption
@@ -114,9 +91,5 @@ namespace UnityEngine
         internal GUILayoutOption(string kind, float value) { this.kind = kind; this.value = value; }
     }
 
-    public class ScriptableObject : Object
-    {
-        public static ScriptableObject CreateInstance(System.Type type) { return (ScriptableObject)System.Activator.CreateInstance(type); }
-        public static T CreateInstance<T>() where T : ScriptableObject, new() { return new T(); }
-    }
+    public class ScriptableObject : Object { }
 }

@@ -30,11 +30,7 @@ namespace UnityEngine
 
     public struct Touch
     {
-        public int fingerId;
         public Vector2 position;
-        public Vector2 deltaPosition;
-        public float deltaTime;
-        public int tapCount;
         public TouchPhase phase;
     }
 
@@ -43,25 +39,22 @@ namespace UnityEngine
         internal static readonly HashSet<KeyCode> held = new HashSet<KeyCode>(), down = new HashSet<KeyCode>(), up = new HashSet<KeyCode>(), releaseAfterFrame = new HashSet<KeyCode>();
         internal static readonly Dictionary<string, float> axes = new Dictionary<string, float>();
         internal static readonly Dictionary<string, bool> buttons = new Dictionary<string, bool>();
-        internal static readonly HashSet<string> buttonsDown = new HashSet<string>(), buttonsUp = new HashSet<string>();
         internal static readonly List<Touch> touchList = new List<Touch>();
 
         public static Vector3 mousePosition = Vector3.zero;
-        public static bool multiTouchEnabled = true;
-        public static Vector3 acceleration = Vector3.zero;
         public static string inputString = "";
 
         internal static void ResetAll()
         {
             held.Clear(); down.Clear(); up.Clear(); releaseAfterFrame.Clear();
-            axes.Clear(); buttons.Clear(); buttonsDown.Clear(); buttonsUp.Clear(); touchList.Clear();
+            axes.Clear(); buttons.Clear(); touchList.Clear();
             mousePosition = Vector3.zero;
             inputString = "";
         }
 
         internal static void EndFrame()
         {
-            down.Clear(); up.Clear(); buttonsDown.Clear(); buttonsUp.Clear();
+            down.Clear(); up.Clear();
             foreach (KeyCode k in releaseAfterFrame) { held.Remove(k); up.Add(k); }
             releaseAfterFrame.Clear();
             inputString = "";
@@ -106,16 +99,6 @@ namespace UnityEngine
             return defaultButtons.TryGetValue(name, out KeyCode[] keys) && keys.Any(GetKey);
         }
 
-        public static bool GetButtonDown(string name)
-        {
-            return buttonsDown.Contains(name) || (defaultButtons.TryGetValue(name, out KeyCode[] keys) && keys.Any(GetKeyDown));
-        }
-
-        public static bool GetButtonUp(string name)
-        {
-            return buttonsUp.Contains(name) || (defaultButtons.TryGetValue(name, out KeyCode[] keys) && keys.Any(GetKeyUp));
-        }
-
         public static float GetAxis(string name)
         {
             if (axes.TryGetValue(name, out float v)) return v;
@@ -126,20 +109,11 @@ namespace UnityEngine
 
         static float KeyAxis(KeyCode a, KeyCode b) { return GetKey(a) || GetKey(b) ? 1f : 0f; }
 
-        public static float GetAxisRaw(string name) { return GetAxis(name); }
-
         public static bool GetMouseButton(int button) { return GetKey(KeyCode.Mouse0 + button); }
-        public static bool GetMouseButtonDown(int button) { return GetKeyDown(KeyCode.Mouse0 + button); }
         public static bool GetMouseButtonUp(int button) { return GetKeyUp(KeyCode.Mouse0 + button); }
-
-        public static bool anyKey { get { return held.Count > 0 || buttons.Values.Any(b => b); } }
-        public static bool anyKeyDown { get { return down.Count > 0 || buttonsDown.Count > 0; } }
 
         public static int touchCount { get { return touchList.Count; } }
         public static Touch[] touches { get { return touchList.ToArray(); } }
-        public static Touch GetTouch(int index) { return touchList[index]; }
-
-        public static string[] GetJoystickNames() { return new string[0]; }
 
         public static void ResetInputAxes() { axes.Clear(); held.Clear(); buttons.Clear(); }
     }
@@ -159,13 +133,7 @@ namespace UnityEngine
 
         public static void Axis(string name, float value) { Input.axes[name] = value; }
 
-        public static void Button(string name, bool pressed)
-        {
-            Input.buttons.TryGetValue(name, out bool was);
-            if (pressed && !was) Input.buttonsDown.Add(name);
-            if (!pressed && was) Input.buttonsUp.Add(name);
-            Input.buttons[name] = pressed;
-        }
+        public static void Button(string name, bool pressed) { Input.buttons[name] = pressed; }
 
         public static void Text(string typed) { Input.inputString += typed; }
 

@@ -1,7 +1,6 @@
 // Stand-in for UnityEngine.MonoBehaviour (Unity 4 API): coroutines (yield null, WaitForSeconds, nested IEnumerators), Invoke.
 using System.Collections;
 using System.Collections.Generic;
-using System.Reflection;
 
 namespace UnityEngine
 {
@@ -76,29 +75,6 @@ namespace UnityEngine
             return co;
         }
 
-        public Coroutine StartCoroutine(string methodName) { return StartCoroutine(methodName, null); }
-
-        public Coroutine StartCoroutine(string methodName, object value)
-        {
-            MethodInfo m = Engine.FindMethod(GetType(), methodName);
-            object[] args = m.GetParameters().Length == 0 ? null : new[] { value };
-            return StartCoroutine((IEnumerator)m.Invoke(this, args));
-        }
-
-        public void StopCoroutine(string methodName)
-        {
-            coroutines.RemoveAll(c => c.stack.Count > 0 && IteratorName(c) == methodName);
-        }
-
-        static string IteratorName(Coroutine c)
-        {
-            string n = null;
-            foreach (IEnumerator e in c.stack) n = e.GetType().Name;
-            return n != null && n.StartsWith("<") ? n.Substring(1, n.IndexOf('>') - 1) : n;
-        }
-
-        public void StopCoroutine(IEnumerator routine) { coroutines.RemoveAll(c => c.stack.Contains(routine)); }
-        public void StopCoroutine(Coroutine routine) { coroutines.Remove(routine); }
         public void StopAllCoroutines() { coroutines.Clear(); }
 
         public void Invoke(string methodName, float time) { InvokeRepeating(methodName, time, -1f); }
@@ -108,11 +84,7 @@ namespace UnityEngine
             invokes.Add(new KeyValuePair<string, float[]>(methodName, new[] { Time.time + time, repeatRate }));
         }
 
-        public void CancelInvoke() { invokes.Clear(); }
         public void CancelInvoke(string methodName) { invokes.RemoveAll(i => i.Key == methodName); }
-        public bool IsInvoking(string methodName) { return invokes.Exists(i => i.Key == methodName); }
-
-        public static void print(object message) { Debug.Log(message); }
 
         internal void RunCoroutines(string phase)
         {

@@ -5,51 +5,36 @@ using System.Linq;
 
 namespace UnityEngine
 {
-    public enum ForceMode { Force = 0, Impulse = 1, VelocityChange = 2, Acceleration = 5 }
+    public enum ForceMode { Force = 0, Impulse = 1, Acceleration = 5 }
 
     public class Rigidbody : Component
     {
-        Vector3 linear, angular, acceleration, angularAcceleration, velocityChange, angularChange;
-        Vector3? movePosition;
-        Quaternion? moveRotation;
-        bool sleeping;
+        Vector3 linear, angular, acceleration, velocityChange;
 
         public float mass = 1f, drag, angularDrag = 0.05f, maxAngularVelocity = 7f;
         public bool useGravity = true, isKinematic, freezeRotation, detectCollisions = true;
 
-        public Vector3 velocity { get { return linear; } set { linear = value; sleeping = false; } }
-        public Vector3 angularVelocity { get { return angular; } set { angular = value; sleeping = false; } }
+        public Vector3 velocity { get { return linear; } set { linear = value; } }
+        public Vector3 angularVelocity { get { return angular; } set { angular = value; } }
         public Vector3 position { get { return transform.position; } set { transform.position = value; } }
         public Quaternion rotation { get { return transform.rotation; } set { transform.rotation = value; } }
 
         public void AddForce(Vector3 force, ForceMode mode = ForceMode.Force) { Add(ref acceleration, ref velocityChange, force, mode); }
-        public void AddRelativeForce(Vector3 force, ForceMode mode = ForceMode.Force) { AddForce(transform.TransformDirection(force), mode); }
-        public void AddTorque(Vector3 torque, ForceMode mode = ForceMode.Force) { Add(ref angularAcceleration, ref angularChange, torque, mode); }
-        public void AddRelativeTorque(Vector3 torque, ForceMode mode = ForceMode.Force) { AddTorque(transform.TransformDirection(torque), mode); }
 
-        // Forces and torques wait for the next step; inertia is taken to be the mass.
+        // Forces wait for the next step.
         void Add(ref Vector3 perSecond, ref Vector3 change, Vector3 v, ForceMode mode)
         {
-            sleeping = false;
             if (mode == ForceMode.Force) perSecond += v / mass;
             else if (mode == ForceMode.Acceleration) perSecond += v;
             else if (mode == ForceMode.Impulse) change += v / mass;
             else change += v;
         }
 
-        public void MovePosition(Vector3 position) { movePosition = position; }
-        public void MoveRotation(Quaternion rot) { moveRotation = rot; }
-        public void Sleep() { linear = angular = Vector3.zero; sleeping = true; }
-        public void WakeUp() { sleeping = false; }
-
         internal void Step(float dt)
         {
-            if (movePosition.HasValue) position = movePosition.Value;
-            if (moveRotation.HasValue) rotation = moveRotation.Value;
-            if (!isKinematic && !sleeping)
+            if (!isKinematic)
             {
                 linear += velocityChange + (acceleration + (useGravity ? Physics.gravity : Vector3.zero)) * dt;
-                angular += angularChange + angularAcceleration * dt;
                 linear *= Mathf.Max(0f, 1f - drag * dt);
                 angular *= Mathf.Max(0f, 1f - angularDrag * dt);
                 if (freezeRotation) angular = Vector3.zero;
@@ -58,15 +43,13 @@ namespace UnityEngine
                 float degrees = angular.magnitude * dt * Mathf.Rad2Deg;
                 if (degrees > 0f) rotation = Quaternion.AngleAxis(degrees, angular) * rotation;
             }
-            movePosition = null;
-            moveRotation = null;
-            acceleration = angularAcceleration = velocityChange = angularChange = Vector3.zero;
+            acceleration = velocityChange = Vector3.zero;
         }
     }
 
     public static class Physics
     {
-        public const int DefaultRaycastLayers = ~4, kDefaultRaycastLayers = ~4, AllLayers = -1;
+        public const int DefaultRaycastLayers = ~4, AllLayers = -1;
         public static Vector3 gravity = new Vector3(0f, -9.81f, 0f);
 
         class Contact { public Collider a, b; public bool trigger; public Vector3 normal, point; }
@@ -95,19 +78,9 @@ namespace UnityEngine
 
         // Queries (hitting triggers too, as Unity 4 does by default)
 
-        public static bool Raycast(Vector3 origin, Vector3 direction, float distance = Mathf.Infinity, int layerMask = DefaultRaycastLayers)
-        {
-            return Raycast(new Ray(origin, direction), out RaycastHit _, distance, layerMask);
-        }
-
         public static bool Raycast(Vector3 origin, Vector3 direction, out RaycastHit hitInfo, float distance = Mathf.Infinity, int layerMask = DefaultRaycastLayers)
         {
             return Raycast(new Ray(origin, direction), out hitInfo, distance, layerMask);
-        }
-
-        public static bool Raycast(Ray ray, float distance = Mathf.Infinity, int layerMask = DefaultRaycastLayers)
-        {
-            return Raycast(ray, out RaycastHit _, distance, layerMask);
         }
 
         public static bool Raycast(Ray ray, out RaycastHit hitInfo, float distance = Mathf.Infinity, int layerMask = DefaultRaycastLayers)
@@ -128,16 +101,6 @@ namespace UnityEngine
         public static bool SphereCast(Vector3 origin, float radius, Vector3 direction, out RaycastHit hitInfo, float distance = Mathf.Infinity, int layerMask = DefaultRaycastLayers)
         {
             return Nearest(new Ray(origin, direction), radius, distance, layerMask, out hitInfo);
-        }
-
-        public static bool SphereCast(Ray ray, float radius, float distance = Mathf.Infinity, int layerMask = DefaultRaycastLayers)
-        {
-            return Nearest(ray, radius, distance, layerMask, out RaycastHit _);
-        }
-
-        public static bool SphereCast(Ray ray, float radius, out RaycastHit hitInfo, float distance = Mathf.Infinity, int layerMask = DefaultRaycastLayers)
-        {
-            return Nearest(ray, radius, distance, layerMask, out hitInfo);
         }
 
         public static bool CheckSphere(Vector3 position, float radius, int layerMask = DefaultRaycastLayers)

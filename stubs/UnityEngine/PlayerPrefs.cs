@@ -8,8 +8,6 @@ using System.Linq;
 
 namespace UnityEngine
 {
-    public class PlayerPrefsException : Exception { public PlayerPrefsException(string message) : base(message) { } }
-
     public static class PlayerPrefs
     {
         static readonly Dictionary<string, object> values = new Dictionary<string, object>();
@@ -54,9 +52,7 @@ namespace UnityEngine
         public static int GetInt(string key, int defaultValue = 0) { return GetValue(key, defaultValue); }
         public static float GetFloat(string key, float defaultValue = 0f) { return GetValue(key, defaultValue); }
         public static string GetString(string key, string defaultValue = "") { return GetValue(key, defaultValue); }
-        public static bool HasKey(string key) { return GetValue<object>(key, null) != null; }
         public static void DeleteKey(string key) { values.Remove(key); Save(); }
-        public static void DeleteAll() { values.Clear(); Save(); }
 
         public static void Save()
         {

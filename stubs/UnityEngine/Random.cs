@@ -1,18 +1,11 @@
-// Stand-in for UnityEngine.Random (Unity 4 API): seedable static random source, deterministic for a given seed.
+// Stand-in for UnityEngine.Random (Unity 4 API): static random source.
 using System;
 
 namespace UnityEngine
 {
     public static class Random
     {
-        static int currentSeed = Environment.TickCount;   // like Unity: randomly seeded at startup; set seed to reproduce
-        static System.Random rng = new System.Random(currentSeed);
-
-        public static int seed
-        {
-            get { return currentSeed; }
-            set { currentSeed = value; rng = new System.Random(value); }
-        }
+        static readonly System.Random rng = new System.Random(Environment.TickCount);   // like Unity: randomly seeded at startup
 
         // Uniform in [0, 1], both ends inclusive.
         public static float value { get { return (float)(rng.Next() / (double)(int.MaxValue - 1)); } }
@@ -49,17 +42,6 @@ namespace UnityEngine
                 }
             }
         }
-        public static Vector2 insideUnitCircle
-        {
-            get
-            {
-                while (true)
-                {
-                    Vector2 v = new Vector2(Signed(), Signed());
-                    if (v.sqrMagnitude <= 1f) return v;
-                }
-            }
-        }
         // Uniformly distributed rotation (Shoemake's method).
         public static Quaternion rotation
         {
@@ -70,6 +52,5 @@ namespace UnityEngine
                 return new Quaternion(a * Mathf.Sin(u2), a * Mathf.Cos(u2), b * Mathf.Sin(u3), b * Mathf.Cos(u3));
             }
         }
-        public static Quaternion rotationUniform { get { return rotation; } }
     }
 }

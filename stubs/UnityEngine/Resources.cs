@@ -18,7 +18,6 @@ namespace UnityEngine
     public class TextAsset : Object
     {
         public string text { get; internal set; }
-        public byte[] bytes { get { return System.Text.Encoding.UTF8.GetBytes(text); } }
         public override string ToString() { return text; }
     }
 
@@ -55,10 +54,6 @@ namespace UnityEngine
             if (asset == null && IsArt(systemTypeInstance)) asset = Placeholder(systemTypeInstance, path);
             return systemTypeInstance.IsInstanceOfType(asset) ? asset : null;
         }
-
-        public static T Load<T>(string path) where T : Object { return (T)Load(path, typeof(T)); }
-
-        public static void UnloadUnusedAssets() { }
 
         static bool IsArt(Type t)
         {

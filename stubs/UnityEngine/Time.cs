@@ -3,7 +3,6 @@ namespace UnityEngine
 {
     public static class Time
     {
-        static readonly System.Diagnostics.Stopwatch clock = System.Diagnostics.Stopwatch.StartNew();
         static float frameDelta;
         static bool inFixed;
 
@@ -12,13 +11,9 @@ namespace UnityEngine
         public static float unscaledTime { get; private set; }
         public static float fixedDeltaTime = 0.02f;
         public static float timeScale = 1f;
-        public static float maximumDeltaTime = 0.3333333f;
         public static int frameCount { get; private set; }
         public static float deltaTime { get { return inFixed ? fixedDeltaTime * timeScale : frameDelta; } }
         public static float unscaledDeltaTime { get; private set; }
-        public static float smoothDeltaTime { get { return deltaTime; } }
-        public static float timeSinceLevelLoad { get { return time; } }
-        public static float realtimeSinceStartup { get { return (float)clock.Elapsed.TotalSeconds; } }
 
         internal static void ResetClock()
         {

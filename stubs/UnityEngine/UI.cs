@@ -5,6 +5,5 @@ namespace UnityEngine.UI
     {
         public string text = "";
         public Color color = Color.white;
-        public int fontSize = 14;
     }
 }

@@ -26,14 +26,10 @@ namespace UnityEngine
         public byte[] bytes { get; private set; }
         public string text { get { return bytes == null ? string.Empty : DecodeText(bytes); } }
         public bool isDone { get { return true; } }
-        public float progress { get { return 1f; } }
-        public float uploadProgress { get { return 1f; } }
-        public int bytesDownloaded { get { return bytes == null ? 0 : bytes.Length; } }
         public Dictionary<string, string> responseHeaders { get; private set; }
 
         public WWW(string url) : this(url, (byte[])null, null) { }
         public WWW(string url, WWWForm form) : this(url, form == null ? null : form.data, form == null ? null : form.headers) { }
-        public WWW(string url, byte[] postData) : this(url, postData, null) { }
 
         public WWW(string url, byte[] postData, Dictionary<string, string> headers)
         {
@@ -159,10 +155,7 @@ namespace UnityEngine
 
         public void Dispose() { }
 
-        public static string EscapeURL(string s) { return s == null ? null : WebUtility.UrlEncode(s); }
-        public static string EscapeURL(string s, Encoding e) { return EscapeURL(s); }
         public static string UnEscapeURL(string s) { return s == null ? null : WebUtility.UrlDecode(s); }
-        public static string UnEscapeURL(string s, Encoding e) { return UnEscapeURL(s); }
     }
 
     public class WWWForm
@@ -182,8 +175,5 @@ namespace UnityEngine
             if (body.Length > 0) body.Append('&');
             body.Append(WebUtility.UrlEncode(fieldName)).Append('=').Append(WebUtility.UrlEncode(value ?? string.Empty));
         }
-
-        public void AddField(string fieldName, string value, Encoding e) { AddField(fieldName, value); }
-        public void AddField(string fieldName, int i) { AddField(fieldName, i.ToString()); }
     }
 }
