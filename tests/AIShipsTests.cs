@@ -6,13 +6,6 @@ using Xunit;
 
 public class AIShipsTests : Scene
 {
-    static dalvevikInterface Spawn(string resource, string name, Vector3 pos, string more = "")
-    {
-        GameObject go = dalvevikNetworkController.NetworkInstantiate(resource, "{\"objectName\":\"" + name + "\"" + more + "}", pos,
-            Quaternion.identity, dalvevikNetworkController.NetworkLevels.AI, true);
-        return go.GetComponent<dalvevikInterface>();
-    }
-
     static void GameType(string id) { dalvevikGlobalVariables.GetSceneGlobalVariables().Set("gameType", id); }
 
     // an offline room with the local player's ship at the origin and its console; actions run in it
@@ -22,7 +15,7 @@ public class AIShipsTests : Scene
         Engine.Step();
         net.CreateRoom("ship");
         Assert.True(Engine.RunUntil(() => net.InRoom()));
-        dalvevikInterface me = Spawn("Ships/Ship-Solo", "Human-S1", Vector3.zero);
+        dalvevikInterface me = Ship("Ships/Ship-Solo", "Human-S1", Vector3.zero);
         me.tag = "LocalPlayer";
         ShipConsole.GetSceneShipConsole();
         Engine.Run(3);
@@ -44,9 +37,9 @@ public class AIShipsTests : Scene
     public void ControllerHandsIdleEnemiesToPlayersAtMostThreeEachNotCountingTurrets()
     {
         dalvevikInterface me = Board();
-        dalvevikInterface kim = Spawn("Ships/Ship-Solo", "Human-S2", new Vector3(20000, 0, 0));
-        dalvevikInterface[] drones = Enumerable.Range(0, 7).Select(i => Spawn("Aliens/Alien-Solo", "Hive-D" + i, new Vector3(i * 100, 5000, 0))).ToArray();
-        dalvevikInterface sentry = Spawn("Aliens/Alien-Sentry", "Hive-T1", new Vector3(0, 0, 1500));
+        dalvevikInterface kim = Ship("Ships/Ship-Solo", "Human-S2", new Vector3(20000, 0, 0));
+        dalvevikInterface[] drones = Enumerable.Range(0, 7).Select(i => Ship("Aliens/Alien-Solo", "Hive-D" + i, new Vector3(i * 100, 5000, 0))).ToArray();
+        dalvevikInterface sentry = Ship("Aliens/Alien-Sentry", "Hive-T1", new Vector3(0, 0, 1500));
         Engine.Run(310);
         Assert.Same(me.gameObject, Target(sentry));
         Assert.Equal(3, drones.Count(d => Target(d) == me.gameObject));
@@ -59,7 +52,7 @@ public class AIShipsTests : Scene
     public void DroneClosesToWeaponRangeAndFires()
     {
         dalvevikInterface me = Board();
-        dalvevikInterface drone = Spawn("Aliens/Alien-Solo", "Hive-D1", new Vector3(0, 0, 6000));
+        dalvevikInterface drone = Ship("Aliens/Alien-Solo", "Hive-D1", new Vector3(0, 0, 6000));
         Assert.True(Engine.RunUntil(() => me.GetStats().lastObjectIDThatAttackedMe == "Hive-D1", 60 * 90));
         Assert.InRange(Distance(me, drone), 1400f, 2050f);
         Assert.True(me.GetTheShield().GetSegmentHealth()[0] < 500f);
@@ -69,7 +62,7 @@ public class AIShipsTests : Scene
     public void DroneOrderedToWanderLeavesOnALegOfItsOwn()
     {
         Board();
-        dalvevikInterface drone = Spawn("Aliens/Alien-Solo", "Hive-D1", new Vector3(0, 0, 6000));
+        dalvevikInterface drone = Ship("Aliens/Alien-Solo", "Hive-D1", new Vector3(0, 0, 6000));
         Engine.Run(70);
         Act("[{\"command\":\"ai\",\"prefix\":\"hive\",\"behavior\":\"wander\"}]");
         dalvevikAI ai = drone.GetComponent<dalvevikAI>();
@@ -84,7 +77,7 @@ public class AIShipsTests : Scene
     public void DroneScansTractorsCloaksAndDrainsShieldsAtRange()
     {
         dalvevikInterface me = Board();
-        dalvevikInterface ms = Spawn("Aliens/Alien-Mothership", "Hive-M1", new Vector3(0, 0, 2600));
+        dalvevikInterface ms = Ship("Aliens/Alien-Mothership", "Hive-M1", new Vector3(0, 0, 2600));
         me.GetTheShield().shieldFrequency = 3;
         Assert.True(Engine.RunUntil(() => ms.GetWeapons()[0].frequency == 3, 60 * 20));
         Assert.True(ms.GetTractors()[0].coolDownLeft > 0f);
@@ -96,7 +89,7 @@ public class AIShipsTests : Scene
     public void DroneUpCloseDropsMinesPushesAndRaisesItsForceFieldWhenHit()
     {
         dalvevikInterface me = Board();
-        dalvevikInterface ms = Spawn("Aliens/Alien-Mothership", "Hive-M1", new Vector3(0, 0, 1000));
+        dalvevikInterface ms = Ship("Aliens/Alien-Mothership", "Hive-M1", new Vector3(0, 0, 1000));
         Engine.Run(120);
         ms.GetStats().healthCurrent = 4000f;
         Assert.True(Engine.RunUntil(() => ms.GetDeflectors()[0].effectTimeLeft > 0f, 60 * 5));
@@ -111,7 +104,7 @@ public class AIShipsTests : Scene
     public void BombFliesIntoItsTargetAndBothLoseTheirHull()
     {
         Board();
-        dalvevikInterface ship = Spawn("Ships/Ship-Solo", "Human-S2", new Vector3(0, 0, 9000));
+        dalvevikInterface ship = Ship("Ships/Ship-Solo", "Human-S2", new Vector3(0, 0, 9000));
         Act("[{\"command\":\"spawn\",\"resource\":\"Alien-Torpedo\",\"name\":\"Hive-B1\",\"position\":\"0,0,8000\",\"findbytag\":\"EnemyPlayer\"}]");
         dalvevikInterface bomb = dalvevikInterface.FindByObjectID("Hive-B1").GetComponent<dalvevikInterface>();
         Assert.IsType<dalvevikAIBomb>(bomb.GetComponent<dalvevikAI>());
@@ -123,11 +116,11 @@ public class AIShipsTests : Scene
     public void BombDestroysATransportInItsWay()
     {
         GameType("training");
-        dalvevikInterface ship = Spawn("Ships/Ship-Solo", "Human-S2", new Vector3(0, 0, 2000));
+        dalvevikInterface ship = Ship("Ships/Ship-Solo", "Human-S2", new Vector3(0, 0, 2000));
         // beside the line to the target, so the bomb does not steer round it, but close enough to touch its shield
-        dalvevikInterface transport = Spawn("Scenarios/TransportShip", "Convoy-1", new Vector3(0, 52, 1000));
+        dalvevikInterface transport = Ship("Scenarios/TransportShip", "Convoy-1", new Vector3(0, 52, 1000));
         transport.GetComponent<dalvevikAI>().enabled = false;
-        dalvevikInterface bomb = Spawn("Scenarios/AlienBomb", "Hive-B1", Vector3.zero, ",\"findByTag\":\"EnemyPlayer\"");
+        dalvevikInterface bomb = Ship("Scenarios/AlienBomb", "Hive-B1", Vector3.zero, ",\"findByTag\":\"EnemyPlayer\"");
         Assert.True(Engine.RunUntil(() => bomb == null, 60 * 20));
         Assert.True(transport == null);
         Assert.Equal(1000f, ship.GetStats().healthCurrent);
@@ -137,10 +130,10 @@ public class AIShipsTests : Scene
     public void MineSparesItsDropperCloaksAtOthersAndDetonatesWhenOneComesClose()
     {
         GameType("training");
-        dalvevikInterface mine = Spawn("Things/Alien-Thing-Mine", "(DAT)Hive-M1-Mine1", Vector3.zero, ",\"createdByTeam\":\"Hive-M1\"");
-        dalvevikInterface dropper = Spawn("Aliens/Alien-Solo", "Hive-M1", new Vector3(0, 100, 0));
+        dalvevikInterface mine = Ship("Things/Alien-Thing-Mine", "(DAT)Hive-M1-Mine1", Vector3.zero, ",\"createdByTeam\":\"Hive-M1\"");
+        dalvevikInterface dropper = Ship("Aliens/Alien-Solo", "Hive-M1", new Vector3(0, 100, 0));
         dropper.GetComponent<dalvevikAI>().enabled = false;
-        dalvevikInterface ship = Spawn("Ships/Ship-Solo", "Human-S1", new Vector3(0, 0, 500));
+        dalvevikInterface ship = Ship("Ships/Ship-Solo", "Human-S1", new Vector3(0, 0, 500));
         Engine.Run(30);
         Assert.True(mine.IsCloaked());
         Assert.Equal(1000f, ship.GetStats().healthCurrent);
@@ -156,12 +149,12 @@ public class AIShipsTests : Scene
     public void JammerJamsTheWeaponsOfShipsInItsRadiusButNotItsOwnTeam()
     {
         GameType("teamwar");
-        dalvevikInterface jammer = Spawn("Aliens/Alien-SentryII", "Hive-J1", Vector3.zero, ",\"faction\":0");
-        dalvevikInterface enemy = Spawn("Ships/Ship-Solo", "Human-S1", new Vector3(0, 0, 3000), ",\"faction\":1");
-        dalvevikInterface friend = Spawn("Ships/Ship-Solo", "Human-S2", new Vector3(0, 0, -3000), ",\"faction\":0");
-        dalvevikInterface far = Spawn("Ships/Ship-Solo", "Human-S3", new Vector3(0, 9000, 0), ",\"faction\":1");
+        dalvevikInterface jammer = Ship("Aliens/Alien-SentryII", "Hive-J1", Vector3.zero, ",\"faction\":0");
+        dalvevikInterface enemy = Ship("Ships/Ship-Solo", "Human-S1", new Vector3(0, 0, 3000), ",\"faction\":1");
+        dalvevikInterface friend = Ship("Ships/Ship-Solo", "Human-S2", new Vector3(0, 0, -3000), ",\"faction\":0");
+        dalvevikInterface far = Ship("Ships/Ship-Solo", "Human-S3", new Vector3(0, 9000, 0), ",\"faction\":1");
         // inside the jammer's sphere, a mine whose own sphere holds no ship stays uncloaked
-        dalvevikInterface mine = Spawn("Things/Alien-Thing-Mine", "Mine-1", new Vector3(3000, 0, 0), ",\"faction\":1");
+        dalvevikInterface mine = Ship("Things/Alien-Thing-Mine", "Mine-1", new Vector3(3000, 0, 0), ",\"faction\":1");
         Engine.Run(10);
         Assert.False(mine.IsCloaked());
         Assert.True(enemy.GetWeapons()[0].jamTimeLeft > 0f);
@@ -175,7 +168,7 @@ public class AIShipsTests : Scene
     [Fact]
     public void TransportFliesOutWarpsAndVanishes()
     {
-        dalvevikInterface transport = Spawn("Scenarios/TransportShip", "Convoy-1", new Vector3(0, 0, 29700));
+        dalvevikInterface transport = Ship("Scenarios/TransportShip", "Convoy-1", new Vector3(0, 0, 29700));
         dalvevikAITransport ai = transport.GetComponent<dalvevikAITransport>();
         Engine.Run(60);
         Assert.InRange(ai.DistanceUntilWarp(), 1f, 300f);
@@ -201,8 +194,8 @@ public class AIShipsTests : Scene
     public void TurretAimsAtItsTargetAndFires()
     {
         GameType("training");
-        dalvevikInterface sentry = Spawn("Aliens/Alien-Sentry", "Hive-T1", Vector3.zero);
-        dalvevikInterface ship = Spawn("Ships/Ship-Solo", "Human-S1", new Vector3(0, 0, -2000));
+        dalvevikInterface sentry = Ship("Aliens/Alien-Sentry", "Hive-T1", Vector3.zero);
+        dalvevikInterface ship = Ship("Ships/Ship-Solo", "Human-S1", new Vector3(0, 0, -2000));
         Assert.True(Engine.RunUntil(() => ship.GetStats().lastObjectIDThatAttackedMe == "Hive-T1", 60 * 15));
         Assert.Same(ship.transform, sentry.GetComponent<Turret>().target);
         Assert.True(Vector3.Dot(sentry.transform.forward, Vector3.back) > 0.99f);

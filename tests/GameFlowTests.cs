@@ -9,7 +9,6 @@ using Xunit;
 
 public class GameFlowTests : Scene
 {
-    dalvevikNetworkController net;
     dalvevikGlobalVariables gv;
 
     // What the main menu leaves when it launches (scenario, ship type, team, console), then its room, offline.
@@ -32,9 +31,6 @@ public class GameFlowTests : Scene
 
     static dalvevikInterface Ship() { return GameObject.FindWithTag("LocalPlayer").GetComponent<dalvevikInterface>(); }
     static dalvevikInterface Find(string id) { GameObject go = dalvevikInterface.FindByObjectID(id); return go == null ? null : go.GetComponent<dalvevikInterface>(); }
-    static string Text(string id) { return UI.document.getElementById(id).textContent; }
-    static bool Shown(string text) { return GUI.screen.Any(i => i.text.Contains(text)); }
-    static void Seconds(float s) { Engine.Run((int)(s * 60)); }
 
     [Fact]
     public void JoiningTheRoomStartsTheGameLevel()

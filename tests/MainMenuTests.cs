@@ -8,21 +8,7 @@ using NS = dalvevikNetworkController.NetworkSystem;
 
 public class MainMenuTests : Scene
 {
-    StandInServer server;
-    dalvevikGameService gs;
-    dalvevikNetworkController net;
-    dalvevikGlobalVariables global;
-
-    void Open(NS system = NS.Offline)
-    {
-        server = server ?? StartServer();
-        PlayerPrefs.SetInt("networkSystem", (int)system);
-        new GameObject("MainMenu").AddComponent<dalvevikMainMenu>();
-        gs = dalvevikGameService.GetSceneGameService();
-        net = dalvevikNetworkController.GetSceneNetworkController();
-        global = dalvevikGlobalVariables.GetSceneGlobalVariables();
-        Engine.Run(5);
-    }
+    static dalvevikGlobalVariables global { get { return dalvevikGlobalVariables.GetSceneGlobalVariables(); } }
 
     // A control showing the text, or a line of a label.
     static bool Shows(string text) { return GUI.screen.Any(c => c.text.Split('\n').Contains(text)); }
@@ -85,7 +71,7 @@ public class MainMenuTests : Scene
     [Fact]
     public void TheStartScreenOffersOfflinePlayAndTheMenus()
     {
-        Open();
+        Open(NS.Offline, true);
         foreach (string s in new[] { "Quintet : 1.0", "Network: Offline Mode!", "You are in offline mode.", "Play Offline", "Options", "Network Setup", "Credits", "Quit", "Your Version: 1.0", "Network Status: Offline Mode!" })
             Assert.True(Shows(s), s);
     }
@@ -93,27 +79,28 @@ public class MainMenuTests : Scene
     [Fact]
     public void NetworkSetupSwitchesSystemAndServerAndSavesTheLanAddress()
     {
-        Open();
+        Open(NS.Offline, true);
         Click("Network Setup");
+        Click("btnNetworkSetupLAN");
+        Assert.True(Until("Network Status: No LAN server address"));
         Click("btnNetworkSetupInternet");
         Click("EU");
         Type("txtLanServer", " lan.ship.example ");
         Click("btnNetworkSetupOK");
         Assert.Equal(NS.Internet, net.networkSystem);
-        Assert.Equal(1, net.currentServer);
-        Assert.Equal("lan.ship.example", PlayerPrefs.GetString("lanServer"));
         Assert.True(Until("Play as Guest"));
-        Click("Network Setup");
-        Click("btnNetworkSetupLAN");
-        Click("btnNetworkSetupOK");
+        Assert.StartsWith("app-eu", PhotonNetwork.ServerAddress);
+        Engine.Reset(dataFolder); // a restart on LAN: the server and the LAN address chosen are read back
+        Open(NS.LAN, true);
         Assert.True(Until("You are in LAN mode."));
+        Assert.Equal(1, net.currentServer);
         Assert.Equal("lan.ship.example:5055", PhotonNetwork.ServerAddress);
     }
 
     [Fact]
     public void SignUpOpensTheShipScreenAndLogoutEndsTheSession()
     {
-        Open(NS.Internet);
+        Open(NS.Internet, true);
         Signup("Nova");
         Assert.True(Shows("Logged in as: Nova"));
         Click("< Back");
@@ -126,7 +113,7 @@ public class MainMenuTests : Scene
     [Fact]
     public void LoginIsRememberedForTheNextStartAndAWrongPasswordIsShown()
     {
-        Open(NS.Internet);
+        Open(NS.Internet, true);
         gs.RequestSignup("Vega", "vega@ship.example", "secret", false);
         Assert.True(Engine.RunUntil(() => gs.IsLoggedIn(), 60));
         gs.Logout();
@@ -143,14 +130,14 @@ public class MainMenuTests : Scene
         Click("btnTxtLoginOK");
         Assert.True(Until("Create a Ship"));
         Engine.Reset(dataFolder); // a restart: the remembered login is tried
-        Open(NS.Internet);
+        Open(NS.Internet, true);
         Assert.True(Until("You are logged in as: Vega"));
     }
 
     [Fact]
     public void PlayAsGuestOnTheInternet()
     {
-        Open(NS.Internet);
+        Open(NS.Internet, true);
         Guest();
         Assert.True(gs.isGuest && Shows("Logged in as: " + gs.userName));
     }
@@ -158,12 +145,12 @@ public class MainMenuTests : Scene
     [Fact]
     public void PlayOfflineAndPlayOnLanAreGuestsWithoutTheServer()
     {
-        Open();
+        Open(NS.Offline, true);
         Click("Play Offline");
         Assert.True(Shows("Create a Ship") && gs.isGuest);
         Engine.Reset(dataFolder);
         PlayerPrefs.SetString("lanServer", "lan.ship.example");
-        Open(NS.LAN);
+        Open(NS.LAN, true);
         Click("Play on LAN");
         Assert.True(Shows("Create a Ship") && gs.isGuest && !gs.IsLoggedIn());
     }
@@ -171,7 +158,7 @@ public class MainMenuTests : Scene
     [Fact]
     public void OptionsCreditsFeedbackAndQuit()
     {
-        Open(NS.Internet);
+        Open(NS.Internet, true);
         Click("Options");
         Assert.True(Shows("Music volume"));
         Click("Close");
@@ -193,7 +180,7 @@ public class MainMenuTests : Scene
     {
         PlayerPrefs.SetString("shipType", "Red-Trio");
         PlayerPrefs.SetString("shipName", "Base");
-        Open(NS.Internet);
+        Open(NS.Internet, true);
         Remote("sg_training|||", "training", new dalvevikTeam { teamName = "Corvus", captain = "Ann", shipType = "Ship-Trio" });
         Guest();
         Assert.True(Shows("Davul Trio"));
@@ -213,7 +200,7 @@ public class MainMenuTests : Scene
     [Fact]
     public void ScenariosByGroupWithTheUpgradeAndAccountGates()
     {
-        Open(NS.Internet);
+        Open(NS.Internet, true);
         Guest();
         Type("txtShipName", "Nova");
         Click("Next >");
@@ -242,7 +229,7 @@ public class MainMenuTests : Scene
     [Fact]
     public void FactionAndShipTypeAfterTheFirstTimeHelpThenLaunchAtTheFactionsHome()
     {
-        Open();
+        Open(NS.Offline, true);
         Click("Play Offline");
         ToScenario("Nova", "pvp", "teamwar");
         Assert.True(Shows("First time as Captain?"));
@@ -264,7 +251,7 @@ public class MainMenuTests : Scene
     [Fact]
     public void APublicLaunchJoinsTheScenariosListedRoom()
     {
-        Open(NS.Internet);
+        Open(NS.Internet, true);
         Remote("sg_training|||", "training", new dalvevikTeam { teamName = "Corvus", captain = "Ann" });
         Guest();
         ToScenario("Nova", "beginners", "training");
@@ -279,7 +266,7 @@ public class MainMenuTests : Scene
     [Fact]
     public void APrivateLaunchCreatesARoomOfItsOwnWithThePassword()
     {
-        Open(NS.Internet);
+        Open(NS.Internet, true);
         Guest();
         Type("txtShipPassword", "pw");
         ToScenario("Nova", "beginners", "training");
@@ -295,7 +282,7 @@ public class MainMenuTests : Scene
     [Fact]
     public void AShipThatCannotBeJoinedGivesTheMenuBack()
     {
-        Open(NS.Internet);
+        Open(NS.Internet, true);
         Room closed = PhotonCloud.CreateRemoteRoom("sg_training|||", new Hashtable { { "gameType", "training" } }, 1);
         Guest();
         ToScenario("Nova", "beginners", "training");
@@ -309,7 +296,7 @@ public class MainMenuTests : Scene
     [Fact]
     public void JoinAShipFromTheListWithItsPasswordAtAFreeStation()
     {
-        Open(NS.Internet);
+        Open(NS.Internet, true);
         Remote("sg_training|||", "training", new dalvevikTeam { teamName = "Corvus", captain = "Ann", shipType = "Ship-Trio", hashedPassword = dalvevikGlobalVariables.CalculateMD5Hash("pw") });
         Guest();
         Assert.True(Shows("Corvus Human Trio - Training - Captain: Ann (password)"));
@@ -333,7 +320,7 @@ public class MainMenuTests : Scene
     public void AKioskJoinsTheShipWithItsDeviceId()
     {
         Application.srcValue = "http://www.game.example/play?kioskmode=1&desireddeviceid=dev%207&desiredconsole=helm";
-        Open(NS.Internet);
+        Open(NS.Internet, true);
         Click("Play as Guest");
         Assert.True(Until("Waiting for Device") && Shows("\"dev 7\"") && Shows("helm"));
         Remote("sg_training|||", "training",
@@ -347,7 +334,7 @@ public class MainMenuTests : Scene
     [Fact]
     public void HeaderFooterOnlineUsersServersAndNews()
     {
-        Open(NS.Internet);
+        Open(NS.Internet, true);
         dalvevikVersion version = dalvevikVersion.GetSceneVersion();
         version.version = "2.0";
         Assert.True(Shows("Logged in as: Waiting for login...") && Shows("(waiting for server data...)"));
@@ -367,7 +354,7 @@ public class MainMenuTests : Scene
     [Fact]
     public void AChosenCustomScenarioLoadsBeforeItsLaunch()
     {
-        Open(NS.Internet);
+        Open(NS.Internet, true);
         string json = "{\"id\":\"c7\",\"gameName\":\"Patrol\"}";
         server.AddCustomScenario("c7", "Patrol", json);
         Signup("Rigel");
@@ -388,7 +375,7 @@ public class MainMenuTests : Scene
     [Fact]
     public void AnOpenWorldScenarioWaitsForItsSignIn()
     {
-        Open(NS.Internet);
+        Open(NS.Internet, true);
         Signup("Altair");
         ToScenario("Nova", "open", "galaxy");
         Assert.True(Until("Scenario: The Galaxy"));

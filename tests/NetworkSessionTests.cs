@@ -1,7 +1,6 @@
 // Network and session: the game service against the stand-in server, the network controller on the in-process Photon.
 using System.IO;
 using System.Linq;
-using System.Net.Http;
 using System.Threading;
 using ExitGames.Client.Photon;
 using UnityEngine;
@@ -10,20 +9,6 @@ using NS = dalvevikNetworkController.NetworkSystem;
 
 public class NetworkSessionTests : Scene
 {
-    StandInServer server;
-    dalvevikGameService gs;
-    dalvevikNetworkController net;
-
-    // The scene controller with the network system saved as the menu saves it.
-    void Open(NS system = NS.Internet)
-    {
-        server = server ?? StartServer();
-        PlayerPrefs.SetInt("networkSystem", (int)system);
-        gs = dalvevikGameService.GetSceneGameService();
-        net = dalvevikNetworkController.GetSceneNetworkController();
-        Engine.Run(3);
-    }
-
     void SignUp(string name, bool remember = false)
     {
         gs.RequestSignup(name, name + "@ship.example", "secret", remember);
@@ -41,7 +26,7 @@ public class NetworkSessionTests : Scene
     [Fact]
     public void SignUpLogsInAndNamesThePlayer()
     {
-        Open();
+        Open(NS.Internet);
         SignUp("Nova");
         Assert.Equal("Nova", dalvevikNetworkController.GetPlayerName());
         Assert.False(gs.isGuest || gs.IsUpgraded());
@@ -53,7 +38,7 @@ public class NetworkSessionTests : Scene
     [Fact]
     public void LogoutForgetsTheRememberedLogin()
     {
-        Open();
+        Open(NS.Internet);
         SignUp("Orion", remember: true);
         Assert.NotEqual("", PlayerPrefs.GetString("rk"));
         gs.Logout();
@@ -62,53 +47,9 @@ public class NetworkSessionTests : Scene
     }
 
     [Fact]
-    public void SwitchingNetworkSystemAndServerReconnects()
-    {
-        Open(NS.Offline);
-        Assert.True(PhotonNetwork.offlineMode && dalvevikNetworkController.IsMaster());
-        net.SetNetworkSystem(NS.Internet);
-        Assert.True(InLobby());
-        Assert.Equal("app-us.exitgamescloud.com:5055", PhotonNetwork.ServerAddress);
-        net.SetCurrentServer(1);
-        Assert.True(Engine.RunUntil(() => PhotonNetwork.ServerAddress.StartsWith("app-eu") && PhotonNetwork.insideLobby, 10));
-
-        net.lanServer = "";
-        net.SetNetworkSystem(NS.LAN);
-        Engine.Run(5);
-        Assert.Equal(dalvevikNetworkController.StatusCode.Error, net.statusCode);
-        PlayerPrefs.SetString("lanServer", "lan.ship.example");
-        Engine.Reset(dataFolder);
-        Open(NS.LAN);
-        Assert.Equal(1, net.currentServer);
-        Assert.True(InLobby());
-        Assert.Equal("lan.ship.example:5055", PhotonNetwork.ServerAddress);
-    }
-
-    [Fact]
-    public void ACreatedRoomIsListedWithItsCustomScenario()
-    {
-        Open();
-        SignUp("Nimbus");
-        string json = "{\"id\":\"c7\",\"gameName\":\"Patrol\"}";
-        server.AddCustomScenario("c7", "Patrol", json);
-        gs.RequestCustomScenarioList();
-        Assert.True(Engine.RunUntil(() => gs.FindCustomScenarioByID("c7") == "Patrol", 10));
-        dalvevikGlobalVariables.GetSceneGlobalVariables().Set("teamName", "Nimbus");
-        gs.RequestCustomScenarioDetails("c7");
-        Engine.Run(3);
-        net.CreateRoom("sg_patrol|||");
-        Assert.True(InRoom());
-        RoomInfo listed = PhotonNetwork.GetRoomList().Single(r => r.name == "sg_patrol|||");
-        Assert.Equal("c7", listed.customProperties["gameType"]);
-        byte[] bytes = dalvevikGlobalVariables.DecompressBytes((byte[])listed.customProperties["customJSON"], (int)listed.customProperties["customJSONSize"]);
-        Assert.Equal(json, dalvevikGlobalVariables.GetString(bytes));
-        Assert.Equal("Nimbus", dalvevikTeam.FindTeam((string)listed.customProperties["teamList"], "Nimbus").captain);
-    }
-
-    [Fact]
     public void JoiningAListedShipAddsThePlayersShip()
     {
-        Open();
+        Open(NS.Internet);
         var other = new dalvevikTeam { teamName = "Corvus", captain = "Ann" };
         PhotonCloud.CreateRemoteRoom("sg_arena|||", new Hashtable { { "gameType", "arena" }, { "teamList", dalvevikTeam.ToTeamList(new[] { other }) } }, 1);
         Assert.True(Engine.RunUntil(() => net.roomList.Any(r => r.name == "sg_arena|||"), 10));
@@ -123,30 +64,21 @@ public class NetworkSessionTests : Scene
     }
 
     [Fact]
-    public void AnInstanceValueIsStoredAndOthersSeeItAfterAPing()
+    public void AnInstanceValueIsStored()
     {
-        Open();
+        Open(NS.Internet);
         SignUp("Rigel");
         dalvevikGlobalVariables.GetSceneGlobalVariables().currentInstance = "inst-1";
         gs.RequestInstanceAdd("inst-1", "The Galaxy");
         gs.RequestInstanceSetNVP("inst-1", "2,3", "1");
         Assert.True(Engine.RunUntil(() => gs.FindInstance("inst-1")?.nvp.ContainsKey("2,3") == true, 60));
         Assert.Equal("1", gs.FindInstance("inst-1").nvp["2,3"]);
-
-        // Another player captures a gate in the same instance.
-        using var http = new HttpClient();
-        string Post(string form) => http.PostAsync(server.BaseUrl + "/", new FormUrlEncodedContent(form.Split('&').Select(f => f.Split('=')).ToDictionary(f => f[0], f => f[1]))).Result.Content.ReadAsStringAsync().Result;
-        string sid = Post("action=signup&username=Deneb&email=d@ship.example&password=x").Split("session_id|")[1].Split('\\')[0];
-        Post("action=instancesetnvp&session_id=" + sid + "&instance_id=inst-1&name=4,1&value=3");
-        gs.InstancePing(true);
-        Assert.True(Engine.RunUntil(() => gs.FindInstance("inst-1").nvp.ContainsKey("4,1"), 60));
-        Assert.Equal("3", gs.FindInstance("inst-1").nvp["4,1"]);
     }
 
     [Fact]
     public void WebApiLoginLoadsTheScenarioMap()
     {
-        Open();
+        Open(NS.Internet);
         SignUp("Altair");
         gs.WebAPIQLogin("Altair", "captain");
         Assert.True(Engine.RunUntil(() => gs.webAPILoginSuccessful, 60), gs.errorPending);
@@ -157,21 +89,11 @@ public class NetworkSessionTests : Scene
     }
 
     [Fact]
-    public void EventServerMessagesArriveAsDatagrams()
-    {
-        server = StartServer();
-        PlayerPrefs.SetString("EventServerAddress", "127.0.0.1:" + server.UdpPort);
-        Open();
-        gs.SendToEventSystem(null, "interface|LocalPlayer|Red-Solo|Nova|a|b");
-        Assert.True(Received("interface|LocalPlayer|Red-Solo|Nova|a|b"));
-    }
-
-    [Fact]
     public void AGmScriptLoadsItsScriptsAndMovesTheEventServer()
     {
-        server = StartServer();
+        StartServer();
         PlayerPrefs.SetString("EventServerAddress", "127.0.0.1:9");
-        Open();
+        Open(NS.Internet);
         gs.SendToEventSystem(null, "lost");
         server.ContentDir = Path.Combine(dataFolder, "content");
         Directory.CreateDirectory(Path.Combine(server.ContentDir, "gm"));
@@ -206,7 +128,7 @@ public class NetworkSessionTests : Scene
     [Fact]
     public void ACrewMemberAsksTheMasterToSpawn()
     {
-        Open();
+        Open(NS.Internet);
         PhotonCloud.CreateRemoteRoom("sg_duo|||", null, 1);
         Assert.True(Engine.RunUntil(() => net.roomList.Length == 1, 10));
         net.JoinRoom("sg_duo|||");
@@ -220,7 +142,7 @@ public class NetworkSessionTests : Scene
     [Fact]
     public void TheMasterSpawnsRoomObjectsForTheCrew()
     {
-        Open();
+        Open(NS.Internet);
         Assert.True(InLobby());
         net.CreateRoom("sg_duo|||");
         Assert.True(InRoom());

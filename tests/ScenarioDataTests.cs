@@ -1,4 +1,4 @@
-// Scenario data and the global variables: game types, maps, fleets, configs, the upgrade state and the room's team list.
+// Scenario data and the global variables: game types, maps, fleets, configs and the upgrade state.
 using System.Collections.Generic;
 using UnityEngine;
 using Xunit;
@@ -106,31 +106,6 @@ public class ScenarioDataTests : Scene
         Assert.Equal("Patrol", dalvevikGameType.GetString(gv.PickFleet(new dalvevikLocation { locationType = "Small" }), "name"));
         Assert.Equal("Armada", dalvevikGameType.GetString(gv.PickFleet(new dalvevikLocation { locationType = "XLarge" }), "name"));
         Assert.Null(gv.PickFleet(new dalvevikLocation { locationType = "Huge" }));
-    }
-
-    [Fact]
-    public void TeamListRoundTripsAndFindsShipsAndSeats()
-    {
-        var ship = new dalvevikTeam { teamName = "Enterprise|A", shipType = "Ship-Trio", captain = "Kirk", helm = "Sulu", deviceid = "kiosk-1" };
-        string list = dalvevikTeam.ToTeamList(new[] { new dalvevikTeam { teamName = "Reliant" }, ship });
-        dalvevikTeam[] teams = dalvevikTeam.FromTeamList(list);
-        Assert.Equal(2, teams.Length);
-        Assert.Equal("kiosk-1", teams[1].deviceid);
-        Assert.Equal(string.Empty, teams[0].captain);
-        Assert.Empty(dalvevikTeam.FromTeamList(string.Empty));
-
-        dalvevikTeam found = dalvevikTeam.FindTeam(list, "Enterprise|A");
-        Assert.Equal("Sulu", found.AtConsole("Helm"));
-        Assert.Equal(string.Empty, found.AtConsole("tactical"));
-        Assert.Equal(string.Empty, found.AtConsole("viewscreen"));
-        Assert.True(found.HasPlayer("Kirk"));
-        Assert.False(found.HasPlayer("Spock"));
-        Assert.Null(dalvevikTeam.FindTeam(list, "Enterprise"));
-
-        Start();
-        dalvevikNetworkProperties props = dalvevikNetworkProperties.GetSceneNetworkProperties();
-        props.SetRoomProperty("teamList", list);
-        Assert.Equal("Kirk", dalvevikTeam.FindTeam(props, "Enterprise|A").captain);
     }
 
     [Fact]

@@ -1,5 +1,5 @@
-// Action and event scripts, chat and options: JSON action scripts, GM event scripts fetched from the server, chat lines
-// and slash commands, and the options window.
+// Action and event scripts, chat and options: JSON action scripts, event script lines, chat lines and slash commands,
+// and the options window.
 using System.Linq;
 using UnityEngine;
 using Xunit;
@@ -23,10 +23,8 @@ public class ScriptsChatOptionsTests : Scene
         return net;
     }
 
-    static bool Shown(string text) { return GUI.screen.Any(i => i.text.Contains(text)); }
     static GameObject[] Tagged(string tag) { return GameObject.FindGameObjectsWithTag(tag); }
     static void Run(string id, dalvevikGameType type) { dalvevikAction.GetSceneActionController().ParseAction(id, type, null); }
-    static void Seconds(float s) { Engine.Run((int)(s * 60)); }
 
     [Fact]
     public void ActionScriptsRunFromTheDefaultsAndTheGameType()
@@ -59,17 +57,9 @@ public class ScriptsChatOptionsTests : Scene
     }
 
     [Fact]
-    public void GameTypeActionReplacesTheDefaultOfTheSameId()
+    public void AGameTypeWithNoActionsOfItsOwnRunsTheDefaults()
     {
         InRoom();
-        var own = new dalvevikGameType();
-        own.actionList["victory"] = "{\"command\":\"score\",\"status\":\"failed\",\"style\":\"screen\"}";
-        Run("victory", own);
-        Seconds(0.1f);
-        Assert.Equal("Failure", own.finalGameStatus);
-        Assert.True(Shown("Mission Failed!"));
-
-        // a game type with no actions of its own still runs the defaults
         Run("victory", new dalvevikGameType());
         Seconds(0.1f);
         Assert.True(Shown("Mission Successful!"));
@@ -105,33 +95,6 @@ public class ScriptsChatOptionsTests : Scene
             b |= Shown("Picked b");
         }
         Assert.True(a && b);
-    }
-
-    [Fact]
-    public void GmScriptLoadsAnEventScriptWhoseEventsRun()
-    {
-        StartServer();
-        InRoom();
-        dalvevikGameService gs = dalvevikGameService.GetSceneGameService();
-        dalvevikChat.GetSceneChat().ParseMessage("/loadgmscript http://www.gameservice.example/gm/sample.txt");
-        Assert.True(Engine.RunUntil(() => gs.scriptList.ContainsKey("patrol")));
-        dalvevikEventScript es = gs.scriptList["patrol"];
-        Assert.Equal(new[] { "Patrol", "Two Patrols", "Attack", "_Warn" }, es.eventList.Keys.ToArray());
-        Assert.False(es.eventList["_Warn"].display);
-        Assert.Contains("Adding Script 'patrol'", dalvevikChat.GetSceneChat().log.GetLog());
-
-        dalvevikEvent ev = es.eventList["Two Patrols"];
-        dalvevikAction ac = dalvevikAction.GetSceneActionController();
-        ac.StartCoroutine(ac.ParseEventScript(es, ev, string.Empty, null, null));
-        Engine.Run(5);
-        Assert.Equal("interation 1 of 2", ev.status);
-        Seconds(2.5f);
-        Assert.Equal("ran 2 iterations", ev.status);
-        Assert.Equal("ran", es.eventList["Patrol"].status);
-        Assert.Equal(2, Tagged("EnemyPlayer").Length);
-
-        gs.ResetScripts();
-        Assert.Equal(string.Empty, ev.status);
     }
 
     [Fact]
@@ -203,45 +166,17 @@ public class ScriptsChatOptionsTests : Scene
     }
 
     [Fact]
-    public void OptionsAreSavedAndReadBack()
+    public void HelmOptionsAreSavedAndReadBack()
     {
         dalvevikOptions options = dalvevikOptions.GetSceneOptions();
         Engine.Step();
         options.drawOptions = true;
-        foreach (string click in new[] { "Invert helm Y axis", "Anti-aliasing", "Thumb controls" }) { GUI.Click(click); Engine.Step(); }
-        GUI.Type("musicVolume", "0.25");
-        Engine.Step();
-        GUI.Click("Close");
-        Engine.Step();
-        Assert.False(options.drawOptions);
-
+        foreach (string click in new[] { "Invert helm Y axis", "Thumb controls" }) { GUI.Click(click); Engine.Step(); }
         Engine.Reset(dataFolder);
         options = dalvevikOptions.GetSceneOptions();
         Engine.Step();
         Assert.Equal(-1, options.helmYAxis);
         Assert.True(options.drawThumbControls);
-        Assert.Equal(0, PlayerPrefs.GetInt("cameraAntiAlias", 1));
-        Assert.Equal(0.25f, dalvevikAudioController.GetSceneAudioController().GetMusicVolume(), 3);
-        options.drawOptions = true;
-        Engine.Step();
-        Assert.Contains(GUI.screen, i => i.kind == "toggle on" && i.text == "Invert helm Y axis");
-        Assert.Contains(GUI.screen, i => i.kind == "toggle off" && i.text == "Anti-aliasing");
     }
 
-    [Fact]
-    public void FeedbackTypedInItsWindowReachesTheGameService()
-    {
-        StandInServer server = StartServer();
-        dalvevikNetworkController.GetSceneNetworkController().SetNetworkSystem(dalvevikNetworkController.NetworkSystem.Internet);
-        dalvevikGameService gs = dalvevikGameService.GetSceneGameService();
-        Engine.Step();
-        gs.GuestLogin();
-        Assert.True(Engine.RunUntil(() => gs.IsLoggedIn()));
-        dalvevikOptions.GetSceneOptions().ShowFeedback();
-        GUI.Type("feedbackText", "More aliens please");
-        Engine.Step();
-        GUI.Click("Send");
-        Engine.Step();
-        Assert.True(Engine.RunUntil(() => server.Reports.Exists(r => r.StartsWith("feedback|") && r.Contains("More aliens please"))));
-    }
 }

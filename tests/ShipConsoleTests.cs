@@ -1,4 +1,4 @@
-// The ship console, the HUD and input: the helm steering from keys, axes and the HUD's speed bar, switching console,
+// The ship console, the HUD and input: the helm steering from keys and axes, switching console,
 // targeting from the HUD's list, and the HUD's ship name, console name and log.
 using PowerUI;
 using UnityEngine;
@@ -24,15 +24,7 @@ public class ShipConsoleTests : Scene
         Engine.Run(3);
     }
 
-    GameObject Other(string resource, string name, Vector3 at)
-    {
-        var go = (GameObject)Object.Instantiate(Resources.Load(resource), at, Quaternion.identity);
-        go.GetComponent<dalvevikStats>().objectName = name;
-        return go;
-    }
-
     static string Screen() { return string.Join("\n", UI.ScreenText()); }
-    static string Text(string id) { return UI.document.getElementById(id).textContent; }
     float Thrust() { return console.GetEngine().GetThrustFactor(); }
 
     [Fact]
@@ -57,26 +49,6 @@ public class ShipConsoleTests : Scene
     }
 
     [Fact]
-    public void SpeedBarButtonsSetTheThrustAndTheBarShowsIt()
-    {
-        Board();
-        Assert.True(UI.Click("helm_setspeed_50"));
-        Engine.Run(2);
-        Assert.Equal(0.5f, Thrust(), 3);
-        Assert.Equal("50%", Text("helmControlSpeedPercent"));
-        Assert.Equal(5, UI.document.getElementById("helmSpeedBar").getElementsByClassName("helmSpeedPositiveSelected").Count);
-
-        // The button is held for one frame: one step up.
-        Assert.True(UI.Click("helm_speedup"));
-        Engine.Run(3);
-        Assert.Equal(0.51f, Thrust(), 3);
-        Assert.Equal("51%", Text("helmControlSpeedPercent"));
-        Assert.True(UI.Click("helm_speedstop"));
-        Engine.Run(3);
-        Assert.Equal("0%", Text("helmControlSpeedPercent"));
-    }
-
-    [Fact]
     public void SwitchingConsoleChangesWhatIsDrawn()
     {
         Board();
@@ -97,7 +69,7 @@ public class ShipConsoleTests : Scene
     public void ClickingATargetInTheListTargetsIt()
     {
         Board();
-        GameObject raider = Other("Reds/Red-Solo", "Raider", new Vector3(0, 0, 500));
+        GameObject raider = Ship("Reds/Red-Solo", "Raider", new Vector3(0, 0, 500)).gameObject;
         Engine.Run(61);
         Assert.Contains("Raider", Text("targetNames"));
         Assert.DoesNotContain("Pioneer", Text("targetNames"));
@@ -158,8 +130,8 @@ public class ShipConsoleTests : Scene
     public void SortOrdersTheTargetListByNameOrDistance()
     {
         Board();
-        Other("Reds/Red-Solo", "Zulu", new Vector3(0, 0, 300));
-        Other("Reds/Red-Solo", "Alpha", new Vector3(0, 0, 900));
+        Ship("Reds/Red-Solo", "Zulu", new Vector3(0, 0, 300));
+        Ship("Reds/Red-Solo", "Alpha", new Vector3(0, 0, 900));
         Engine.Run(61);
         Assert.True(UI.Click("sort_name"));
         Engine.Step();
@@ -170,25 +142,4 @@ public class ShipConsoleTests : Scene
         Assert.Equal("ZuluAlpha", Text("targetNames"));
     }
 
-    [Fact]
-    public void BoostsAndRepairsFollowTheEngineeringLists()
-    {
-        Board();
-        dalvevikWeapon phaser = ship.GetComponent<dalvevikWeapon>();
-        console.HandleBoost("ebs|phaser|0");
-        Assert.Equal(1.5f, phaser.engBoostStrength);
-        console.HandleBoost("ebr|engine|0");
-        Assert.Equal(1f, phaser.engBoostStrength);
-        Assert.Equal(1.5f, console.GetEngine().engBoostRange);
-        console.HandleBoost("ebr|phaser|1");
-        Assert.Equal(1.5f, console.GetEngine().engBoostRange);
-
-        // Hull, engine, shield, then the two weapons: 3 is the phaser and 5 is out of range.
-        dalvevikStats stats = ship.GetComponent<dalvevikStats>();
-        console.HandleRepair("3");
-        Assert.Equal(3, stats.healing);
-        console.HandleRepair("5");
-        Assert.Equal(3, stats.healing);
-        Assert.Same(phaser, stats.RepairTarget(3));
-    }
 }

@@ -4,21 +4,13 @@ using Xunit;
 
 public class ShipModelTests : Scene
 {
-    static dalvevikInterface Ship(string prefab, string name, Vector3 pos, string data = null)
-    {
-        var go = (GameObject)Object.Instantiate(Resources.Load(prefab), pos, Quaternion.identity);
-        if (data != null) go.GetComponent<PhotonView>().instantiationData = new object[] { data };
-        else go.GetComponent<dalvevikStats>().objectName = name;
-        return go.GetComponent<dalvevikInterface>();
-    }
-
     static dalvevikShield Shield(dalvevikInterface i) { return i.GetTheShield(); }
 
     [Fact]
     public void AiPicksTheNearestShipItsRaceRulesAllowAndAimsItsWeapons()
     {
-        string findBy = "{\"objectName\":\"Hive-S1\", \"findByTag\":\"" + dalvevikAI.allTheGoodGuys + "|AIEnemy|AIAlly\"}";
-        dalvevikInterface alien = Ship("Aliens/Alien-Solo", null, Vector3.zero, findBy);
+        string findBy = ", \"findByTag\":\"" + dalvevikAI.allTheGoodGuys + "|AIEnemy|AIAlly\"";
+        dalvevikInterface alien = Ship("Aliens/Alien-Solo", "Hive-S1", Vector3.zero, findBy);
         Ship("Aliens/Alien-Solo", "Hive-S2", new Vector3(0, 0, 100));
         dalvevikInterface red = Ship("Reds/Red-Solo", "Davul-S1", new Vector3(0, 0, 300));
         Ship("Ships/Ship-Solo", "Human-S1", new Vector3(0, 0, -600));
@@ -165,7 +157,8 @@ public class ShipModelTests : Scene
     public void SpawnDataGivesIdentityAndMessagesGoToTheControllingClient()
     {
         string gm = "***GMSPAWN***\nspawn|Alien-Solo|r|0,0,0|0,0,0|g1|#00ff00|AIEnemy\nHive-S7\ng1\nEnemyPlayer\n#00ff00\n";
-        dalvevikInterface alien = Ship("Aliens/Alien-Solo", null, Vector3.zero, gm);
+        dalvevikInterface alien = dalvevikNetworkController.NetworkInstantiate("Aliens/Alien-Solo", gm, Vector3.zero, Quaternion.identity,
+            dalvevikNetworkController.NetworkLevels.AI, true).GetComponent<dalvevikInterface>();
         Engine.Run(2);
         Assert.Equal("Hive-S7", alien.ObjectID());
         Assert.Equal("Alien-Solo", alien.name);

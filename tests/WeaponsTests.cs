@@ -5,13 +5,6 @@ using Xunit;
 
 public class WeaponsTests : Scene
 {
-    static dalvevikInterface Ship(string prefab, string name, Vector3 pos)
-    {
-        var go = (GameObject)Object.Instantiate(Resources.Load(prefab), pos, Quaternion.identity);
-        go.GetComponent<dalvevikStats>().objectName = name;
-        return go.GetComponent<dalvevikInterface>();
-    }
-
     static float Segment(dalvevikInterface i) { return i.GetTheShield().GetSegmentHealth()[0]; }
 
     // weapon n of a locks on b, and fires once locked

@@ -8,7 +8,6 @@ using Xunit;
 
 public class WorldTests : Scene
 {
-    dalvevikNetworkController net;
     dalvevikGlobalVariables gv;
 
     // An offline room of a scenario for the ship "Pioneer"; with a ship type the game level starts and spawns it.
@@ -31,20 +30,12 @@ public class WorldTests : Scene
         return dalvevikNetworkController.NetworkInstantiate(resource, data, at, Quaternion.identity, dalvevikNetworkController.NetworkLevels.AI, true);
     }
 
-    static GameObject Ship(string name, int faction, Vector3 at)
-    {
-        GameObject ship = Spawn("Ships/Ship-Solo", at, "{\"objectName\":\"" + name + "\",\"faction\":" + faction + "}");
-        ship.tag = "LocalPlayer";
-        return ship;
-    }
-
     static string Colours(GameObject go)
     {
         return string.Join(",", go.transform.Find("Model").GetComponentsInChildren<MeshRenderer>().Select(r => r.sharedMaterial.name));
     }
 
     static dalvevikInterface[] Objects() { return Object.FindObjectsOfType(typeof(dalvevikInterface)).Cast<dalvevikInterface>().ToArray(); }
-    static bool Shown(string text) { return GUI.screen.Any(i => i.text.Contains(text)); }
     static string Music() { return dalvevikAudioController.GetSceneAudioController().musicChannels.Single(c => c.audio.loop).audio.clip.name; }
 
     [Fact]
@@ -61,7 +52,8 @@ public class WorldTests : Scene
         gv.currentCoords = "1,0";
         gs.RequestInstanceAdd("inst-1", "Team War");
         Assert.True(Engine.RunUntil(() => gs.FindInstance("inst-1") != null, 60));
-        GameObject ship = Ship("Pioneer", 1, new Vector3(0, 0, -1000));
+        GameObject ship = Ship("Ships/Ship-Solo", "Pioneer", new Vector3(0, 0, -1000), ",\"faction\":1").gameObject;
+        ship.tag = "LocalPlayer";
         GameObject gate = Spawn("Environment/AlienGate", new Vector3(0, 0, 500));
         Engine.Run(2);
         Assert.Equal("Race-White,Race-Yellow,Race-Red,Race-Green,Race-Blue", Colours(gate));
@@ -121,7 +113,8 @@ public class WorldTests : Scene
     public void ABaseTakesItsTeamFromItsNameAndKeepsOtherTeamsItems()
     {
         Room("teamwar");
-        GameObject ship = Ship("Pioneer", 1, new Vector3(0, 0, 500));
+        GameObject ship = Ship("Ships/Ship-Solo", "Pioneer", new Vector3(0, 0, 500), ",\"faction\":1").gameObject;
+        ship.tag = "LocalPlayer";
         GameObject big = Spawn("Environment/BaseBig", new Vector3(0, 0, 3000), "{\"objectName\":\"Zurna-BaseBig\"}");
         GameObject flag = Spawn("Environment/Flag", new Vector3(0, 0, 500));
         Engine.Run(2);
@@ -222,7 +215,8 @@ public class WorldTests : Scene
         Assert.InRange(other.transform.eulerAngles.y, 17.5f, 18.5f);
 
         // and this client's own ship is sent
-        GameObject mine = Ship("Pioneer", -1, new Vector3(7, 0, 0));
+        GameObject mine = Ship("Ships/Ship-Solo", "Pioneer", new Vector3(7, 0, 0), ",\"faction\":-1").gameObject;
+        mine.tag = "LocalPlayer";
         Engine.Run(12);
         Assert.Equal(new Vector3(7, 0, 0), (Vector3)PhotonCloud.serialized[mine.GetComponent<PhotonView>().viewID][0]);
     }
