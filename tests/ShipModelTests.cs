@@ -4,24 +4,16 @@ using Xunit;
 
 public class ShipModelTests : Scene
 {
-    static dalvevikInterface Ship(string prefab, string name, Vector3 pos, string data = null)
-    {
-        var go = (GameObject)Object.Instantiate(Resources.Load(prefab), pos, Quaternion.identity);
-        if (data != null) go.GetComponent<PhotonView>().instantiationData = new object[] { data };
-        else go.GetComponent<dalvevikStats>().objectName = name;
-        return go.GetComponent<dalvevikInterface>();
-    }
-
     static dalvevikShield Shield(dalvevikInterface i) { return i.GetTheShield(); }
 
     [Fact]
     public void AiPicksTheNearestShipItsRaceRulesAllowAndAimsItsWeapons()
     {
-        string findBy = "{\"objectName\":\"Hive-S1\", \"findByTag\":\"" + dalvevikAI.allTheGoodGuys + "|AIEnemy|AIAlly\"}";
-        dalvevikInterface alien = Ship("Aliens/Alien-Solo", null, Vector3.zero, findBy);
+        string findBy = ", \"findByTag\":\"" + dalvevikAI.allTheGoodGuys + "|AIEnemy|AIAlly\"";
+        dalvevikInterface alien = Ship("Aliens/Alien-Solo", "Hive-S1", Vector3.zero, findBy);
         Ship("Aliens/Alien-Solo", "Hive-S2", new Vector3(0, 0, 100));
         dalvevikInterface red = Ship("Reds/Red-Solo", "Davul-S1", new Vector3(0, 0, 300));
-        Ship("Ships/Ship-Solo", "Human-S1", new Vector3(0, 0, -600));
+        Player("Human-S1", new Vector3(0, 0, -600));
         Engine.Run(2);
         dalvevikAI ai = alien.GetComponent<dalvevikAI>();
         ai.FindNewTarget();
@@ -46,7 +38,7 @@ public class ShipModelTests : Scene
     [Fact]
     public void WeaponLocksAndFiresAndTheShieldTakesTheHitBeforeTheHull()
     {
-        dalvevikInterface ship = Ship("Ships/Ship-Solo", "Human-S1", Vector3.zero);
+        dalvevikInterface ship = Player("Human-S1", Vector3.zero);
         dalvevikInterface red = Ship("Reds/Red-Solo", "Davul-S1", new Vector3(0, 0, 500));
         Engine.Run(2);
         Shield(red).GetSegmentHealth()[0] = 20f;
@@ -63,7 +55,7 @@ public class ShipModelTests : Scene
     [Fact]
     public void WeaponTunedToTheShieldFrequencyHitsTheHull()
     {
-        dalvevikInterface ship = Ship("Ships/Ship-Solo", "Human-S1", Vector3.zero);
+        dalvevikInterface ship = Player("Human-S1", Vector3.zero);
         dalvevikInterface red = Ship("Reds/Red-Solo", "Davul-S1", new Vector3(0, 0, 500));
         Engine.Run(2);
         ship.SendData("w", "q", "0", Shield(red).shieldFrequency);
@@ -75,7 +67,7 @@ public class ShipModelTests : Scene
     [Fact]
     public void JammedWeaponCannotLockUntilTheJamEnds()
     {
-        dalvevikInterface ship = Ship("Ships/Ship-Solo", "Human-S1", Vector3.zero);
+        dalvevikInterface ship = Player("Human-S1", Vector3.zero);
         dalvevikInterface red = Ship("Reds/Red-Solo", "Davul-S1", new Vector3(0, 0, 500));
         Engine.Run(2);
         ship.SendData("w|t|0|Davul-S1");
@@ -90,7 +82,7 @@ public class ShipModelTests : Scene
     [Fact]
     public void ShieldFrequencyChangesAfterItsDelay()
     {
-        dalvevikInterface ship = Ship("Ships/Ship-Solo", "Human-S1", Vector3.zero);
+        dalvevikInterface ship = Player("Human-S1", Vector3.zero);
         Engine.Run(2);
         dalvevikShield shield = Shield(ship);
         int before = shield.shieldFrequency;
@@ -126,8 +118,8 @@ public class ShipModelTests : Scene
     [Fact]
     public void EngineMovesItsShipForwardByItsThrustFactor()
     {
-        dalvevikInterface full = Ship("Ships/Ship-Solo", "Human-S1", Vector3.zero);
-        dalvevikInterface half = Ship("Ships/Ship-Solo", "Human-S2", new Vector3(1000, 0, 0));
+        dalvevikInterface full = Player("Human-S1", Vector3.zero);
+        dalvevikInterface half = Player("Human-S2", new Vector3(1000, 0, 0));
         half.transform.rotation = Quaternion.Euler(0, 90, 0);
         Engine.Run(2);
         full.SendData("e", "f", 1f);
@@ -148,7 +140,7 @@ public class ShipModelTests : Scene
     {
         dalvevikInterface alien = Ship("Aliens/Alien-Solo", "Hive-S1", new Vector3(0, 0, 500));
         dalvevikInterface far = Ship("Reds/Red-Solo", "Davul-S1", new Vector3(0, 0, 2000));
-        dalvevikInterface ship = Ship("Ships/Ship-Solo", "Human-S1", Vector3.zero);
+        dalvevikInterface ship = Player("Human-S1", Vector3.zero);
         Engine.Run(2);
         dalvevikAI ai = alien.GetComponent<dalvevikAI>();
         ai.targetObject = far.gameObject;
@@ -165,7 +157,8 @@ public class ShipModelTests : Scene
     public void SpawnDataGivesIdentityAndMessagesGoToTheControllingClient()
     {
         string gm = "***GMSPAWN***\nspawn|Alien-Solo|r|0,0,0|0,0,0|g1|#00ff00|AIEnemy\nHive-S7\ng1\nEnemyPlayer\n#00ff00\n";
-        dalvevikInterface alien = Ship("Aliens/Alien-Solo", null, Vector3.zero, gm);
+        dalvevikInterface alien = dalvevikNetworkController.NetworkInstantiate("Aliens/Alien-Solo", gm, Vector3.zero, Quaternion.identity,
+            dalvevikNetworkController.NetworkLevels.AI, true).GetComponent<dalvevikInterface>();
         Engine.Run(2);
         Assert.Equal("Hive-S7", alien.ObjectID());
         Assert.Equal("Alien-Solo", alien.name);

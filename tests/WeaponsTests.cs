@@ -5,13 +5,6 @@ using Xunit;
 
 public class WeaponsTests : Scene
 {
-    static dalvevikInterface Ship(string prefab, string name, Vector3 pos)
-    {
-        var go = (GameObject)Object.Instantiate(Resources.Load(prefab), pos, Quaternion.identity);
-        go.GetComponent<dalvevikStats>().objectName = name;
-        return go.GetComponent<dalvevikInterface>();
-    }
-
     static float Segment(dalvevikInterface i) { return i.GetTheShield().GetSegmentHealth()[0]; }
 
     // weapon n of a locks on b, and fires once locked
@@ -26,7 +19,7 @@ public class WeaponsTests : Scene
     [Fact]
     public void TorpedoFliesHomesAndTakesTheShieldThenTheHullWithSplashAround()
     {
-        dalvevikInterface ship = Ship("Ships/Ship-Solo", "Human-S1", Vector3.zero);
+        dalvevikInterface ship = Player("Human-S1", Vector3.zero);
         dalvevikInterface red = Ship("Reds/Red-Solo", "Davul-S1", new Vector3(0, 0, 1000));
         dalvevikInterface near = Ship("Reds/Red-Solo", "Davul-S2", new Vector3(0, 90, 1000));
         Engine.Run(2);
@@ -54,7 +47,7 @@ public class WeaponsTests : Scene
     [Fact]
     public void APhasedTargetLetsTheRoundThrough()
     {
-        dalvevikInterface ship = Ship("Ships/Ship-Solo", "Human-S1", Vector3.zero);
+        dalvevikInterface ship = Player("Human-S1", Vector3.zero);
         dalvevikInterface yellow = Ship("Yellows/Yellow-Solo", "Karn-S1", new Vector3(0, 0, 1000));
         Engine.Run(2);
         LockAndFire(ship, yellow, 1);
@@ -70,7 +63,7 @@ public class WeaponsTests : Scene
     [Fact]
     public void BeamShowsFadesAndWidens()
     {
-        dalvevikInterface ship = Ship("Ships/Ship-Solo", "Human-S1", Vector3.zero);
+        dalvevikInterface ship = Player("Human-S1", Vector3.zero);
         dalvevikInterface red = Ship("Reds/Red-Solo", "Davul-S1", new Vector3(0, 0, 500));
         Engine.Run(2);
         LockAndFire(ship, red, 0);
@@ -88,9 +81,9 @@ public class WeaponsTests : Scene
     [Fact]
     public void PushForcePushesTheShipsInItsRangeAway()
     {
-        dalvevikInterface blue = Ship("Blues/Blue-Solo", "Vell-S1", Vector3.zero);
-        dalvevikInterface near = Ship("Reds/Red-Solo", "Davul-S1", new Vector3(0, 0, 200));
-        dalvevikInterface far = Ship("Reds/Red-Solo", "Davul-S2", new Vector3(-800, 0, 0));
+        dalvevikInterface blue = Player("Vell-S1", Vector3.zero, -1, "Blues/Blue-Solo");
+        dalvevikInterface near = Player("Davul-S1", new Vector3(0, 0, 200), -1, "Reds/Red-Solo");
+        dalvevikInterface far = Player("Davul-S2", new Vector3(-800, 0, 0), -1, "Reds/Red-Solo");
         Engine.Run(2);
         Assert.True(blue.HasPushForce());
         blue.SendData("o", "a", 0f);
@@ -151,9 +144,9 @@ public class WeaponsTests : Scene
     public void HazardKillsTheShipsThatSeeItEveryFourSecondsAndTouchingItKills()
     {
         Object.Instantiate(Resources.Load("Environment/SpaceAnomoly"), Vector3.zero, Quaternion.identity);
-        dalvevikInterface open = Ship("Reds/Red-Solo", "Davul-S1", new Vector3(0, 0, 600));
-        dalvevikInterface hidden = Ship("Reds/Red-Solo", "Davul-S2", new Vector3(0, 0, 900));
-        dalvevikInterface toucher = Ship("Ships/Ship-Solo", "Human-S1", new Vector3(0, 0, -300));
+        dalvevikInterface open = Player("Davul-S1", new Vector3(0, 0, 600), -1, "Reds/Red-Solo");
+        dalvevikInterface hidden = Player("Davul-S2", new Vector3(0, 0, 900), -1, "Reds/Red-Solo");
+        dalvevikInterface toucher = Player("Human-S1", new Vector3(0, 0, -300));
         Engine.Run(2);
         // the first sweep found every shield up; then two shields go down
         open.SendData("s|a|Shield|0");
@@ -171,7 +164,7 @@ public class WeaponsTests : Scene
     [Fact]
     public void ALoweredShieldLetsTheRoundHitTheHull()
     {
-        dalvevikInterface ship = Ship("Ships/Ship-Solo", "Human-S1", Vector3.zero);
+        dalvevikInterface ship = Player("Human-S1", Vector3.zero);
         dalvevikInterface red = Ship("Reds/Red-Solo", "Davul-S1", new Vector3(0, 0, 1000));
         Engine.Run(2);
         red.SendData("s|a|Shield|0");
