@@ -1,6 +1,6 @@
 // The start program: does the Unity player's part. It sets up the stand-in engine, creates the opening scene's first
 // object, runs frames and follows an input script (a file named on the command line, or stdin), printing the screen.
-//   frames N | wait SECONDS | click TEXT-OR-NAME (an IMGUI control, else a HUD element by id, value or text) | type NAME TEXT | key KEY | hold KEY | release KEY
+//   frames N | wait SECONDS | click TEXT-OR-NAME[#N] (an IMGUI control, the Nth that matches, else a HUD element by id, value or text) | type NAME TEXT | key KEY | hold KEY | release KEY
 //   axis NAME VALUE | button NAME 0|1 | mouse X Y [0|1] | room NAME GAMETYPE TEAMLIST | peer PREFAB X Y Z | print | quit        (lines starting with # are comments)
 // Options: --width W --height H --url "?name=value&..." (the page address the game reads its query string from).
 using System;

@@ -47,6 +47,7 @@ namespace UnityEngine
         static List<ScreenItem> recording;
         static string clickTarget, typeTarget, typeText;
         static bool exactClick; // a control in the Layout pass shows the click's text exactly (case and all)
+        static int clickSkip; // matching controls the click passes over
 
         /// <summary>The controls drawn in the last frame, in drawing order (not part of Unity's API).</summary>
         public static List<ScreenItem> screen { get; private set; } = new List<ScreenItem>();
@@ -61,8 +62,14 @@ namespace UnityEngine
         }
 
         /// <summary>Clicks the button, toggle or grid cell shown with this text or control name in the next frame; its text
-        /// matches ignoring case unless a control shows it exactly.</summary>
-        public static void Click(string target) { clickTarget = target; exactClick = lastInputDelivered = false; }
+        /// matches ignoring case unless a control shows it exactly. "TEXT#N" clicks the Nth control that matches.</summary>
+        public static void Click(string target)
+        {
+            Match nth = Regex.Match(target, "^(.+)#([0-9]+)$");
+            clickSkip = nth.Success ? int.Parse(nth.Groups[2].Value) - 1 : 0;
+            clickTarget = nth.Success ? nth.Groups[1].Value : target;
+            exactClick = lastInputDelivered = false;
+        }
 
         /// <summary>Types text into the field with this control name (or showing this text) in the next frame.</summary>
         public static void Type(string target, string text) { typeTarget = target; typeText = text; lastInputDelivered = false; }
@@ -122,6 +129,7 @@ namespace UnityEngine
                 recording.Add(new ScreenItem { kind = kind, text = PlainText(text).Trim(), controlName = name, rect = rect });
             if (Event.current.type == EventType.Layout && kind != "label" && clickTarget != null && PlainText(text).Trim() == clickTarget.Trim()) exactClick = true;
             if (Event.current.type != EventType.MouseUp || !enabled || kind == "label" || !Matches(clickTarget, text, name)) return false;
+            if (clickSkip-- > 0) return false;
             clickTarget = null;
             lastInputDelivered = true;
             changed = true;
