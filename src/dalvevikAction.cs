@@ -21,7 +21,6 @@ public class dalvevikAction: MonoBehaviour {
 
     // Any initialization made after the scene is loaded: call this function to start
     void Initialize() {
-        initialized = true;
 
         // Get controller and global data objects
         dalvevikNet = dalvevikNetworkController.GetSceneNetworkController();
