@@ -1,7 +1,7 @@
 // The start program: does the Unity player's part. It sets up the stand-in engine, creates the opening scene's first
 // object, runs frames and follows an input script (a file named on the command line, or stdin), printing the screen.
 //   frames N | wait SECONDS | click TEXT-OR-NAME[#N] (an IMGUI control, the Nth that matches, else a HUD element by id, value or text) | type NAME TEXT | key KEY | hold KEY | release KEY
-//   axis NAME VALUE | button NAME 0|1 | mouse X Y [0|1] | room NAME GAMETYPE TEAMLIST | peer PREFAB X Y Z | print | quit        (lines starting with # are comments)
+//   axis NAME VALUE | button NAME 0|1 | mouse X Y [0|1] | room NAME GAMETYPE TEAMLIST [SCENARIO.json] | peer PREFAB X Y Z | print | quit        (lines starting with # are comments)
 // Options: --width W --height H --url "?name=value&..." (the page address the game reads its query string from).
 using System;
 using System.Globalization;
@@ -24,7 +24,7 @@ static class Program
             else scriptFile = args[i];
         }
         Engine.Reset();
-        System.Reflection.Assembly.Load("Game"); // nothing here names a game type, so its assembly is loaded by name
+        System.Reflection.Assembly.Load("Game"); // the opening scene is found by name in the game's assembly
         Type opening = Engine.FindType(OpeningScene);
         if (opening != null) new GameObject("MainMenu").AddComponent(opening);
         else Console.WriteLine("(the build does not hold " + OpeningScene + " yet: the scene starts empty)");
@@ -88,9 +88,19 @@ static class Program
                 break;
             case "pad": OuyaSDK.pads.Add(rest); break; // plugs in a pad: its sticks and buttons are the axis and button commands
             case "print": Print(); break;
-            case "room": // a ship room of other players, listed in the lobby: room NAME GAMETYPE TEAMLIST-JSON
+            case "room": // a ship room of other players, listed in the lobby: room NAME GAMETYPE TEAMLIST-JSON [CUSTOM-SCENARIO.json]
                 string[] r = rest.Split(new[] { ' ' }, 3);
-                PhotonCloud.CreateRemoteRoom(r[0], new ExitGames.Client.Photon.Hashtable { { "gameType", r[1] }, { "teamList", r.Length > 2 ? r[2] : "" } }, 1);
+                string teams = r.Length > 2 ? r[2] : "";
+                var props = new ExitGames.Client.Photon.Hashtable { { "gameType", r[1] } };
+                if (teams.EndsWith(".json")) // the room flies a custom scenario, packed as the game packs it
+                {
+                    byte[] raw = dalvevikGlobalVariables.GetBytes(File.ReadAllText(teams.Substring(teams.LastIndexOf(' ') + 1)).Trim());
+                    props["customJSON"] = dalvevikGlobalVariables.CompressBytes(raw);
+                    props["customJSONSize"] = raw.Length;
+                    teams = teams.Substring(0, Math.Max(0, teams.LastIndexOf(' ')));
+                }
+                props["teamList"] = teams;
+                PhotonCloud.CreateRemoteRoom(r[0], props, 1);
                 break;
             case "peer": // another player's ship in this online room: peer PREFAB X Y Z (it appears, or its owner moves it there)
                 string[] q = rest.Split(' ');
