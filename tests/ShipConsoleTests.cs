@@ -62,6 +62,7 @@ public class ShipConsoleTests : Scene
         Assert.Equal(1f, console.GetEngine().turnDesired.x);
     }
 
+    [Fact]
     public void SwitchingConsoleChangesWhatIsDrawn()
     {
         Board();
