@@ -2358,6 +2358,9 @@ public class UIHelper : MonoBehaviour
 	/// </summary>
 	public void DisplayConsoleSwitchesPopup(dalvevikInterface.InterfaceType interfaceType, drawPopupButtonDelegate DrawPopupButton, drawPopupButtonCancelDelegate DrawPopupCancel, dalvevikTeam team, bool tryRightStick, bool noCaptain)
 	{
+		// A missing team is replaced by an empty one, so every seat shows "(none)".
+		if (team == null) team = new dalvevikTeam();
+
 		if (interfaceType == dalvevikInterface.InterfaceType.Solo)
 		{
 			consolePopupList = consolePopupListSolo;
@@ -2386,6 +2389,9 @@ public class UIHelper : MonoBehaviour
 		{
 			consolePopupList = consolePopupListQuintet;
 		}
+
+		// An index left over from a longer list is reset to the first entry.
+		if (consolePopupListIndex >= consolePopupList.Length) consolePopupListIndex = 0;
 
 		// When the captain seat may not be chosen, the initial focus skips entry 0.
 		if (noCaptain && consolePopupListIndex == 0)
@@ -2430,8 +2436,6 @@ public class UIHelper : MonoBehaviour
 		GUILayout.Space(buffer);
 		GUILayout.BeginVertical();
 
-		// A missing team is replaced by an empty one, so every seat shows "(none)".
-		if (team == null) team = new dalvevikTeam();
 		int square = (int)(80.0f * yScale);
 		float bufferHeight = 20.0f * yScale;
 

@@ -337,6 +337,21 @@ public class MainMenuTests : Scene
     }
 
     [Fact]
+    public void TheCrewPopupOfAQuartetStaysWhenItsShipLeavesTheList()
+    {
+        Open(NS.Internet, true);
+        Room room = PhotonCloud.CreateRemoteRoom("sg_training|||", new Hashtable { { "gameType", "training" }, { "teamList", dalvevikTeam.ToTeamList(new[] { new dalvevikTeam { teamName = "Corvus", captain = "Ann", shipType = "Ship-Quartet" } }) } }, 1);
+        Guest();
+        Click("btnJoin1");
+        Assert.True(Shows("Crew") && Shows("Ann"));
+        room.SetCustomProperties(new Hashtable { { "teamList", "[]" } });
+        Engine.Run(2);
+        Assert.True(Shows("Crew") && !Shows("Ann"));
+        Click("btnConsolePopupClose");
+        Assert.False(Shows("Crew"));
+    }
+
+    [Fact]
     public void AKioskJoinsTheShipWithItsDeviceId()
     {
         Application.srcValue = "http://www.game.example/play?kioskmode=1&desireddeviceid=dev%207&desiredconsole=helm";
