@@ -1465,6 +1465,7 @@ public class UIHelper : MonoBehaviour
 		if (buttonID >= 0) alwaysCheck = true;
 
 		combo = CheckOnMouseDown(val, containerRect, alwaysCheck);
+		if (disabled) return false;
 		if (combo) return true;
 
 		// Besides a click or touch, a mapped controller button also triggers the combo, as long as
