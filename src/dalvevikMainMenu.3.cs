@@ -1139,6 +1139,7 @@ public partial class dalvevikMainMenu : dalvevikScene
 		GUI.color = Color.white;
 		GUILayout.Space(24 * yScale);
 
+		useJoystick = (btnShipTypeListCurrent[shipTypeListIndex] == "btnBack") && joystick.AButtonPressed();
 		GUI.SetNextControlName("btnBack");
 		// Back also responds to the B button from anywhere on this screen.
 		if (dalvevikUIHelper.RedSmallButtonOff("< Back", false) || useJoystick || joystick.BButtonPressed())
