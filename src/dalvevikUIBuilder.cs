@@ -233,7 +233,7 @@ public class dalvevikUIBuilder : MonoBehaviour {
 
 	public void CheckInitialized() {
 
-		// initialized is never set to true in this class, so every call reaches Initialize.
+		// initialized is set once Initialize has built the whole document in a room.
 		if (this.initialized)
 			return;
 
@@ -452,6 +452,7 @@ public class dalvevikUIBuilder : MonoBehaviour {
 		UI.RedrawNow();
 
 		// Done
+		this.initialized = true;
 		Debug.Log("UI Init Complete");
 
 	}
