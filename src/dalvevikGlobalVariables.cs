@@ -937,7 +937,7 @@ public class dalvevikGlobalVariables : MonoBehaviour
 		string folder = string.Empty;
 		if (resourcePath.StartsWith("White-")) folder = "Ships/";
 		if (resourcePath.StartsWith("Ship-")) folder = "Ships/";
-		if (resourcePath.StartsWith("HUman-")) folder = "Ships/";
+		if (resourcePath.StartsWith("Human-")) folder = "Ships/";
 		if (resourcePath.StartsWith("Blue-")) folder = "Blues/";
 		if (resourcePath.StartsWith("Red-")) folder = "Reds/";
 		if (resourcePath.StartsWith("Green-")) folder = "Greens/";

@@ -118,10 +118,11 @@ public partial class dalvevikMainMenu : dalvevikScene{
 					clickedJoin = false;
 				}
 				else {
-					// The loops keep going after a join. Any later team in any room that matches
-					// the same device id also gets a DoJoining call.
 					DoJoining(desiredconsole, team.teamName, gt, rn, team.shipType, team.hashedPassword);
 				}
+				// The first team that passes the checks is joined, or its prompt shown; the search
+				// ends there.
+				return;
 			}
 		}
 	}
