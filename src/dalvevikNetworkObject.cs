@@ -115,7 +115,7 @@ public class dalvevikNetworkObject : MonoBehaviour
 
 	void FixedUpdate()
 	{
-		if(updateMethod == UpdateMethod.FixedUpdate)
+		if(!imFlying && updateMethod == UpdateMethod.FixedUpdate)
 		{
 			UpdateFromNetwork();
 		}
@@ -123,7 +123,7 @@ public class dalvevikNetworkObject : MonoBehaviour
 	
 	void LateUpdate()
 	{
-		if(updateMethod == UpdateMethod.LateUpdate)
+		if(!imFlying && updateMethod == UpdateMethod.LateUpdate)
 		{
 			UpdateFromNetwork();
 		}
