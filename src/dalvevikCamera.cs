@@ -318,7 +318,7 @@ public class dalvevikCamera : MonoBehaviour {
 				Vector3 newTargetCameraLocalPosition = targetCamera.localPosition;
 				// The camera moves back along local z by speed times factor, so fast targets are
 				// followed from farther away.
-				newTargetCameraLocalPosition.z = newTargetCameraLocalPosition.z + newCameraFollowDistanceFactor*followCameraDistanceFactor;
+				newTargetCameraLocalPosition.z = newTargetCameraLocalPosition.z - newCameraFollowDistanceFactor*followCameraDistanceFactor;
 				wantedPosition	= targetObject.TransformPoint(newTargetCameraLocalPosition);
 				transform.position 		= wantedPosition;	
 			}

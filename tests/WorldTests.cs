@@ -161,6 +161,11 @@ public class WorldTests : Scene
         Engine.Run(60);
         Assert.Equal(Quaternion.identity, cam.transform.Find("FreeCamera").localRotation);
         Assert.InRange(Quaternion.Angle(cam.transform.rotation, ship.transform.rotation), 0f, 1f);
+        // velocity follow: a moving ship is followed from farther back
+        cam.GetComponent<dalvevikCamera>().positionUpdate = dalvevikCamera.PCalculationMethod.Velocity;
+        ship.rigidbody.velocity = ship.transform.forward * 30f;
+        Engine.Step();
+        Assert.True(ship.transform.InverseTransformPoint(cam.transform.position).z < -100f);
 
         Assert.True(UI.Click("menuView"));
         Engine.Run(2);
@@ -219,6 +224,14 @@ public class WorldTests : Scene
         mine.tag = "LocalPlayer";
         Engine.Run(12);
         Assert.Equal(new Vector3(7, 0, 0), (Vector3)PhotonCloud.serialized[mine.GetComponent<PhotonView>().viewID][0]);
+        // nor moved by the network state, whichever callback applies it
+        dalvevikNetworkObject sync = mine.GetComponent<dalvevikNetworkObject>();
+        sync.updateSystem = dalvevikNetworkObject.UpdateSystem.WithoutBuffer;
+        sync.updateMethod = dalvevikNetworkObject.UpdateMethod.FixedUpdate;
+        Engine.Run(6);
+        sync.updateMethod = dalvevikNetworkObject.UpdateMethod.LateUpdate;
+        Engine.Run(6);
+        Assert.Equal(new Vector3(7, 0, 0), mine.transform.position);
     }
 
     [Fact]
