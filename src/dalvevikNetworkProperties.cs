@@ -1,5 +1,6 @@
 using UnityEngine;
 using System.Collections.Generic;
+using System.Globalization;
 using ExitGames.Client.Photon;
 
 /// <summary>
@@ -51,7 +52,7 @@ public class dalvevikNetworkProperties : MonoBehaviour
 
 	public void SetRoomProperty(string property, float Value)
 	{
-		SetRoomProperty(property, Value.ToString());
+		SetRoomProperty(property, Value.ToString(CultureInfo.InvariantCulture));
 	}
 
 	public void SetRoomProperty(string property, byte[] Value)
@@ -195,7 +196,7 @@ public class dalvevikNetworkProperties : MonoBehaviour
 		float v = 0f;
 		string vString = GetRoomProperty(property);
 		// A missing or unparsable value yields 0.
-		float.TryParse(vString, out v);
+		float.TryParse(vString, NumberStyles.Float, CultureInfo.InvariantCulture, out v);
 		return v;
 	}
 
@@ -238,6 +239,10 @@ public class dalvevikNetworkProperties : MonoBehaviour
 		Dictionary<string, string> propertiesLocal = new Dictionary<string, string>();
 		if(dalvevikNet.networkSystem == dalvevikNetworkController.NetworkSystem.Offline)
 		{
+			if(offlineProperties == null)
+			{
+				return propertiesLocal;
+			}
 			foreach(string s in offlineProperties.Keys)
 			{
 				string v = GetRoomProperty(s);

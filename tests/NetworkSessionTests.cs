@@ -1,4 +1,5 @@
 // Network and session: the game service against the stand-in server, the network controller on the in-process Photon.
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Threading;
@@ -123,6 +124,27 @@ public class NetworkSessionTests : Scene
         Assert.Contains(GUI.screen, c => c.text == "Ann: Hail");
         net.SendMsgFromScript("Nimbus", "targetchat|Hold position");
         Assert.Contains("Hold position", dalvevikChat.GetSceneChat().chatLog.GetLog());
+    }
+
+    [Fact]
+    public void OfflineRoomPropertiesListAndFloatsReadTheSameInAnyCulture()
+    {
+        Open(NS.Offline);
+        dalvevikNetworkProperties props = dalvevikNetworkProperties.GetSceneNetworkProperties();
+        props.CheckInitialized();
+        Assert.Empty(props.GetAllRoomProperties());
+        CultureInfo was = CultureInfo.CurrentCulture;
+        try
+        {
+            CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+            props.SetRoomProperty("warpFactor", 1.5f);
+            foreach (string reader in new[] { "en-US", "de-DE" })
+            {
+                CultureInfo.CurrentCulture = new CultureInfo(reader);
+                Assert.Equal(1.5f, props.GetRoomPropertyAsFloat("warpFactor"));
+            }
+        }
+        finally { CultureInfo.CurrentCulture = was; }
     }
 
     [Fact]
