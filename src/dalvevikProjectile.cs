@@ -327,7 +327,7 @@ public class dalvevikProjectile : MonoBehaviour
         dalvevikInterface iface = dalvevikInterface.GetObjectInterface(theirCollider.gameObject);
         if (iface != null)
         {
-            if (iface.ObjectID() == parentInterface.ObjectID())
+            if (parentInterface != null && iface.ObjectID() == parentInterface.ObjectID())
             {
                 return;
             }
@@ -492,7 +492,7 @@ public class dalvevikProjectile : MonoBehaviour
         splashScript.SetSplashDamage(parentInterface,splashDistance, splashDamage);
 
 		// Ships whose resource name starts with "Red-" get a red, mostly transparent splash.
-		if (parentInterface.originalResourceName.StartsWith ("Red-")) {
+		if (parentInterface != null && parentInterface.originalResourceName.StartsWith ("Red-")) {
 			Color toSet = new Color(1,0,0,0.1f);
 			splashScript.SetSplashColor(toSet);
 		}

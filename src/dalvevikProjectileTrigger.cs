@@ -26,7 +26,8 @@ public class dalvevikProjectileTrigger : MonoBehaviour
 
         // The parent is looked up again here because a trigger can fire before Start has cached
         // it.
-        transform.parent.GetComponent<dalvevikProjectile>().HandleCollision(theirCollider, hitPos);
+        myParentProjectile = transform.parent.GetComponent<dalvevikProjectile>();
+        myParentProjectile.HandleCollision(theirCollider, hitPos);
 
         Rigidbody rbody = theirCollider.attachedRigidbody;
         if (rbody != null)

@@ -61,6 +61,25 @@ public class WeaponsTests : Scene
     }
 
     [Fact]
+    public void ARoundWithNoParentHitsAndItsTriggerShovesBeforeStart()
+    {
+        dalvevikInterface ship = Player("Human-S1", Vector3.zero);
+        dalvevikInterface red = Ship("Reds/Red-Solo", "Davul-S1", new Vector3(0, 0, 1000));
+        Engine.Run(2);
+        LockAndFire(ship, red, 1);
+        dalvevikProjectile round = Object.FindObjectOfType<dalvevikProjectile>();
+        round.SetupParent(null);
+        Assert.True(Engine.RunUntil(() => round == null, 240));
+        Assert.True(Segment(red) < 500f);
+
+        // a new round's trigger touches a ship before its first frame
+        GameObject fresh = (GameObject)Object.Instantiate(Resources.Load("Weapons/Torpedo"), new Vector3(0, 500, 0), Quaternion.identity);
+        fresh.transform.Find("Trigger").SendMessage("OnTriggerEnter", ship.GetComponentInChildren<Collider>());
+        Engine.Step();
+        Assert.True(ship.rigidbody.velocity.z > 1f);
+    }
+
+    [Fact]
     public void BeamShowsFadesAndWidens()
     {
         dalvevikInterface ship = Player("Human-S1", Vector3.zero);
