@@ -117,9 +117,9 @@ public class SceneAsteroids : MonoBehaviour
             Vector3 s = new Vector3(scale, scale, scale);
             CurrentAsteroid.transform.localScale = s;
             string xs = which.ToString();
-            // Rewrites "(1.0, 2.0, 3.0)" as "1.0f, 2.0f, 3.0f" so the log reads as float literals.
-            string ps = p.ToString().Replace("(", string.Empty).Replace(")", "f").Replace(",", "f,");
-            string rs = r.ToString().Replace("(", string.Empty).Replace(")", "f").Replace(",", "f,");
+            // Rewrites "(1.25, 2, 3)" as "1.25f, 2f, 3f" so the log reads as float literals.
+            string ps = p.ToString("R").Replace("(", string.Empty).Replace(")", "f").Replace(",", "f,");
+            string rs = r.ToString("R").Replace("(", string.Empty).Replace(")", "f").Replace(",", "f,");
             string ss = scale.ToString();
             if (asteroidMaker != string.Empty)
             {
