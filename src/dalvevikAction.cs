@@ -306,12 +306,12 @@ public class dalvevikAction: MonoBehaviour {
                                                  + "\"findByTag\":\"" + dalvevikGameType.EncodeJSON(findby) + "\", "
                                                  + "\"aiBehavior\":\"" + dalvevikGameType.EncodeJSON(thisBehavior) + "\", "
                                                  + "\"targetname\":\"" + dalvevikGameType.EncodeJSON(targetName) + "\", "
-                                                 + "\"deathaction\":\"" + dalvevikGameType.EncodeJSON(deathAction) + "\" "
-                                                 + "\"groupdeathaction\":\"" + dalvevikGameType.EncodeJSON(groupDeathAction) + "\" "
-                                                 + "\"despawnaction\":\"" + dalvevikGameType.EncodeJSON(despawnAction) + "\" "
-                                                 + "\"customaction\":\"" + dalvevikGameType.EncodeJSON(customAction) + "\" "
-                                                 + "\"waypointaction\":\"" + dalvevikGameType.EncodeJSON(waypointAction) + "\" "
-                                                 + "\"waypointlist\":\"" + dalvevikGameType.EncodeJSON(waypointList) + "\" "
+                                                 + "\"deathaction\":\"" + dalvevikGameType.EncodeJSON(deathAction) + "\", "
+                                                 + "\"groupdeathaction\":\"" + dalvevikGameType.EncodeJSON(groupDeathAction) + "\", "
+                                                 + "\"despawnaction\":\"" + dalvevikGameType.EncodeJSON(despawnAction) + "\", "
+                                                 + "\"customaction\":\"" + dalvevikGameType.EncodeJSON(customAction) + "\", "
+                                                 + "\"waypointaction\":\"" + dalvevikGameType.EncodeJSON(waypointAction) + "\", "
+                                                 + "\"waypointlist\":\"" + dalvevikGameType.EncodeJSON(waypointList) + "\", "
                                                  + "\"group\":\"" + dalvevikGameType.EncodeJSON(group) + "\" "
                                                  + " }" , pos, rot);
             }

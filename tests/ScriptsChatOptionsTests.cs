@@ -38,6 +38,7 @@ public class ScriptsChatOptionsTests : Scene
         Assert.Empty(Tagged("AIEnemy"));
         Seconds(1.5f);
         Assert.Equal(2, Tagged("AIEnemy").Length);
+        Assert.All(Tagged("AIEnemy"), go => Assert.Equal("victory", System.Text.Json.JsonDocument.Parse((string)go.GetComponent<PhotonView>().instantiationData[0]).RootElement.GetProperty("groupdeathaction").GetString()));
         Seconds(1);
         Assert.True(Shown("Defend the station."));
 
