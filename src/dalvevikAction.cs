@@ -122,7 +122,10 @@ public class dalvevikAction: MonoBehaviour {
             actionList = Json.Deserialize(currentActionString) as List<object>;
         } catch { }
 
-        if (actionList == null) return;
+        if (actionList == null) {
+            chat.AddErrorMessage("Action script error: " + actionid);
+            return;
+        }
 
         // Nothing to do here
         if (actionList.Count <= 0) return;
