@@ -243,14 +243,14 @@ public class dalvevikMap {
 		}
 		
 		// If no team matches, use the first location in grid order.
-		for (int y = 0; y < 5; y ++) {
-			for (int x = 0; x < 5; x ++) {
+		for (int y = 0; y < height; y ++) {
+			for (int x = 0; x < width; x ++) {
 				dalvevikLocation loc = FindLocation(x.ToString() + "," + y.ToString());
 				if (loc != null)
 					return loc;
 			}
 		}
-		// This point is reached only when no location lies inside the 5 by 5 grid.
+		// This point is reached only when no location lies inside the grid.
 		if (locationDictionary.Count == 1)
 			return defLocation;
 		dalvevikLocation zeroZero = FindLocation("0,0");
