@@ -16,7 +16,7 @@ using System.IO;
 public class dalvevikGameService : MonoBehaviour
 {
 	private string webServiceURL = "https://www.gameservice.example/webservices/gs.aspx";
-	private string webAPI = "http://www.eventapi.example/index.cfm?fuseaction=IncomingMessage";
+	private string webAPI = "https://www.eventapi.example/index.cfm?fuseaction=IncomingMessage";
 
 	public string errorPending = string.Empty;
 
