@@ -705,13 +705,13 @@ public class dalvevikGameService : MonoBehaviour
 		if (password == string.Empty)
 			return;
 		
-		WebAPI("Login", string.Empty, null, "&Username=" + username + "&password=" + md5password + "&station=" + console + "&version=" + dalvevikVersion.thisVersion);
+		WebAPI("Login", string.Empty, null, "&Username=" + System.Uri.EscapeDataString(username) + "&password=" + md5password + "&station=" + console + "&version=" + dalvevikVersion.thisVersion);
 	}
 
 	public void WebAPIQLogin(string teamName, string console)
 	{
 		webAPILoginSuccessful = false;
-		WebAPI("Login", teamName, null, "&email=" + email.Replace("@", "%40") + "&username=" + userName + "&q=" + qhash + "&uid=" + uid + "&station=" + console + "&version=" + dalvevikVersion.thisVersion);
+		WebAPI("Login", teamName, null, "&email=" + System.Uri.EscapeDataString(email) + "&username=" + System.Uri.EscapeDataString(userName) + "&q=" + qhash + "&uid=" + uid + "&station=" + console + "&version=" + dalvevikVersion.thisVersion);
 	}
 	
 	public void WebAPI(string msg, string shipName, dalvevikInterface sourceInterface, string extraParams)
