@@ -1174,6 +1174,10 @@ public class dalvevikGameService : MonoBehaviour
 			return;
 		
 		Dictionary<string, object> rawData = Json.Deserialize(jsonString) as Dictionary<string, object>;
+		
+		if (rawData == null)
+			return;
+		
 		string action = (string)rawData["action"];
 		string statusCode = (string)rawData["status"];
 		string data = (string)rawData["data"];
