@@ -78,6 +78,7 @@ public class dalvevikGameService : MonoBehaviour
 	private bool UDPSetup;
 
 	private bool ignoreError;
+	private bool autoLogin; // The pending login is the remember-me auto login.
 	private float timedOutWarning;
 	private float timedOutWarningMax = 600f;
 
@@ -201,6 +202,7 @@ public class dalvevikGameService : MonoBehaviour
 			return;		
 		
 		RequestLogin(userName, thePassword, true);		
+		autoLogin = true; // After RequestLogin, which clears it for a login the user makes.
 	}
 
 	public void GuestLogin()
@@ -326,6 +328,7 @@ public class dalvevikGameService : MonoBehaviour
 	public void RequestLogin(string username, string password, bool rememberMe)
 	{
 		Clear(false);
+		autoLogin = false;
 		
 		WWWForm wf = new WWWForm();
 		wf.AddField("action", "login");
@@ -1194,7 +1197,10 @@ public class dalvevikGameService : MonoBehaviour
 				if (rememberMeKey != string.Empty || GetRememberMeKey() != string.Empty)
 				{
 					ClearRememberMe();
-					return;
+					
+					// A failed auto login only forgets the key; a login the user makes shows its error.
+					if (autoLogin)
+						return;
 				}
 			}
 			
