@@ -122,7 +122,10 @@ public class dalvevikAction: MonoBehaviour {
             actionList = Json.Deserialize(currentActionString) as List<object>;
         } catch { }
 
-        if (actionList == null) return;
+        if (actionList == null) {
+            chat.AddErrorMessage("Action script error: " + actionid);
+            return;
+        }
 
         // Nothing to do here
         if (actionList.Count <= 0) return;
@@ -306,12 +309,12 @@ public class dalvevikAction: MonoBehaviour {
                                                  + "\"findByTag\":\"" + dalvevikGameType.EncodeJSON(findby) + "\", "
                                                  + "\"aiBehavior\":\"" + dalvevikGameType.EncodeJSON(thisBehavior) + "\", "
                                                  + "\"targetname\":\"" + dalvevikGameType.EncodeJSON(targetName) + "\", "
-                                                 + "\"deathaction\":\"" + dalvevikGameType.EncodeJSON(deathAction) + "\" "
-                                                 + "\"groupdeathaction\":\"" + dalvevikGameType.EncodeJSON(groupDeathAction) + "\" "
-                                                 + "\"despawnaction\":\"" + dalvevikGameType.EncodeJSON(despawnAction) + "\" "
-                                                 + "\"customaction\":\"" + dalvevikGameType.EncodeJSON(customAction) + "\" "
-                                                 + "\"waypointaction\":\"" + dalvevikGameType.EncodeJSON(waypointAction) + "\" "
-                                                 + "\"waypointlist\":\"" + dalvevikGameType.EncodeJSON(waypointList) + "\" "
+                                                 + "\"deathaction\":\"" + dalvevikGameType.EncodeJSON(deathAction) + "\", "
+                                                 + "\"groupdeathaction\":\"" + dalvevikGameType.EncodeJSON(groupDeathAction) + "\", "
+                                                 + "\"despawnaction\":\"" + dalvevikGameType.EncodeJSON(despawnAction) + "\", "
+                                                 + "\"customaction\":\"" + dalvevikGameType.EncodeJSON(customAction) + "\", "
+                                                 + "\"waypointaction\":\"" + dalvevikGameType.EncodeJSON(waypointAction) + "\", "
+                                                 + "\"waypointlist\":\"" + dalvevikGameType.EncodeJSON(waypointList) + "\", "
                                                  + "\"group\":\"" + dalvevikGameType.EncodeJSON(group) + "\" "
                                                  + " }" , pos, rot);
             }

@@ -16,7 +16,7 @@ using System.IO;
 public class dalvevikGameService : MonoBehaviour
 {
 	private string webServiceURL = "https://www.gameservice.example/webservices/gs.aspx";
-	private string webAPI = "http://www.eventapi.example/index.cfm?fuseaction=IncomingMessage";
+	private string webAPI = "https://www.eventapi.example/index.cfm?fuseaction=IncomingMessage";
 
 	public string errorPending = string.Empty;
 
@@ -78,6 +78,7 @@ public class dalvevikGameService : MonoBehaviour
 	private bool UDPSetup;
 
 	private bool ignoreError;
+	private bool autoLogin; // The pending login is the remember-me auto login.
 	private float timedOutWarning;
 	private float timedOutWarningMax = 600f;
 
@@ -201,6 +202,7 @@ public class dalvevikGameService : MonoBehaviour
 			return;		
 		
 		RequestLogin(userName, thePassword, true);		
+		autoLogin = true; // After RequestLogin, which clears it for a login the user makes.
 	}
 
 	public void GuestLogin()
@@ -326,6 +328,7 @@ public class dalvevikGameService : MonoBehaviour
 	public void RequestLogin(string username, string password, bool rememberMe)
 	{
 		Clear(false);
+		autoLogin = false;
 		
 		WWWForm wf = new WWWForm();
 		wf.AddField("action", "login");
@@ -705,13 +708,13 @@ public class dalvevikGameService : MonoBehaviour
 		if (password == string.Empty)
 			return;
 		
-		WebAPI("Login", string.Empty, null, "&Username=" + username + "&password=" + md5password + "&station=" + console + "&version=" + dalvevikVersion.thisVersion);
+		WebAPI("Login", string.Empty, null, "&Username=" + System.Uri.EscapeDataString(username) + "&password=" + md5password + "&station=" + console + "&version=" + dalvevikVersion.thisVersion);
 	}
 
 	public void WebAPIQLogin(string teamName, string console)
 	{
 		webAPILoginSuccessful = false;
-		WebAPI("Login", teamName, null, "&email=" + email.Replace("@", "%40") + "&username=" + userName + "&q=" + qhash + "&uid=" + uid + "&station=" + console + "&version=" + dalvevikVersion.thisVersion);
+		WebAPI("Login", teamName, null, "&email=" + System.Uri.EscapeDataString(email) + "&username=" + System.Uri.EscapeDataString(userName) + "&q=" + qhash + "&uid=" + uid + "&station=" + console + "&version=" + dalvevikVersion.thisVersion);
 	}
 	
 	public void WebAPI(string msg, string shipName, dalvevikInterface sourceInterface, string extraParams)
@@ -1174,6 +1177,10 @@ public class dalvevikGameService : MonoBehaviour
 			return;
 		
 		Dictionary<string, object> rawData = Json.Deserialize(jsonString) as Dictionary<string, object>;
+		
+		if (rawData == null)
+			return;
+		
 		string action = (string)rawData["action"];
 		string statusCode = (string)rawData["status"];
 		string data = (string)rawData["data"];
@@ -1190,7 +1197,10 @@ public class dalvevikGameService : MonoBehaviour
 				if (rememberMeKey != string.Empty || GetRememberMeKey() != string.Empty)
 				{
 					ClearRememberMe();
-					return;
+					
+					// A failed auto login only forgets the key; a login the user makes shows its error.
+					if (autoLogin)
+						return;
 				}
 			}
 			
