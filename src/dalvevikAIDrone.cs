@@ -336,6 +336,7 @@ public class dalvevikAIDrone : dalvevikAI
         int totalTargets = 5;
 
         Vector3 shortestWanderTarget = Vector3.zero;
+        bool shortestIsClear = false;
         Vector3 myPosition = transform.position;
         float myMinimum = myRadius;
 
@@ -386,10 +387,11 @@ public class dalvevikAIDrone : dalvevikAI
                     // good
                     foundCleanPath = true;
 
-                    // save this one if its not longer
-                    if(wanderTargetDistance <= oldWanderTargetDistance)
+                    // save this one if its not longer, or if the one saved so far is blocked
+                    if(!shortestIsClear || wanderTargetDistance <= oldWanderTargetDistance)
                     {
                         shortestWanderTarget = potentialTarget;
+                        shortestIsClear = true;
                     }
                 }
             }

@@ -85,6 +85,22 @@ public class AIShipsTests : Scene
     }
 
     [Fact]
+    public void WanderingDronesPickALegWithAClearPathOverABlockedOne()
+    {
+        Board();
+        // a wall across all beyond z 4500: the legs past it (15-20 km round the origin) are the nearer ones, and blocked
+        BoxCollider wall = new GameObject("Wall").AddComponent<BoxCollider>();
+        wall.center = new Vector3(0, 0, 4550);
+        wall.size = new Vector3(100000, 100000, 100);
+        dalvevikInterface[] drones = Enumerable.Range(0, 20).Select(i => Ship("Aliens/Alien-Solo", "Hive-D" + i, new Vector3(i % 5 * 300, i / 5 * 300, 4000))).ToArray();
+        Engine.Run(70);
+        Act("[{\"command\":\"ai\",\"prefix\":\"hive\",\"behavior\":\"wander\"}]");
+        Engine.Run(360);
+        var field = typeof(dalvevikAI).GetField("wanderTarget", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance);
+        Assert.All(drones.Select(d => (Vector3)field.GetValue(d.GetComponent<dalvevikAI>())), t => Assert.True(t.magnitude > 14000f && t.z < 4500f));
+    }
+
+    [Fact]
     public void DroneScansTractorsCloaksAndDrainsShieldsAtRange()
     {
         dalvevikInterface me = Board();
