@@ -40,6 +40,9 @@ public class dalvevikAudioController : MonoBehaviour
 	public GameObject voiceObject;
 	public AudioSource voiceAudioSource;
 	private bool fadeOutStarted = false;
+	// Counts the fades started on each music channel; a fade runs only while it is the newest on
+	// its channel, so a cross-fade soon after another stops the old fade instead of fighting it.
+	private int[] musicFades;
 	
 	/// <summary>
 	/// At 0.05 volume per 0.05 s, a fade from 1.0 to 0 takes about 20 steps, roughly one second.
@@ -202,6 +205,7 @@ public class dalvevikAudioController : MonoBehaviour
 		}
 		
 		musicChannels = new GameObject[musicChannelCount];
+		musicFades = new int[musicChannelCount];
 		for(int i = 0; i < musicChannelCount; i++)
 		{
 			musicChannels[i] = (GameObject)GameObject.Instantiate(audioChannel);
@@ -364,10 +368,11 @@ public class dalvevikAudioController : MonoBehaviour
 	#region Coroutines
 	IEnumerator FadeIn(int whichMusicChannel)
 	{
+		int fade = ++musicFades[whichMusicChannel];
         yield return null;
 		// Rises until it reaches the saved music volume. For example, going from 0 to 0.5 takes 10
 		// steps, about 0.5 s. Clamp01 keeps each step at 1.0 or below.
-		while(musicChannels[whichMusicChannel].audio.volume < musicVolume)
+		while(musicFades[whichMusicChannel] == fade && musicChannels[whichMusicChannel].audio.volume < musicVolume)
 		{
 	    	float v = Mathf.Clamp01(musicChannels[whichMusicChannel].audio.volume + incrementPerStep);
 			musicChannels[whichMusicChannel].audio.volume = v;
@@ -377,10 +382,15 @@ public class dalvevikAudioController : MonoBehaviour
 	
 	IEnumerator FadeOut(int whichMusicChannel)
 	{
+		int fade = ++musicFades[whichMusicChannel];
         yield return null;
+		if(musicFades[whichMusicChannel] != fade)
+		{
+			yield break;
+		}
 	    // The fade starts from the saved music volume, not the channel's current volume.
 	    musicChannels[whichMusicChannel].audio.volume = musicVolume;
-		while(musicChannels[whichMusicChannel].audio.volume > 0.0f)
+		while(musicFades[whichMusicChannel] == fade && musicChannels[whichMusicChannel].audio.volume > 0.0f)
 		{
 	    	musicChannels[whichMusicChannel].audio.volume = Mathf.Clamp01(musicChannels[whichMusicChannel].audio.volume - incrementPerStep);
 			yield return new WaitForSeconds(waitStep);

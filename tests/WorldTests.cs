@@ -229,6 +229,9 @@ public class WorldTests : Scene
         Assert.Equal("Theme", Music());
         Room("training", "Ship-Solo");
         Assert.Equal("GamePlay", Music());
+        Seconds(2);
+        // the game's music all in and the theme all out, though the game began while the theme still faded in
+        Assert.Equal(new[] { 1f, 0f }, dalvevikAudioController.GetSceneAudioController().musicChannels.OrderBy(c => !c.audio.loop).Select(c => c.audio.volume));
         dalvevikInterface.FindByObjectID("Drone").GetComponent<dalvevikInterface>().SendData("a|i");
         Engine.Run(30);
         Assert.Equal("Win", Music());
