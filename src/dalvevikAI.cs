@@ -1557,11 +1557,11 @@ public class dalvevikAI : MonoBehaviour {
 				} else if(stats.lastObjectIDThatAttackedMe != string.Empty) {
 
 					GameObject go = dalvevikInterface.FindByObjectID(stats.lastObjectIDThatAttackedMe);
-					newGo = go;
 
 					// A new attacker is ignored while the focus timer runs, which keeps the ship
 					// from switching target on every hit.
 					if(stats.lastObjectIDThatAttackedMe != targetObjectID && focusOnTargetTimeLeft <= 0f && go != null) {						
+						newGo = go;
 						dalvevikInterface goInterface = go.GetComponent<dalvevikInterface>();
 
 						if(gameObject.name.StartsWith("Alien-") && go.name.StartsWith("Alien-")) {
