@@ -453,9 +453,9 @@ public class dalvevikAudioController : MonoBehaviour
 	}
 	
 	/// <summary>
-	/// Each output byte takes the source sample at floor(index * cycleLength), with no averaging.
-	/// For example, 44100 Hz down to 8000 Hz gives cycleLength 5.5125. One second of mono audio
-	/// then becomes 8000 bytes.
+	/// Output frame i takes source frame floor(i * cycleLength), channel by channel, with no
+	/// averaging. For example, 44100 Hz down to 8000 Hz gives cycleLength 5.5125. One second of
+	/// mono audio then becomes 8000 bytes.
 	/// </summary>
 	public static byte[] DownSampleToByteBuffer(AudioClip audioClip, int newFrequency, float length, out int newNumberofSamples)
 	{
@@ -479,7 +479,7 @@ public class dalvevikAudioController : MonoBehaviour
 		byte[] buf = new byte[channelCount];	
 		for(int byteChannel = 0; byteChannel < channelCount; byteChannel++)
 		{
-			float d = sourceData[Mathf.FloorToInt(byteChannel * cycleLength)];
+			float d = sourceData[Mathf.FloorToInt(byteChannel / audioClip.channels * cycleLength) * audioClip.channels + byteChannel % audioClip.channels];
 			// Maps -1..1 to bytes 0..254, so silence (0.0) becomes 127.
 			d = d * 127;
 			buf[byteChannel] = (byte) (d + 127);
